@@ -1,0 +1,15 @@
+namespace ZensaLix.Hardwares.Z10RGB
+{
+    /// <summary>
+    /// Status byte in the device's reply.
+    /// </summary>
+    public enum ResponseCommand : byte
+    {
+        Success = 0xC0,
+        Fail = 0xC1,
+        /// <summary>
+        /// InProcess means the operation is still running, which is neither success nor failure.
+        /// </summary>
+        InProcess = 0xC2,
+    }
+}

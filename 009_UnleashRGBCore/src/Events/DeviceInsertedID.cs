@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Payload is a device identifier string; subscribers receive it unchanged.
+    /// </summary>
+    public class DeviceInsertedID : PubSubEvent<string>
+    {
+    }
+}

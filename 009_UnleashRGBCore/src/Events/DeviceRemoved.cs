@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Payload is a ProductInfo; subscribers may read and change it.
+    /// </summary>
+    public class DeviceRemoved: PubSubEvent<ProductInfo>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Payload is a device identifier string, not a ProductInfo.
+    /// </summary>
+    public class DeviceRemovedID : PubSubEvent<string>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Boolean payload; AppProperties.IsLightBar is not updated by this event.
+    /// </summary>
+    public class IsLightBarOnOffChange : PubSubEvent<bool>
+    {
+    }
+}

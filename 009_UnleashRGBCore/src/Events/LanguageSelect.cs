@@ -1,0 +1,29 @@
+using Prism.Events;
+using UnleashRGB.Core.Events;
+
+namespace UnleashRGB.Core.Events
+{
+	/// <summary>
+	/// English is 0 and the rest follow in order; reordering changes their numbers.
+	/// </summary>
+	public enum LanguageEnum
+	{
+		English = 0,
+		UnitedKingdom,
+		France,
+		Spanish,
+		Deutsch,
+		Portuguese,
+		Italiano,
+		Russian,
+		TraditionalChinese,
+		SimplifiedChinese,
+	};
+}
+
+namespace UnleashRGB.Core.Events
+{
+	public class LanguageSelect : PubSubEvent<LanguageEnum>
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// No payload; subscribers register an Action without arguments.
+    /// </summary>
+    public class RestartApplication : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// The payload type is this event class itself, read through IsVisible.
+    /// </summary>
+    public class SetupViewStatusChanged : PubSubEvent<SetupViewStatusChanged>
+    {
+        public Boolean IsVisible { get; set; }
+    }
+}

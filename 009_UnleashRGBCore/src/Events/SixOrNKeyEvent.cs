@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Boolean payload; subscribers receive the flag exactly as published.
+    /// </summary>
+    public class SixOrNKeyEvent : PubSubEvent<bool>
+    {
+    }
+}

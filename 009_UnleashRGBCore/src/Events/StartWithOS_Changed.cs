@@ -1,0 +1,12 @@
+using Prism.Events;
+using System;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Boolean payload; AppProperties.IsStartWithOS is not set by publishing.
+    /// </summary>
+    public class StartWithOS_Changed : PubSubEvent<Boolean>
+    {
+    }
+}

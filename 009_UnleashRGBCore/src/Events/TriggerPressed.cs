@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Payload is object, so subscribers must check and cast it.
+    /// </summary>
+    public class TriggerPressed : PubSubEvent<object>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Prism.Events;
+using System;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Payload is a string; it carries no typed update data.
+    /// </summary>
+    public class UpdateOnLineEvent : PubSubEvent<String>
+    {
+    }
+}

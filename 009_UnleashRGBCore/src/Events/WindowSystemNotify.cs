@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace UnleashRGB.Core.Events
+{
+    /// <summary>
+    /// Payload is a WindowNotifyArgs holding product, item and information.
+    /// </summary>
+    public class WindowSystemNotify : PubSubEvent<WindowNotifyArgs>
+    {
+    }
+}

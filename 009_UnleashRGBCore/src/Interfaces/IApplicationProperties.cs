@@ -1,0 +1,13 @@
+using System;
+
+
+namespace UnleashRGB.Core.Interfaces
+{
+    public interface IApplicationProperties
+    {
+        /// <summary>
+        /// Get-only, so callers cannot change the data path through this interface.
+        /// </summary>
+        String DataPath { get; }
+    }
+}

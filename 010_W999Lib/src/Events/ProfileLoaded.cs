@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace W999Lib.Events
+{
+    /// <summary>
+    /// Has no payload; subscribers receive no arguments.
+    /// </summary>
+    public class ProfileLoaded : PubSubEvent { }  
+}
