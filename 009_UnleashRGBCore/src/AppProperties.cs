@@ -1,7 +1,8 @@
-using UnleashRGB.Core.Models;
+using ELeetX.Core.Models;
+using System.Collections.Generic;
 using Prism.Events;
 
-namespace UnleashRGB.Core
+namespace ELeetX.Core
 {
     /// <summary>
     /// Process-wide settings held in static properties; nothing in this class loads or saves them.
@@ -67,5 +68,16 @@ namespace UnleashRGB.Core
         /// Single shared hotkey slot; replacing it does not unregister the previous instance.
         /// </summary>
         public static HotKey hotKey { get; set; }
+
+        public static bool IsRing0NotOpen { get; set; }
+
+        public static bool IsLEDControlOn { get; set; }
+
+        /// <summary>
+        /// One entry per board module: true when the module found its board on this machine.
+        /// </summary>
+        public static Dictionary<string, bool> SupportLibs { get; set; }
+
+        public static bool IsWifiLibSupport { get; set; }
     }
 }

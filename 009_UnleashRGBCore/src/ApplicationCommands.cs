@@ -1,6 +1,6 @@
 using Prism.Commands;
 
-namespace UnleashRGB.Core
+namespace ELeetX.Core
 {
     public class ApplicationCommands : IApplicationCommands
     {
@@ -11,6 +11,7 @@ namespace UnleashRGB.Core
         private CompositeCommand _defaultCommand = new CompositeCommand(true);
         private CompositeCommand _applyCommand = new CompositeCommand(true);
         private CompositeCommand _saveCommand = new CompositeCommand(true);
+        private CompositeCommand _loadCommand = new CompositeCommand(true);
 
         public CompositeCommand DefaultCommand
         {
@@ -25,6 +26,11 @@ namespace UnleashRGB.Core
         public CompositeCommand SaveCommand
         {
             get { return _saveCommand; }
+        }
+
+        public CompositeCommand LoadCommand
+        {
+            get { return _loadCommand; }
         }
     }
 }

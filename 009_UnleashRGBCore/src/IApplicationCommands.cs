@@ -1,6 +1,6 @@
 using Prism.Commands;
 
-namespace UnleashRGB.Core
+namespace ELeetX.Core
 {
     /// <summary>
     /// Composite commands shared across screens; each screen registers its own child commands.
@@ -10,5 +10,6 @@ namespace UnleashRGB.Core
         CompositeCommand DefaultCommand { get; }
         CompositeCommand ApplyCommand { get; }
         CompositeCommand SaveCommand { get; }
+        CompositeCommand LoadCommand { get; }
     }
 }

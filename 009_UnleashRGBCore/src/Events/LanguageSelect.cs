@@ -1,7 +1,7 @@
 using Prism.Events;
-using UnleashRGB.Core.Events;
+using ELeetX.Core.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
 	/// <summary>
 	/// English is 0 and the rest follow in order; reordering changes their numbers.
@@ -21,7 +21,7 @@ namespace UnleashRGB.Core.Events
 	};
 }
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
 	public class LanguageSelect : PubSubEvent<LanguageEnum>
 	{

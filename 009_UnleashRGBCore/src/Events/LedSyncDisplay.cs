@@ -1,7 +1,7 @@
 using Prism.Events;
 using Prism.Mvvm;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Derives from BindableBase, but plain auto-properties raise no change notifications.

@@ -1,7 +1,7 @@
 using Prism.Mvvm;
 using System;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Values follow declaration order from 0; reordering changes every member's number.
@@ -12,6 +12,9 @@ namespace UnleashRGB.Core.Events
         Mouse,
         Mainboard,
         Capture,
+        Wifi,
+        Board,
+        HardwareMain,
     }
     /// <summary>
     /// Only Name, IsChecked and ProductType raise PropertyChanged; bindings to the other properties

@@ -1,7 +1,7 @@
 using System;
 using Prism.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// The payload type is this event class itself, read through IsVisible.

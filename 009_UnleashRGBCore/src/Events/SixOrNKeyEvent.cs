@@ -1,6 +1,6 @@
 using Prism.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Boolean payload; subscribers receive the flag exactly as published.

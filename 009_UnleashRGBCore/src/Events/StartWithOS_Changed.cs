@@ -1,7 +1,7 @@
 using Prism.Events;
 using System;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Boolean payload; AppProperties.IsStartWithOS is not set by publishing.

@@ -1,6 +1,6 @@
 using Prism.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// No payload; subscribers register an Action without arguments.

@@ -1,7 +1,7 @@
 using Prism.Events;
 using System;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Payload is a string; it carries no typed update data.

@@ -1,4 +1,4 @@
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Payload describing the state of an online update check.

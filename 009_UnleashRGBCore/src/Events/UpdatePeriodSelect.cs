@@ -1,7 +1,7 @@
 using Prism.Events;
-using UnleashRGB.Core.Events;
+using ELeetX.Core.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Payload is uint, matching the type of AppProperties.UpdatePeriod.

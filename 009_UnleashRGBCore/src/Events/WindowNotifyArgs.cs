@@ -1,4 +1,4 @@
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Constructor stores all three strings as given; null is not rejected.

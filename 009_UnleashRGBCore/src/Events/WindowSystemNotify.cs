@@ -1,6 +1,6 @@
 using Prism.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Payload is a WindowNotifyArgs holding product, item and information.

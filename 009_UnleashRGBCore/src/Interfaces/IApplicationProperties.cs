@@ -1,7 +1,7 @@
 using System;
 
 
-namespace UnleashRGB.Core.Interfaces
+namespace ELeetX.Core.Interfaces
 {
     public interface IApplicationProperties
     {

@@ -1,4 +1,4 @@
-namespace UnleashRGB.Core.Interfaces
+namespace ELeetX.Core.Interfaces
 {
     public interface IJsonConverter
     {

@@ -1,4 +1,4 @@
-using UnleashRGB.Core.Models;
+using ELeetX.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Text;
 
-namespace UnleashRGB.Core.Models
+namespace ELeetX.Core.Models
 {
 	/// <summary>
 	/// Wraps a system-wide hotkey registered through user32; every registered instance sits in one
@@ -34,6 +34,8 @@ namespace UnleashRGB.Core.Models
 			// + k.
 			Id = (int)Key + (int)KeyModifiers * 0x10000;
 			Action = action;
+			if (register)
+				Register();
         }
 
         /// <summary>

@@ -1,12 +1,12 @@
 using System;
 
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Boolean payload; AppProperties.IsStartMinimized is not set by publishing.
     /// </summary>
-    public class IsStartMinimizedChanged : Prism.Events.PubSubEvent<Boolean>
+    public class StartMinimized_Changed : Prism.Events.PubSubEvent<Boolean>
     {
     }
 }

@@ -1,11 +1,11 @@
 using Prism.Events;
 
-namespace UnleashRGB.Core.Events
+namespace ELeetX.Core.Events
 {
     /// <summary>
     /// Boolean payload; subscribers receive the on or off state.
     /// </summary>
-    public class IsLEDSyncOnOff : PubSubEvent<bool>
+    public class LEDControlOn : PubSubEvent<bool>
     {
     }
 }

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace ELeetX.Core.Events
+{
+    /// <summary>
+    /// Boolean payload: true while the main window is being dragged.
+    /// </summary>
+    public class WindowDragMove : PubSubEvent<bool>
+    {
+    }
+}

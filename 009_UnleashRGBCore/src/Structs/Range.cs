@@ -1,0 +1,24 @@
+namespace ELeetX.Core.Structs
+{
+    /// <summary>
+    /// The limits of a setting: lowest and highest value, step, and the default.
+    /// </summary>
+    public struct Range
+    {
+        public Range(int min, int max, int step, int defaultValue)
+        {
+            Min = min;
+            Max = max;
+            Step = step;
+            DefaultValue = defaultValue;
+        }
+
+        public int Min { get; set; }
+
+        public int Max { get; set; }
+
+        public int Step { get; set; }
+
+        public int DefaultValue { get; set; }
+    }
+}
