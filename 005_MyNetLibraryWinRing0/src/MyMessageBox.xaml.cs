@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace Z490Lib.Views.Mains
+namespace MyNetLibrary
 {
     /// <summary>
     /// MyMessageBox.xaml 的互動邏輯
