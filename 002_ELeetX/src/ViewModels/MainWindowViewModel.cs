@@ -2,6 +2,7 @@ using ELeetX.Core;
 using ELeetX.Core.Events;
 using ELeetX.Core.Interfaces;
 using ELeetX.Core.Models;
+using ELeetX.Models;
 using ELeetX.Properties;
 using ELeetX.Views;
 using MyNetLibrary;

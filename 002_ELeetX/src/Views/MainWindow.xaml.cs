@@ -14,12 +14,8 @@ using System.Windows.Media;
 
 using ELeetX.Core;
 using ELeetX.Core.Events;
-using ELeetX.Core.Internal;
 using ELeetX.ViewModels;
 
-using MyNetLibrary.Algorithm.FuzzyMatching;
-using MyNetLibrary.Constants.MyString;
-using MyNetLibrary.Controller;
 using MyNetLibrary.Extension;
 
 using Prism.Events;
