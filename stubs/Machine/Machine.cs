@@ -196,20 +196,22 @@ namespace MachineStandIn
         #endregion
 
         #region CPUID
-        private readonly Dictionary<(uint, uint), uint[]> _cpuid = new Dictionary<(uint, uint), uint[]>();
+        private readonly Dictionary<(uint, uint, ulong), uint[]> _cpuid = new Dictionary<(uint, uint, ulong), uint[]>();
 
         /// <summary>
-        /// A CPUID leaf; leaves without subleaves are set under subleaf 0. Leaves never set
-        /// answer zeros.
+        /// A CPUID leaf of every thread, or, with a one-thread affinity mask, of that thread only
+        /// (answered there to the Tx calls on that mask); leaves without subleaves are set under
+        /// subleaf 0. Leaves never set answer zeros.
         /// </summary>
-        public void SetCpuid(uint leaf, uint subleaf, uint eax, uint ebx, uint ecx, uint edx)
+        public void SetCpuid(uint leaf, uint subleaf, uint eax, uint ebx, uint ecx, uint edx, ulong threadAffinityMask = AllThreads)
         {
-            _cpuid[(leaf, subleaf)] = new[] { eax, ebx, ecx, edx };
+            _cpuid[(leaf, subleaf, threadAffinityMask)] = new[] { eax, ebx, ecx, edx };
         }
 
         private bool cpuid(uint index, uint ecxValue, out uint eax, out uint ebx, out uint ecx, out uint edx)
         {
-            uint[] r = _cpuid.TryGetValue((index, ecxValue), out uint[] value) ? value : new uint[4];
+            uint[] r = _cpuid.TryGetValue((index, ecxValue, _threadMask.Value), out uint[] value)
+                || _cpuid.TryGetValue((index, ecxValue, AllThreads), out value) ? value : new uint[4];
             eax = r[0];
             ebx = r[1];
             ecx = r[2];

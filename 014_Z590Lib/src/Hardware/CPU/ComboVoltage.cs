@@ -1,6 +1,5 @@
 using System;
 using System.Timers;
-using Z590Lib.Extension;
 using Z590Lib.Hardware.LPC;
 
 namespace Z590Lib.Hardware.CPU

@@ -1,6 +1,5 @@
 using MyNetLibrary;
 using MyNetLibrary.WinRing0;
-using MyNetLibrary.Utility;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
@@ -10,7 +9,7 @@ using System.Windows.Threading;
 using Z590Lib.Hardware.LPC;
 using Z590Lib.Hardware.Mainboard;
 using Z590Lib.Models;
-using Z590Lib.Models.ProfileSetting;
+using static Z590Lib.Models.ProfileSetting;
 
 namespace Z590Lib.Hardware.CPU
 {

@@ -1,3 +1,5 @@
+using MyNetLibrary;
+
 namespace Z590Lib.Hardware.Mainboard
 {
     internal class MainboardGroup : IGroup

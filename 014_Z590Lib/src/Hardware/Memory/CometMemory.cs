@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using System;
 using MyNetLibrary.WinRing0;
 

@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using System.Collections.Generic;
 using Z590Lib.Hardware.CPU;
 using Z590Lib.Models;

@@ -1,7 +1,5 @@
 namespace Z590Lib.Models.LEDs
 {
-    using ELeetXLib;
-    using JALNOVEX.Property;
     using System;
     using System.Collections.Generic;
     using System.Linq;

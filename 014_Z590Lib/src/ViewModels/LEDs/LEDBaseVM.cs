@@ -1,7 +1,6 @@
 using ZensaLix.Hardwares.Z590;
 using ELeetX.Core;
 using ELeetX.Core.Events;
-using JALNOVEX.UI.Dialogs;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

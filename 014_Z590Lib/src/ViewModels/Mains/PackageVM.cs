@@ -3,19 +3,16 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Threading;
-using MyNetLibrary.WinRing0.Driver;
 using Prism.Commands;
 using Prism.Mvvm;
 using Z590Lib.Models;
 using Z590Lib.Hardware.BCLK;
 using Z590Lib.Hardware.CPU;
 using Z590Lib.Hardware.Mainboard;
-using Z590Lib.Hardware.SuperIO;
 using Z590Lib.Hardware;
 using ELeetX.Core;
 using Z590Lib.Views.Mains;
 using MyNetLibrary.WinRing0;
-using Z590Lib.Hardware.ONDemand;
 using ValueType = Z590Lib.Hardware.CPU.ValueType;
 
 namespace Z590Lib.ViewModels.Mains

@@ -1,5 +1,4 @@
 using ELeetX.Core;
-using ELeetX.Core.AdvanceRaidrive;
 using ELeetX.Core.Events;
 using ELeetX.Core.Interfaces;
 using ELeetX.Core.Models;

@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;

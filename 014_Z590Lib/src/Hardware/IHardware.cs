@@ -1,4 +1,4 @@
-namespace X570Lib.Hardware
+namespace Z590Lib.Hardware
 {
     /// <summary>
     /// Default is 0, so an unset value means Default. RyzenCPU gives ranges only for AdaptiveOffset
@@ -32,7 +32,7 @@ namespace X570Lib.Hardware
         event HardwareEventHandler HardwareRemoved;
     }
 
-    interface IGroup
+    public interface IGroup
     {
         IHardware[] Hardware { get; }
         void Close();

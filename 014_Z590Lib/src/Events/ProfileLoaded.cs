@@ -1,6 +1,6 @@
 using Prism.Events;
 
-namespace W999Lib.Events
+namespace Z590Lib.Events
 {
     /// <summary>
     /// Has no payload; subscribers receive no arguments.

@@ -1,6 +1,6 @@
 using MyNetLibrary.WinRing0;
 
-namespace Z490Lib.Hardware.CPU
+namespace Z590Lib.Hardware.CPU
 {
     /// <summary>
     /// Reads and rewrites one mailbox voltage domain. Cached values change only on success.

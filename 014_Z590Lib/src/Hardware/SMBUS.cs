@@ -5,7 +5,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
 
-namespace Z790Lib.Hardware
+namespace Z590Lib.Hardware.SMBUS
 {
     /// <summary>
     /// Host-side access to the chipset SMBus controller through I/O ports. Each transaction holds a
