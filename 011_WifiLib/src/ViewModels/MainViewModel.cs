@@ -22,6 +22,7 @@ namespace WifiLib.ViewModels
             _eventAggregator?.GetEvent<ELeetX.Core.Events.WindowsClosing>()?.Subscribe(onWindowClose);
             _regionManager = regionManager;
             _wifiCtrl = wifiCtrl;
+            _wifiCtrl.ScanStateChanged += onScanStateChanged;
         }
 
         private readonly IEventAggregator _eventAggregator;
@@ -37,7 +38,7 @@ namespace WifiLib.ViewModels
         }
 
         /// <summary>
-        /// The child view name is "Wifi" plus the path. The child receives the path itself as its
+        /// The child view name is "Wifi" plus the path. The child receives the adapter's name as its
         /// "Hardware ID", along with the shared RegionView it registers with.
         /// </summary>
         private void navigate(string navigatePath)
@@ -46,7 +47,7 @@ namespace WifiLib.ViewModels
             {
                 NavigationParameters param = new NavigationParameters();
                 param.Add("MainRegion", _mainRegionViews);
-                param.Add("Hardware ID", navigatePath);
+                param.Add("Hardware ID", _wifiName);
                 _regionManager.RequestNavigate(RegionName, "Wifi" + navigatePath, param);
             }
         }
