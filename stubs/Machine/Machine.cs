@@ -1,9 +1,10 @@
 // Stand-in for the WinRing0 kernel driver and the machine behind it: a RingZeroBase whose
 // registers are plain banks held here. MSRs (per thread where set so), with the overclocking
 // mailbox at MSR 0x150 answering its commands from stored values; CPUID leaves; I/O ports, among
-// them the 0x4E/0x4F Super I/O pair with its indirect path to the EC memory, the 0xCF8/0xCFC
-// (and 0xCD8/0xCDC) PCI configuration pairs and an SMBus host controller running transfers
-// against SmbusDevice registers; PCI configuration space with AMD's SMN window; physical memory.
+// them the 0x4E/0x4F Super I/O pair with its indirect path to the EC memory (and to the EC's
+// flash through its ROM commands), the 0xCF8/0xCFC (and 0xCD8/0xCDC) PCI configuration pairs
+// and an SMBus host controller running transfers against SmbusDevice registers; PCI
+// configuration space with AMD's SMN window; physical memory.
 // A test plugs it in with Ring0.Use(machine) and Ring0.Open(); the program never picks it.
 using System;
 using System.Collections.Generic;
@@ -323,9 +324,51 @@ namespace MachineStandIn
             if (index != IndirectData)
                 _superIo[index] = value;
             else if (_superIo[IndirectIndex] == EcData)
+            {
                 _ecMemory[ecAddress] = value;
+                if (_flash != null && ecAddress == _romCommand && (value & RomBusy) != 0)
+                    runRomCommand(value);
+            }
             else
                 _indirect[_superIo[IndirectIndex]] = value;
+        }
+        #endregion
+
+        #region EC flash (ROM commands through EC memory)
+        private const byte RomBusy = 0x80, RomError = 0x7F;
+        private byte[] _flash;
+        private ushort _romCommand, _romAddress, _romBuffer;
+
+        /// <summary>
+        /// Gives the EC a flash, worked through EC memory: writing the byte at command with bit 7
+        /// set starts a command (low bits 0: read the 256-byte block at the flash address into the
+        /// page at buffer; 1: erase the block and write that page to it; others answer 0x7F), the
+        /// flash address being the three bytes at address, low byte first. Bit 7 clears when done.
+        /// </summary>
+        public void SetEcFlash(ushort command, ushort address, ushort buffer, byte[] flash)
+        {
+            _romCommand = command;
+            _romAddress = address;
+            _romBuffer = buffer;
+            _flash = flash;
+        }
+
+        private void runRomCommand(byte command)
+        {
+            int block = _ecMemory[_romAddress] | _ecMemory[_romAddress + 1] << 8 | _ecMemory[_romAddress + 2] << 16;
+            switch (command & ~RomBusy)
+            {
+                case 0:
+                    Array.Copy(_flash, block, _ecMemory, _romBuffer, 256);
+                    break;
+                case 1:
+                    Array.Copy(_ecMemory, _romBuffer, _flash, block, 256);
+                    break;
+                default:
+                    _ecMemory[_romCommand] = RomError;
+                    return;
+            }
+            _ecMemory[_romCommand] = (byte)(command & ~RomBusy);
         }
         #endregion
 
