@@ -28,5 +28,10 @@ namespace ZensaLix.Hardwares.Z12RGB
         Down = 1,               // Star Shining Twinkle Down
         Right = 2,              // Star Shining Twinkle Right
         Left = 3,               // Star Shining Twinkle Left
+
+        StarShining = 0,
+        TypeLighting = 0,       // Trigger
+        OneKey = 1,             // Trigger
+        ThreeByThreeGrid = 2,   // Trigger
     }
 }

@@ -10,6 +10,9 @@ namespace ZensaLix.Hardwares.Z12RGB
         /// 967 data bytes plus a 50-byte name fit in 1032.
         /// </summary>
         MacroDataLength = 967,
-        MacroNameLength = 50
+        MacroNameLength = 50,
+        SoftwareCount = 90,
+        HardwareCount = 10,
+        TotalCount = SoftwareCount + HardwareCount
     }
 }

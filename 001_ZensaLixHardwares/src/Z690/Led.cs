@@ -1,4 +1,3 @@
-using ZensaLix.Hardwares.Models;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;

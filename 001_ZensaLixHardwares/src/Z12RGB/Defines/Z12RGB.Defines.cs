@@ -252,6 +252,7 @@ namespace ZensaLix.Hardwares.Z12RGB.Defines
 		LKP_PrintScreen = 0x0E,
 		LKP_ScrollLock = 0x0F,
 		LKP_PauseBreak = 0x10,
+		LKP_MultimediaStop = 0x11,
 		LKP_MultimediaPreviousTrack = 0x12,
 		LKP_MultimediaPlayPause = 0x13,
 		LKP_MultimediaNextTrack = 0x14,
@@ -334,9 +335,11 @@ namespace ZensaLix.Hardwares.Z12RGB.Defines
 		LKP_Slash = 0x61 - 0x04, // Key /
 		LKP_RSHIFT = 0x61 - 0x03, // Right Shift Key
 		/// <summary>
-		/// 0x5F and 0x61 have no key in this row, so ArrowUp is 0x60 and Keypad1 is 0x62.
+		/// E6 and E7 sit either side of ArrowUp, so ArrowUp is 0x60 and Keypad1 is 0x62.
 		/// </summary>
+		LKP_E6 = 0x61 - 0x02,
 		LKP_ArrowUp = 0x61 - 0x01, // Key Up Arrow
+		LKP_E7 = 0x61 + 0x00,
 		LKP_Keypad1 = 0x61 + 0x01, // Keypad 1
 		LKP_Keypad2 = 0x61 + 0x02, // Keypad 2
 		LKP_Keypad3 = 0x61 + 0x03, // Keypad 3

@@ -144,7 +144,7 @@ namespace Z790Lib.Models.LEDs
                 // already present, so ZoneModels must not hold these zones when this branch runs.
                 foreach (var lz in LEDZones)
                 {
-                    if (_mcu.GetLEDMode(toLEDZone(lz), ref mode))
+                    if (_mcu.GetLEDMode(toLEDZone(lz), out mode))
                     {
                         var effect = ToLightEffect(mode);
                         var model = CreateModel(lz, effect);
@@ -185,7 +185,7 @@ namespace Z790Lib.Models.LEDs
         {
             lightEffect = LightEffectEnum.NONE;
             LEDMode mode = new LEDMode();
-            if (_mcu.GetLEDMode(zone, ref mode))
+            if (_mcu.GetLEDMode(zone, out mode))
             {
                 lightEffect = ToLightEffect(mode);
                 return true;
@@ -240,7 +240,7 @@ namespace Z790Lib.Models.LEDs
                         var model = new StaticOn(false);
                         byte b = 0;
                         System.Windows.Media.Color color = new System.Windows.Media.Color();
-                        if (_mcu.GetStaticOn(zone, ref b, ref color))
+                        if (_mcu.GetStaticOn(zone, out b, out color))
                         {
                             model.Brightness = b;
                             model.StaticOnColor = color.ToString();
@@ -256,7 +256,7 @@ namespace Z790Lib.Models.LEDs
                         byte b = 0;
                         System.Windows.Media.Color color1 = new System.Windows.Media.Color(), color2 = new System.Windows.Media.Color();
                         int speed = 0;
-                        if (_mcu.GetBreathing(zone, ref b, ref color1, ref color2, ref speed))
+                        if (_mcu.GetBreathing(zone, out b, out color1, out color2, out speed))
                         {
                             model.Brightness = b;
                             model.Color1 = color1.ToString();
@@ -318,7 +318,7 @@ namespace Z790Lib.Models.LEDs
                         byte b = 0;
                         Color color = new Color();
                         int speed = 0;
-                        if (_mcu.GetWave(zone, ref b, ref color, ref speed))
+                        if (_mcu.GetWave(zone, out b, out color, out speed))
                         {
                             model.Color = color.ToString();
                             model.Brightness = b;
@@ -528,7 +528,7 @@ namespace Z790Lib.Models.LEDs
                 foreach (var lz in LEDZones)
                 {
                     var ledZone = toLEDZone(lz);
-                    if (_mcu.GetLEDMode(ledZone, ref mode))
+                    if (_mcu.GetLEDMode(ledZone, out mode))
                     {
                         var effect = ToLightEffect(mode);
                         var model = CreateModel(lz, effect);
@@ -818,7 +818,7 @@ namespace Z790Lib.Models.LEDs
             else
             {
                 LEDMode mode = 0;
-                if (_mcu.GetLEDMode(z, ref mode))
+                if (_mcu.GetLEDMode(z, out mode))
                 {
                     var effect = ToLightEffect(mode);
                     model = CreateModel(ledZone, effect);

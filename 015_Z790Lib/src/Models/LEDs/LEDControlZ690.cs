@@ -124,7 +124,7 @@ namespace Z790Lib.Models.LEDs
             LEDMode ledMode = default(LEDMode);
             foreach (var zone in LEDZones)
             {
-                if (_mcu.GetLEDMode(toLEDZone(zone), ref ledMode))
+                if (_mcu.GetLEDMode(toLEDZone(zone), out ledMode))
                 {
                     var model = CreateModel(zone, ToLightEffect(ledMode));
                     ZoneModels.Add(zone, model);
@@ -160,7 +160,7 @@ namespace Z790Lib.Models.LEDs
         {
             lightEffect = LightEffectEnum.Off;
             LEDMode previewMode = default(LEDMode);
-            if (_mcu.GetLEDMode(zone, ref previewMode))
+            if (_mcu.GetLEDMode(zone, out previewMode))
             {
                 lightEffect = ToLightEffect(previewMode);
                 return true;
@@ -212,7 +212,7 @@ namespace Z790Lib.Models.LEDs
                         var model = new ELeetX.Core.Models.LightingEffects.StaticOn(false);
                         byte brightness = 0;
                         System.Windows.Media.Color color = default(System.Windows.Media.Color);
-                        if (_mcu.GetStaticOn(zone, ref brightness, ref color))
+                        if (_mcu.GetStaticOn(zone, out brightness, out color))
                         {
                             model.Brightness = brightness;
                             model.StaticOnColor = color.ToString();
@@ -227,7 +227,7 @@ namespace Z790Lib.Models.LEDs
                         System.Windows.Media.Color color1 = default(System.Windows.Media.Color);
                         System.Windows.Media.Color color2 = default(System.Windows.Media.Color);
                         int speed = 0;
-                        if (_mcu.GetBreathing(zone, ref brightness, ref color1, ref color2, ref speed))
+                        if (_mcu.GetBreathing(zone, out brightness, out color1, out color2, out speed))
                         {
                             model.Brightness = brightness;
                             model.Color1 = color1.ToString();
@@ -278,7 +278,7 @@ namespace Z790Lib.Models.LEDs
                         byte brightness = 0;
                         System.Windows.Media.Color color = default(System.Windows.Media.Color);
                         int speed = 0;
-                        if (_mcu.GetWave(zone, ref brightness, ref color, ref speed))
+                        if (_mcu.GetWave(zone, out brightness, out color, out speed))
                         {
                             model.Color = color.ToString();
                             model.Brightness = brightness;
@@ -486,7 +486,7 @@ namespace Z790Lib.Models.LEDs
                 foreach (var zone in LEDZones)
                 {
                     LEDZone ledZone = toLEDZone(zone);
-                    if (_mcu.GetLEDMode(ledZone, ref ledMode))
+                    if (_mcu.GetLEDMode(ledZone, out ledMode))
                     {
                         var model = CreateModel(zone, ToLightEffect(ledMode));
                         ZoneModels[zone] = model;
@@ -751,7 +751,7 @@ namespace Z790Lib.Models.LEDs
                 model = ZoneModels[ledZone];
             else if (_tempCtrl.ZoneTemps.ContainsKey(ledZone))
                 model = _tempCtrl.ZoneTemps[ledZone].Model;  // temperature model
-            else if (_mcu.GetLEDMode(ledZone2, ref ledMode))      // current MCU setting/profile
+            else if (_mcu.GetLEDMode(ledZone2, out ledMode))      // current MCU setting/profile
             {
                 var effect = ToLightEffect(ledMode);
                 model = CreateModel(ledZone, effect);
