@@ -34,6 +34,7 @@ namespace ELeetX
 
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
+            moduleCatalog.AddModule<WifiLib.WifiLibModule>();
         }
 
         protected override Window CreateShell()
