@@ -34,6 +34,7 @@ namespace ELeetX
 
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
+            moduleCatalog.AddModule<Z590Lib.Z590LibModule>();
             moduleCatalog.AddModule<WifiLib.WifiLibModule>();
         }
 

@@ -138,7 +138,7 @@ namespace MachineStandIn
         /// <summary>Completion code of a command whose command and parameters hold no value.</summary>
         public const byte MailboxUnknownCommand = 0x01;
 
-        private readonly Dictionary<(byte, byte, byte), uint> _mailbox = new Dictionary<(byte, byte, byte), uint>();
+        private readonly Dictionary<(byte, byte, byte, ulong), uint> _mailbox = new Dictionary<(byte, byte, byte, ulong), uint>();
         private ulong _mailboxRegister;
         private int _busyReadsLeft;
 
@@ -156,16 +156,24 @@ namespace MachineStandIn
         public int MailboxBusyReads { get; set; }
 
         /// <summary>
-        /// The value a read command answers for these parameters.
+        /// The value a read command answers for these parameters on every thread, or, with a
+        /// one-thread affinity mask, on that thread only (the Tx calls on that mask).
         /// </summary>
-        public void SetMailbox(byte command, byte param1, byte param2, uint data)
+        public void SetMailbox(byte command, byte param1, byte param2, uint data, ulong threadAffinityMask = AllThreads)
         {
-            _mailbox[(command, param1, param2)] = data;
+            _mailbox[(command, param1, param2, threadAffinityMask)] = data;
         }
 
-        public uint GetMailbox(byte command, byte param1, byte param2)
+        public uint GetMailbox(byte command, byte param1, byte param2, ulong threadAffinityMask = AllThreads)
         {
-            return _mailbox[(command, param1, param2)];
+            return _mailbox[(command, param1, param2, threadAffinityMask)];
+        }
+
+        // The calling thread's own value where one is set, else the value of every thread.
+        private (byte, byte, byte, ulong) mailboxKey(byte command, byte param1, byte param2)
+        {
+            var key = (command, param1, param2, _threadMask.Value);
+            return _mailbox.ContainsKey(key) ? key : (command, param1, param2, AllThreads);
         }
 
         private void writeMailbox(uint eax, uint edx)
@@ -176,9 +184,9 @@ namespace MachineStandIn
             byte command = (byte)edx, param1 = (byte)(edx >> 8), param2 = (byte)(edx >> 16);
             uint data = eax;
             byte status = 0;
-            if (MailboxWrites.TryGetValue(command, out byte readCommand) && _mailbox.ContainsKey((readCommand, param1, param2)))
-                _mailbox[(readCommand, param1, param2)] = data;
-            else if (!_mailbox.TryGetValue((command, param1, param2), out data))
+            if (MailboxWrites.TryGetValue(command, out byte readCommand) && _mailbox.ContainsKey(mailboxKey(readCommand, param1, param2)))
+                _mailbox[mailboxKey(readCommand, param1, param2)] = data;
+            else if (!_mailbox.TryGetValue(mailboxKey(command, param1, param2), out data))
                 status = MailboxUnknownCommand;
             _mailboxRegister = (ulong)status << 32 | data;
             _busyReadsLeft = MailboxBusyReads;

@@ -46,6 +46,14 @@ namespace Z590Lib.Hardware.Memory
         RefreshCmdDelay,
     }
 
+    /// <summary>
+    /// The value of PropertyName.MemoryType; these controllers run DDR4 only.
+    /// </summary>
+    public enum MemoryType
+    {
+        DDR4 = 0,
+    }
+
     public enum TimingType
     {
         tREFI, tRFC, tRP, tRAS, tFAW, tRRD_sg, tRRD_dg,

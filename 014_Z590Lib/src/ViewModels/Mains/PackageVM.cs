@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;

@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using ELeetX.Core;
 using ELeetX.Core.Events;
 using ELeetX.Core.Interfaces;

@@ -31,7 +31,7 @@ namespace Z590Lib.ViewModels.LEDs.LightingEffects
                 _color2= _model.Color2;
                 // GetBrightness turns the stored byte into the 0 to 100 view scale. The setter
                 // converts back by passing true.
-                _brightness = Models.LEDs.LightingEffects.LightingEffect.GetBrightness(_model.Brightness);
+                _brightness = Models.LEDs.LightingEffects.LightingEffect.GetBrightness(_model.Brightness, false);
                 _speed = _model.Speed;
 
                 RaisePropertyChanged(nameof(Color1));

@@ -55,7 +55,7 @@ namespace Z590Lib.ViewModels.LEDs.LightingEffects
                 _groupColor6 = _model.Colors[6];
                 // Converted from the stored byte to the 0 to 100 view scale. The Brightness setter
                 // converts back.
-                _brightness = Models.LEDs.LightingEffects.LightingEffect.GetBrightness(_model.Brightness);
+                _brightness = Models.LEDs.LightingEffects.LightingEffect.GetBrightness(_model.Brightness, false);
                 _speed = _model.Speed;
 
                 RaisePropertyChanged(nameof(GroupColor0));
