@@ -9,7 +9,6 @@ using MachineStandIn;
 using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using Prism.Events;
-using Stubs;
 using ZensaLix.Hardwares;
 using Z590Lib;
 using static MyNetLibrary.SMBIOS;
@@ -19,7 +18,8 @@ namespace ELeetX.Tests.Z590Module
     /// <summary>
     /// A Z590 DARK (E599) with an 8-core, 16-thread Rocket Lake CPU, as data for the machine
     /// stand-in: the SMBIOS table, CPUID of each thread, MSRs, the overclocking mailbox, the EC
-    /// sensors, the SMBus voltage regulators and clock generator, MCHBAR timings and the LED MCU.
+    /// sensors, the SMBus voltage regulators and clock generator and MCHBAR timings. Its LED MCU is
+    /// not found (the LED controller's colour methods need WPF), so the profiles hold no LED part.
     /// </summary>
     internal class Z590Board : Machine
     {
@@ -31,7 +31,6 @@ namespace ELeetX.Tests.Z590Module
         public readonly SmbusDevice Dimm;      // ISL69138
         public readonly SmbusDevice Vccio;     // UP1816P, output register 2
         public readonly SmbusDevice ClockGen;
-        public readonly LedMcu Led = new LedMcu(6, 4);
         public byte[] Smbios = SmbiosTable("Z590 DARK", (SystemInfoMode.RingMesh, 8, 48, 0), (SystemInfoMode.BCLK, 9000, 12000, 10000));
 
         public Z590Board()
@@ -42,6 +41,10 @@ namespace ELeetX.Tests.Z590Module
                 SetCpuid(0, 0, 0x0B, word("Genu"), word("ntel"), word("ineI"), mask);
                 SetCpuid(1, 0, 0xA0671, (uint)t << 24 | 16 << 16, 0, 0x30, mask);
                 SetCpuid(6, 0, 1, 0, 0, 0, mask);
+                SetCpuid(4, 0, 0x21, 11 << 22 | 63, 63, 0, mask);     // L1 data 48 KB
+                SetCpuid(4, 1, 0x22, 7 << 22 | 63, 63, 0, mask);      // L1 instruction 32 KB
+                SetCpuid(4, 2, 0x43, 7 << 22 | 63, 1023, 0, mask);    // L2 512 KB
+                SetCpuid(4, 3, 0x63, 15 << 22 | 63, 16383, 0, mask);  // L3 16 MB
                 SetCpuid(0x0B, 0, 1, 2, 0x100, (uint)t, mask);
                 SetCpuid(0x0B, 1, 4, 16, 0x201, (uint)t, mask);
                 SetCpuid(0x80000000, 0, 0x80000004, 0, 0, 0, mask);
@@ -66,7 +69,7 @@ namespace ELeetX.Tests.Z590Module
             SetMailbox(0x01, 0, 0, 0x100);                   // overclocking supported
             SetMailbox(0x02, 0, 0, 0x33333535);              // default ratios 53, 53, 51, 51,
             SetMailbox(0x02, 1, 0, 0x32323232);              // 50, 50, 50, 50
-            SetMailbox(0x03, 0, 0, 0x100 | 0x800 | 16);      // 100 MHz reference, 2 channels, multiplier 16
+            SetMailbox(0x03, 0, 0, 0x100 | 0x800 | 32);      // 100 MHz reference, 2 channels, multiplier 32
             SetMailbox(0x05, 0, 0, 100000);                  // bus clock 100.000 MHz
             SetMailbox(0x10, 0, 0, 53);                      // core domain: ratio 53, adaptive, no offset
             SetMailbox(0x10, 2, 0, 43);                      // ring domain
@@ -78,10 +81,11 @@ namespace ELeetX.Tests.Z590Module
             for (byte register = 0x07; register <= 0x0A; register++)
                 SetMailbox(0x1E, register, 0, 0x08080808);   // turnarounds 8
             SetMailbox(0x1E, 0x0D, 0, 8);                    // tCKE 8
-            for (int core = 0; core < Threads / 2; core++)
+            SetMailbox(0x1C, 0, 0, 53);                      // per-core ratio, per thread as well
+            for (int t = 0; t < Threads; t++)
             {
-                SetMailbox(0x1C, 0, 0, 53, 1UL << 2 * core);
-                SetMailbox(0x10, 0, 0, 53, 1UL << 2 * core);
+                SetMailbox(0x1C, 0, 0, 53, 1UL << t);
+                SetMailbox(0x10, 0, 0, 53, 1UL << t);
             }
 
             SetPciConfigDword(0, 0, 0, 0x48, Mchbar | 1);
@@ -151,7 +155,7 @@ namespace ELeetX.Tests.Z590Module
             return new byte[] { 0, 3, 4, 0 }.Concat(BitConverter.GetBytes(table.Count)).Concat(table).ToArray();
         }
 
-        private static IEnumerable<byte> structure(byte type, byte[] formatted, params string[] strings)
+        internal static IEnumerable<byte> structure(byte type, byte[] formatted, params string[] strings)
         {
             var bytes = new List<byte> { type, (byte)(4 + formatted.Length), 0, 0 };
             bytes.AddRange(formatted);
@@ -185,7 +189,7 @@ namespace ELeetX.Tests.Z590Module
             SMBIOS.Use(Smbios);
             Ring0.Use(this);
             Ring0.Open();
-            HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice>(pid == Led.ProductId ? new[] { Led } : new IHidDevice[0]);
+            HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice>();
         }
 
         private static Z590Board start()

@@ -775,7 +775,7 @@ namespace Z590Lib.Models.LEDs
 			{
 				model = ZoneModels[zone];
 			}
-			else if (_tempCtrl.ZoneTemps.ContainsKey(zone))
+			else if (_tempCtrl != null && _tempCtrl.ZoneTemps.ContainsKey(zone))
 			{
 				model = _tempCtrl.ZoneTemps[zone].Model;
 			}
