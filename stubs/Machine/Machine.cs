@@ -1,6 +1,7 @@
 // Stand-in for the WinRing0 kernel driver and the machine behind it: a RingZeroBase whose
 // registers are plain banks held here. MSRs (per thread where set so), with the overclocking
-// mailbox at MSR 0x150 answering its commands from stored values; CPUID leaves; I/O ports, among
+// mailbox at MSR 0x150 answering its commands from stored values (per thread where set so); CPUID
+// leaves (per thread where set so); I/O ports, among
 // them the 0x4E/0x4F Super I/O pair with its indirect path to the EC memory (and to the EC's
 // flash through its ROM commands), the 0xCF8/0xCFC (and 0xCD8/0xCDC) PCI configuration pairs
 // and an SMBus host controller running transfers against SmbusDevice registers; PCI
