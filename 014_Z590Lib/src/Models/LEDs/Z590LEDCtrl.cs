@@ -134,7 +134,7 @@ namespace Z590Lib.Models.LEDs
 				}
 			}
 
-			SelectedZone = LEDZone.ArgbLED;
+			SelectedZone = LEDZone.ARGB1;
 			ActiveZone = SelectedZone;
 		}
 
@@ -506,7 +506,7 @@ namespace Z590Lib.Models.LEDs
 						ZoneModels[zone] = eff;
 					}
 				}
-				SelectedZone = LEDZone.ArgbLED;
+				SelectedZone = LEDZone.ARGB1;
 				ActiveZone = SelectedZone;
 				isUpdate = true;
 			}
@@ -628,7 +628,7 @@ namespace Z590Lib.Models.LEDs
 		private const string LED_ZONE = "LEDZone";
 		private const string LED_LINK = "IsLEDLinked";
 		/// <summary>
-		/// Entries look like "LEDZone=ArgbLED". An entry with no '=' or a repeated key throws, and
+		/// Entries look like "LEDZone=ARGB1". An entry with no '=' or a repeated key throws, and
 		/// text after a second '=' is dropped.
 		/// </summary>
 		public void Load(List<string> profile)
@@ -712,7 +712,7 @@ namespace Z590Lib.Models.LEDs
 				model = CreateModel(zone, le);
 				model.SetProfile(pairs[zoneModelStr]);
 				//LED
-				if ((zone == LEDZone.llLED || zone == LEDZone.rrLED) && pairs.ContainsKey(zoneLedStr))
+				if ((zone == LEDZone.ARGB3 || zone == LEDZone.ARGB4) && pairs.ContainsKey(zoneLedStr))
 				{
 					// Byte.Parse throws on text that is not a number from 0 to 255. A count of 0
 					// falls back to the device default, or to 10 if that cannot be read.
@@ -803,7 +803,7 @@ namespace Z590Lib.Models.LEDs
 				strs.Add(str);
 			}
 			// Only these two zones store an LED count, and only when the device reports it.
-			if (zone == LEDZone.llLED || zone == LEDZone.rrLED)
+			if (zone == LEDZone.ARGB3 || zone == LEDZone.ARGB4)
 			{
 				byte count;
 				if (_mcu.GetLEDNumber(zone, out count))

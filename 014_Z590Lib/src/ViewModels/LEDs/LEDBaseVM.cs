@@ -71,7 +71,7 @@ namespace Z590Lib.ViewModels.LEDs
             updateView();
         }
 
-        public ZoneVM ZoneOnboard { get { return getZoneVM(LEDZone.Board); } }
+        public ZoneVM ZoneOnboard { get { return getZoneVM(LEDZone.ARGB1); } }
         public ZoneVM ZoneRGB1 { get { return getZoneVM(LEDZone.RGB1); } }
         public ZoneVM ZoneRGB2 { get { return getZoneVM(LEDZone.RGB2); } }
         public ZoneVM ZoneARGB3 { get { return getZoneVM(LEDZone.ARGB3); } }

@@ -22,27 +22,27 @@ namespace Z590Lib.Views.LEDs
 
         private void Onboard_DropDownOpened(object sender, EventArgs e)
         {
-            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.Vramh);
+            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.ARGB1);
         }
 
         private void RGB1_DropDownOpened(object sender, EventArgs e)
         {
-            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.Vr1);
+            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.RGB1);
         }
 
         private void RGB2_DropDownOpened(object sender, EventArgs e)
         {
-            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.Vr2);
+            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.RGB2);
         }
 
         private void RGB3_DropDownOpened(object sender, EventArgs e)
         {
-            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.Vr3);
+            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.ARGB3);
         }
 
         private void RGB4_DropDownOpened(object sender, EventArgs e)
         {
-            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.Vr4);
+            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.ARGB4);
         }
 
         private void Text_SelectAll(object sender, KeyboardFocusChangedEventArgs e)
