@@ -546,6 +546,15 @@ namespace MachineStandIn
             return _smn.TryGetValue(address, out uint value) ? value : 0;
         }
 
+        /// <summary>
+        /// A write of the program into SMN space; a test's machine overrides it to answer what
+        /// firmware behind an SMN register would (the SMU's message registers).
+        /// </summary>
+        protected virtual void WriteSmn(uint address, uint value)
+        {
+            SetSmn(address, value);
+        }
+
         private bool configTarget(uint dataPort, out uint pciAddress, out uint register)
         {
             pciAddress = register = 0;
@@ -583,7 +592,7 @@ namespace MachineStandIn
             if (pciAddress == 0 && register == SmnData && size == 4)
             {
                 readPci(0, SmnAddress, 4, out ulong smnAddress);
-                SetSmn((uint)smnAddress, (uint)value);
+                WriteSmn((uint)smnAddress, (uint)value);
             }
             else if (_pci.TryGetValue(pciAddress, out byte[] space))
                 for (int i = 0; i < size; i++)

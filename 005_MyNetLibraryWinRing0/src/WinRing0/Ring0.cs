@@ -58,6 +58,10 @@ namespace MyNetLibrary.WinRing0 {
             eax = ebx = ecx = edx = 0;
             return IsOpen && ring.CpuidTx(index, ecxValue, out eax, out ebx, out ecx, out edx, threadAffinityMask);
         }
+
+        public static ulong Rdtsc() {
+            return IsOpen ? ring.Rdtsc() : 0;
+        }
         #endregion
 
         #region Overclocking mailbox

@@ -135,6 +135,11 @@ namespace MyNetLibrary.WinRing0 {
             return onThreads(threadAffinityMask, () => Wrmsr(index, eax, edx));
         }
 
+        // The time-stamp counter of the processor the calling thread runs on; 0 without RDTSC.
+        public ulong Rdtsc() {
+            return m_bIsTsc && __rdtsc != null ? __rdtsc() : 0;
+        }
+
         public bool CpuidTx(uint index, uint ecxValue, out uint eax, out uint ebx, out uint ecx, out uint edx, ulong threadAffinityMask) {
             uint a = 0, b = 0, c = 0, d = 0;
             bool result = __cpuid != null

@@ -20,13 +20,13 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using X570Lib.Models.Definitions;
 using ELeetX.Core.Interfaces;
-using X570.Definitions;
 using MyNetLibrary;
 using ELeetX.Core.Models;
 using ELeetX.Core;
-using SmartFan.Models;
+using Z590Lib.Hardware.Mainboard;
+using RegionView = Z590Lib.Models.RegionView;
+using Utility = Z590Lib.Models.Utility;
 
 namespace X570Lib.ViewModels
 {

@@ -1,3 +1,4 @@
+using ELeetX.Core.Enums;
 using System;
 using System.Collections.Generic;
 
@@ -46,6 +47,15 @@ namespace Z590Lib.Hardware
             Type = type;
         }
 
+        /// <summary>
+        /// A monitor named by its property (the X570 board's); Name is the property's name.
+        /// </summary>
+        public Monitor(PropertyNameEnum propertyName, int index, MonitorType type) : this(propertyName.ToString(), index, type)
+        {
+            PropertyName = propertyName;
+        }
+
+        public PropertyNameEnum PropertyName { get; private set; }
         public string Name { get; private set; }
         public int Index { get; private set; }
         public MonitorType Type { get; private set; }

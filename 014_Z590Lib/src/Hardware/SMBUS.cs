@@ -86,9 +86,9 @@ namespace Z590Lib.Hardware.SMBUS
             for (int i = 0, maxI = _bySmbus.GetLength(0); i < maxI; i++)
             {
                 pciAddrs = Ring0.GetPciAddress(_bySmbus[i, 0], _bySmbus[i, 1], _bySmbus[i, 2]);
-                // A successful read of config offset 0x08 is taken to mean a device exists at that
-                // address.
-                if (Ring0.ReadPciConfigDword(pciAddrs, 0x08, out data))
+                // A successful read of config offset 0x08 that is not all ones (what an absent
+                // device answers) is taken to mean a device exists at that address.
+                if (Ring0.ReadPciConfigDword(pciAddrs, 0x08, out data) && data != uint.MaxValue)
                 {
                     flag = true;
                     break;

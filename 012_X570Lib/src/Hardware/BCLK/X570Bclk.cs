@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using System;
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using MyNetLibrary;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.CPU;
 
 namespace X570Lib.Hardware.CPU
 {

@@ -1,13 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using System.Diagnostics;
 using X570Lib.Hardware.LPC;
-using X570Lib.Hardware.SMBUS;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 using X570Lib.Models;
 using X570Lib.Hardware.Mainboard;
 using X570Lib.Hardware.BCLK;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.CPU;
+using Z590Lib.Hardware.Mainboard;
+using IProfile = Z590Lib.Models.IProfile;
+using ProfileSetting = Z590Lib.Models.ProfileSetting;
+using ValueType = Z590Lib.Hardware.CPU.ValueType;
 
 namespace X570Lib.Hardware.CPU
 {
@@ -16,7 +23,7 @@ namespace X570Lib.Hardware.CPU
     /// per-CCX ratios through SMN message registers. It also exposes the Vcore and SoC voltage
     /// rails and turns its settings into profile lines and back.
     /// </summary>
-    class RyzenCPU : IHardware, ISupportCPU, Models.IProfile
+    class RyzenCPU : IHardware, ISupportCPU, IProfile
     {
         #region value
 

@@ -2,6 +2,7 @@ using MyNetLibrary.WinRing0;
 using System;
 using System.Security.AccessControl;
 using System.Threading;
+using Z590Lib.Hardware;
 
 namespace X570Lib.Hardware.LPC {
 

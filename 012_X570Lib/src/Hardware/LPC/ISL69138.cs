@@ -1,4 +1,4 @@
-using X570Lib.Misc;
+using Z590Lib.Hardware;
 using System;
 
 namespace X570Lib.Hardware.LPC {

@@ -1,3 +1,5 @@
+using Z590Lib.Hardware;
+
 namespace X570Lib.Hardware.LPC
 {
   internal class LPCIO_EC

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using X570Lib.Hardware.SMBUS;
+using Z590Lib.Hardware;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 
 namespace X570Lib.Hardware.LPC
 {

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
-using X570Lib.Hardware.SMBUS;
+using Z590Lib.Hardware;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 
 namespace X570Lib.Hardware.LPC
 {

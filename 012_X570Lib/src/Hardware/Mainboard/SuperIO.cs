@@ -1,7 +1,9 @@
 using ELeetX.Core.Enums;
+using MyNetLibrary;
 using System.Collections.Generic;
 using X570Lib.Hardware.LPC;
 using X570Lib.Models;
+using Z590Lib.Hardware;
 
 namespace X570Lib.Hardware.Mainboard
 {

@@ -10,7 +10,8 @@ using System.Collections.Generic;
 using System.Linq;
 using X570Lib.Models;
 using X570Lib.Models.LEDs;
-using X570Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
+using RegionView = Z590Lib.Models.RegionView;
 
 namespace X570Lib.ViewModels.LEDs
 {

@@ -3,7 +3,6 @@ using ELeetX.Core;
 using Prism.Events;
 using Prism.Regions;
 using X570Lib.Models.LEDs;
-using X570Lib.Models.LEDs.LightingEffects;
 
 namespace X570Lib.ViewModels.LEDs
 {

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using X570Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
 
 namespace X570Lib.ViewModels.LEDs
 {

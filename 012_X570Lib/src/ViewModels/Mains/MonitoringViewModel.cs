@@ -12,6 +12,9 @@ using X570Lib.Hardware.Mainboard;
 using X570Lib.Models;
 using X570Lib.Models.Fans;
 using X570Lib.ViewModels.Fans;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.Mainboard;
+using RegionView = Z590Lib.Models.RegionView;
 
 namespace X570Lib.ViewModels.Mains
 {

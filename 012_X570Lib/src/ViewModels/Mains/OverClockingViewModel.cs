@@ -15,7 +15,11 @@ using X570Lib.Hardware.CPU;
 using X570Lib.Hardware.Mainboard;
 using X570Lib.Models;
 using X570Lib.Views.Mains;
-using ValueType = X570Lib.Hardware.CPU.ValueType;
+using MyNetLibrary;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.Mainboard;
+using RegionView = Z590Lib.Models.RegionView;
+using ValueType = Z590Lib.Hardware.CPU.ValueType;
 
 namespace X570Lib.ViewModels.Mains
 {

@@ -13,6 +13,7 @@ using ELeetX.Core.ViewModels;
 using X570Lib.Models.LEDs;
 using X570Lib.Models;
 using X570Lib.Views.Mains;
+using MyNetLibrary;
 using System.Windows;
 
 namespace X570Lib.ViewModels.Mains

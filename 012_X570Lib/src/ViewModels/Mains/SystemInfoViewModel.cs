@@ -1,17 +1,19 @@
 using Prism.Events;
-using Prism.Logging;
 using Prism.Mvvm;
 using Prism.Regions;
 using X570Lib.Hardware;
 using X570Lib.Hardware.CPU;
-using X570Lib.Hardware.InfoPanel;
 using X570Lib.Hardware.Memory;
 using ELeetX.Core.Events;
 using System.Collections.ObjectModel;
 using MyNetLibrary.WinRing0;
 using System.Collections.Generic;
 using X570Lib.Models;
-using X570Lib.Hardware.Opcode;
+using static X570Lib.Hardware.Opcode;
+using MyNetLibrary;
+using Z590Lib.Hardware;
+using MicroArchitecture = Z590Lib.Hardware.CPU.MicroArchitecture;
+using RegionView = Z590Lib.Models.RegionView;
 
 namespace X570Lib.ViewModels.Mains
 {

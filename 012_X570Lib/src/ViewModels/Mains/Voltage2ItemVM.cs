@@ -1,7 +1,7 @@
 using Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;
-using X570Lib.Hardware;
+using Z590Lib.Hardware;
 
 namespace X570Lib.ViewModels.Mains
 {

@@ -6,7 +6,8 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using System.Collections.Generic;
-using X570Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
+using RegionView = Z590Lib.Models.RegionView;
 
 namespace X570Lib.ViewModels.LEDs.LightingEffects
 {

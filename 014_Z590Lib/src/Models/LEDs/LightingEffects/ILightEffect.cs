@@ -21,6 +21,8 @@ namespace Z590Lib.Models.LEDs.LightingEffects
         LedMapping,
         Music,
         Undefined,
+        // The X570 board's name of Undefined.
+        None = Undefined,
     }
 
     public enum Direction : byte
