@@ -53,7 +53,7 @@ namespace X570Lib
             if (AppProperties.IsAppRunAlready) return;
 
             string productName = SMBIOS.Instance.Board.ProductName;
-            // A "X570" entry is recorded whether or not the board matches. Only matching boards go
+            // An "X570" entry is recorded whether or not the board matches. Only matching boards go
             // on to open hardware access.
             if (productName == "X570 FTW" || productName == "X570 DARK" || productName == "X570 FTW WIFI" || productName == "X570 DARK WIFI")
                 AppProperties.SupportLibs.Add("X570", true);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ELeetX.Core;
+using ELeetX.Core.Events;
 using ELeetX.Tests.Z590Module;
 using MyNetLibrary;
 using Prism.Events;
@@ -8,9 +9,9 @@ using Stubs;
 using Xunit;
 using ZensaLix.Hardwares;
 using X570Lib;
-using X570Lib.Hardware.Memory;
 using X570Lib.Models;
 using X570Lib.Models.LEDs;
+using X570Lib.ViewModels;
 using X570Lib.ViewModels.Mains;
 using Z590Lib.Hardware.CPU;
 using Z590Lib.Models.LEDs.LightingEffects;
@@ -51,17 +52,15 @@ namespace ELeetX.Tests.X570Module
         public void SummarisesCpuClocksAndMemory()
         {
             X570Board.Start();
-            var cpu = eLeetX.CPU;
-            cpu.UpdateMonitor();
-            Assert.Equal((95, 105, 3600), (cpu.TjMax, cpu.MaxTDP, cpu.Multipliers[3]));
-
-            var memory = eLeetX.Memory;
-            Assert.True(memory.GetProperty(PropertyName.MemoryFrequency, out uint frequency));
-            Assert.Equal(3200u, frequency);
-            Assert.True(memory.GetTimingProperty(0, PropertyName.tCL, out string name, out string info));
-            Assert.Equal(("tCL", "16 clocks"), (name, info));
-            Assert.True(memory.GetTimingProperty(0, PropertyName.tCMD, out _, out info));
-            Assert.Equal("1T", info);
+            X570Lib.Properties.Settings.Default.X570_Firmware_Version = "0100";
+            var main = new MainViewModel(null, null, null, null, null);
+            Assert.Equal("X570 DARK", main.Model);
+            var cpu = main.CpuItems.ToDictionary(i => i.Name, i => i.Info);
+            Assert.Equal(("4 (8 Threads)", "105 W", "95 °C"), (cpu["Cores"], cpu["Max TDP"], cpu["TjMax"]));
+            Assert.Equal("x36.00", main.ClockItems[0].Info);
+            var memory = main.MemoryItems.ToDictionary(i => i.Name, i => i.Info);
+            Assert.Equal(("1600.00 MHz", "32 GB", "1: 16"), (memory["DRAM Frequency"], memory["Size"], memory["FSB:DRAM"]));
+            Assert.Equal(("16 clocks", "18 clocks", "1T"), (memory["tCL"], memory["tRCD_RD"], memory["tCMD"]));
         }
 
         [Fact]
@@ -136,19 +135,26 @@ namespace ELeetX.Tests.X570Module
         public void SavesLoadsAndDeletesProfiles()
         {
             X570Board.Start();
-            var profiles = ELeetXProfile.Instance;
+            X570Lib.Properties.Settings.Default.X570_Firmware_Version = "0100";
+            var ea = new EventAggregator();
+            int loaded = -1;
+            ea.GetEvent<ProfileNLoaded>().Subscribe(index => loaded = index);
+            var main = new MainViewModel(ea, null, null, null, null);
             var cpu = eLeetX.CPU;
             Assert.True(cpu.SetAllCoreRatio(3900));
-            profiles.SaveProfile(3);
-            Assert.True(profiles.IsProfileData(3));
+            main.SelectProfileCommand.Execute("3");
+            main.SaveCommand.Execute();
+            Assert.True(ELeetXProfile.Instance.IsProfileData(3) && main.LoadCommand.IsActive);
 
             Assert.True(cpu.SetAllCoreRatio(4000));
-            profiles.LoadProfile(3);
+            main.LoadCommand.Execute();
+            Assert.Equal(3, loaded);
             Assert.True(cpu.GetAllCoreRatio(out int ratio, ValueType.Profile));
             Assert.Equal(3900, ratio);
 
-            profiles.DeleteProfile(3);
-            Assert.False(profiles.IsProfileData(3));
+            main.DeleteProfileCommand.Execute("3");
+            Assert.False(ELeetXProfile.Instance.IsProfileData(3));
+            Assert.Null(main.IsProfile3Checked);
         }
 
         [Fact]
