@@ -98,16 +98,15 @@ namespace X570Lib.Hardware.Memory
 
         public bool GetTimingProperty(uint channel, PropertyName propertyName, out string name, out string info)
         {
-            uint configuration = read(channel, DramConfiguration);
             switch (propertyName)
             {
                 case PropertyName.DRAMFrequency:
                     name = "DRAM Frequency";
-                    info = ((configuration & 0x7F) * 100 / 3f).ToString("0.0") + " MHz";
+                    info = ((read(channel, DramConfiguration) & 0x7F) * 100 / 3f).ToString("0.0") + " MHz";
                     return true;
                 case PropertyName.tCMD:
                     name = "tCMD";
-                    info = (configuration & 0x400) != 0 ? "2T" : "1T";
+                    info = (read(channel, DramConfiguration) & 0x400) != 0 ? "2T" : "1T";
                     return true;
             }
             if (_timings.TryGetValue(propertyName, out Timing timing))
