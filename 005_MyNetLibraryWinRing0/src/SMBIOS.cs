@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
+using SmartFan.UI.Models;
+using SmartFan.UI.Structures;
 
 namespace MyNetLibrary {
     /// <summary>
     /// The firmware's SMBIOS table, read once: BIOS (type 0), baseboard (type 2), processor (type 4),
-    /// memory devices (type 17) and the board's overclocking limits (OEM type 0xE0). On Windows the
-    /// raw table comes from GetSystemFirmwareTable('RSMB'); Use gives another raw table in its place.
+    /// memory devices (type 17), the board's overclocking limits (OEM type 0xE0) and fan defaults
+    /// (OEM type 0xE1). On Windows the raw table comes from GetSystemFirmwareTable('RSMB'); Use gives
+    /// another raw table in its place.
     /// </summary>
     public class SMBIOS {
         private static SMBIOS instance;
@@ -57,6 +60,14 @@ namespace MyNetLibrary {
             tCKE, tFAW, tRAS, tREFI, tRFC, tRP, tRRD_sg, tRRD_dg,
             tRDRD_sg, tRDRD_dg, tRDRD_dr, tRDRD_dd, tRDWR_sg, tRDWR_dg, tRDWR_dr, tRDWR_dd,
             tWRRD_sg, tWRRD_dg, tWRRD_dr, tWRRD_dd, tWRWR_sg, tWRWR_dg, tWRWR_dr, tWRWR_dd,
+            // The Z690/Z790 boards' entries, named as their voltage rails and memory timings.
+            AtomL2CacheOverrideTarget = 0x80, AtomL2CacheAdaptiveTarget, AtomL2CacheAdaptiveOffset,
+            SA, CPUAVCCIN, PVDDQ_AB, CPUVTT, VCCANA, PVDDQ_CD, CPUVCCIO,
+            DramRefreshInterval, RefreshCycle, ReturnDataControl, DramCasLatency, DramRasToCasDelay,
+            DramRasPrecharge, DramRasActiveTime, TrfcTime, TrcdTime, TrcTime, GearDownMode,
+            TrdrdscTime, TrdrdscTimeD, TrdrdscTimeL, TrdrddTime, TwrwrscTime, TwrwrscTimeD, TwrwrscTimeL,
+            TwrwrddTime, Twrrd_sg_Time, Twrrd_dg_Time, Twrrd_dr_Time, Twrrd_dd_Time,
+            TrdwrSgTime, TrdwrDgTime, TrdwrDrTime, TrdwrDdTime,
         }
 
         public class BIOSInformation {
@@ -94,7 +105,11 @@ namespace MyNetLibrary {
 
         public Dictionary<SystemInfoMode, InfoStruct> SystemInfos { get; } = new Dictionary<SystemInfoMode, InfoStruct>();
 
+        /// <summary>The fans' firmware defaults (OEM type 0xE1); empty when the table has none.</summary>
+        public FanStruct[] FanInfos { get; private set; } = new FanStruct[0];
+
         private const byte OemLimits = 0xE0;
+        private const byte OemFans = 0xE1;
 
         private SMBIOS(byte[] raw) {
             if (raw == null || raw.Length < 8)
@@ -140,6 +155,11 @@ namespace MyNetLibrary {
                             SystemInfos[(SystemInfoMode)raw[offset + i]] = new InfoStruct {
                                 Min = word(i + 1), Max = word(i + 3), Default = word(i + 5)
                             };
+                        break;
+                    case OemFans:
+                        var formatted = new byte[length];
+                        Array.Copy(raw, offset, formatted, 0, length);
+                        FanInfos = new FanBiosInfo(type, (ushort)word(2), formatted, strings.ToArray()).FanInfos.ToArray();
                         break;
                     case 127: // end of table
                         return;

@@ -31,6 +31,15 @@ namespace MyNetLibrary.WinRing0 {
             }
         }
 
+        /// <summary>
+        /// Closes the backend (PX1Driver releases its CPU code and the driver); every call then
+        /// fails until Open.
+        /// </summary>
+        public static void Close() {
+            lock (_lock)
+                ring?.Close();
+        }
+
         public static uint GetPciAddress(byte bus, byte device, byte function) {
             return RingZeroBase.GetPciAddress(bus, device, function);
         }

@@ -20,5 +20,14 @@ namespace ELeetX.Core.Structs
         public int Step { get; set; }
 
         public int DefaultValue { get; set; }
+
+        /// <summary>
+        /// The multiple of step nearest to value, halves away from zero: 1234 with step 25 gives
+        /// 1225, 1238 gives 1250.
+        /// </summary>
+        public static int CorrectValue(int value, int step)
+        {
+            return (int)System.Math.Round((double)value / step, System.MidpointRounding.AwayFromZero) * step;
+        }
     }
 }

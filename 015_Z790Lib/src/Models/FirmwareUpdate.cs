@@ -1,7 +1,7 @@
 using ZensaLix.Hardwares;
 using System;
 using System.IO;
-using Z790Lib.Hardware.BIOS;
+using MyNetLibrary;
 
 namespace Z790Lib.Models
 {

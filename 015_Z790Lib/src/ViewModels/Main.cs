@@ -3,7 +3,6 @@ using ELeetX.Core.Enums;
 using ELeetX.Core.Events;
 using ELeetX.Core.Interfaces;
 using ELeetX.Core.Models;
-using ELeetX.Core.Pages;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
@@ -16,7 +15,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using Z790Lib.Hardware.BIOS;
+using MyNetLibrary;
+using Z590Lib.Hardware.CPU;
 using Z790Lib.Hardware.CPU;
 using Z790Lib.Interfaces;
 using Z790Lib.Models;
@@ -414,9 +414,9 @@ namespace Z790Lib.ViewModels
 
         private bool updateCoreInfo(int index)
         {
-            var corefs = _cpu.CoreMonitors.GetCoreMonitors(PropertyNameEnum.CoreClock);
-            var corevs = _cpu.CoreMonitors.GetCoreMonitors(PropertyNameEnum.CoreVoltage);
-            var coretemps = _cpu.CoreMonitors.GetCoreMonitors(PropertyNameEnum.CoreTemp);
+            var corefs = _cpu.CoreMonitors.GetCoreMonitors(PropertyNameEnum.Clock);
+            var corevs = _cpu.CoreMonitors.GetCoreMonitors(PropertyNameEnum.Voltage);
+            var coretemps = _cpu.CoreMonitors.GetCoreMonitors(PropertyNameEnum.Temperature);
 
             for (int i = 0; i < _cpu.CoreCount; i++)
             {
@@ -433,9 +433,9 @@ namespace Z790Lib.ViewModels
         {
             if (_cpu.AtomCount > 0)
             {
-                var atomfs = _cpu.CoreMonitors.GetAtomMonitors(PropertyNameEnum.CoreClock);
-                var atomvs = _cpu.CoreMonitors.GetAtomMonitors(PropertyNameEnum.CoreVoltage);
-                var atomtemps = _cpu.CoreMonitors.GetAtomMonitors(PropertyNameEnum.CoreTemp);
+                var atomfs = _cpu.CoreMonitors.GetAtomMonitors(PropertyNameEnum.Clock);
+                var atomvs = _cpu.CoreMonitors.GetAtomMonitors(PropertyNameEnum.Voltage);
+                var atomtemps = _cpu.CoreMonitors.GetAtomMonitors(PropertyNameEnum.Temperature);
 
                 for (int i = 0; i < _cpu.AtomCount; i++)
                 {

@@ -1113,6 +1113,11 @@ namespace Z590Lib.Hardware.CPU
     public class CpuUtility
     {
         /// <summary>
+        /// A size in KB as text, as Utility.ShowSize gives it.
+        /// </summary>
+        public static string ShowSize(ulong size) => Models.Utility.ShowSize(size);
+
+        /// <summary>
         /// Puts the ratio into bits 15:8 of 0x199 on every thread of every core. The thread count
         /// is taken from the first core's row. The first failure returns false and leaves earlier
         /// threads already changed.

@@ -1,6 +1,5 @@
-using ELeetX.Core.AppConfig;
 using ELeetX.Core.Enums;
-using ELeetX.Core.Helpers;
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 
 namespace Z790Lib.Hardware.CPU

@@ -1,4 +1,5 @@
 using ELeetX.Core.Enums;
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using System;
 using Z790Lib.Interfaces;

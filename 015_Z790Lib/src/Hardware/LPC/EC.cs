@@ -1,4 +1,3 @@
-using MyNetLibrary.MyException;
 using MyNetLibrary.WinRing0;
 using System;
 using System.Threading;

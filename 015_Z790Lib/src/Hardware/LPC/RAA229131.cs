@@ -1,6 +1,6 @@
-using ELeetX.Core.AppConfig;
 using ELeetX.Core.Enums;
 using ELeetX.Core.Structs;
+using Z590Lib.Hardware.SMBUS;
 using Z790Lib.Interfaces;
 
 namespace Z790Lib.Hardware.LPC

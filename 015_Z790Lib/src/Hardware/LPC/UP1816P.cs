@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ELeetX.Core.Enums;
-using ELeetX.Core.Helpers;
 using ELeetX.Core.Structs;
+using Z590Lib.Hardware.SMBUS;
 using Z790Lib.Interfaces;
 
 namespace Z790Lib.Hardware.LPC

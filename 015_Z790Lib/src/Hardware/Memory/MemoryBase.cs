@@ -5,9 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Z790Lib.Enums;
-using Z790Lib.Hardware.BIOS;
+using MyNetLibrary;
+using SystemInfoEnum = MyNetLibrary.SMBIOS.SystemInfoMode;
 using Z790Lib.Interfaces;
-using Z790Lib.Models.ProfileSetting;
+using static Z790Lib.Models.ProfileSetting;
 using Z790Lib.Structs;
 
 namespace Z790Lib.Hardware.Memory
@@ -391,6 +392,12 @@ namespace Z790Lib.Hardware.Memory
             {
                 _monitorTimingPairs.Add(ts.PropertyName, ts);
             }
+            // The summary asks the primary timings as P1-P4 and the command rate as Command_Rate.
+            _monitorTimingPairs.Add(PropertyNameEnum.P1, _monitorTimingPairs[PropertyNameEnum.DramCasLatency]);
+            _monitorTimingPairs.Add(PropertyNameEnum.P2, _monitorTimingPairs[PropertyNameEnum.DramRasToCasDelay]);
+            _monitorTimingPairs.Add(PropertyNameEnum.P3, _monitorTimingPairs[PropertyNameEnum.DramRasPrecharge]);
+            _monitorTimingPairs.Add(PropertyNameEnum.P4, _monitorTimingPairs[PropertyNameEnum.DramRasActiveTime]);
+            _monitorTimingPairs.Add(PropertyNameEnum.Command_Rate, _monitorTimingPairs[PropertyNameEnum.InterleaveMode]);
         }
 
         /// <summary>

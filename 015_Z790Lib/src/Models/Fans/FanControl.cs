@@ -2,7 +2,7 @@ using ELeetX.Core;
 using ELeetX.Core.Enums;
 using ELeetX.Core.Events;
 using Prism.Events;
-using ProfileSetting;
+using static Z790Lib.Models.ProfileSetting;
 using SmartFan.Hardware;
 using SmartFan.Interfaces;
 using SmartFan.UI.Interfaces;
@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Z790Lib.Hardware.BIOS;
+using MyNetLibrary;
 using Z790Lib.Interfaces;
 
 namespace Z790Lib.Models.Fans

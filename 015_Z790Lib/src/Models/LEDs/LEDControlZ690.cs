@@ -3,7 +3,7 @@ using ELeetX.Core.Interfaces;
 using ZensaLix.Hardwares;
 using ZensaLix.Hardwares.Z690;
 using Prism.Events;
-using ProfileSetting;
+using static Z790Lib.Models.ProfileSetting;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,8 @@ using ELeetX.Core.Structs;
 using Z790Lib.Hardware.LPC;
 using Z790Lib.Properties;
 using ELeetX.Core.Enums;
-using Z790Lib.Hardware.BIOS;
+using MyNetLibrary;
+using SystemInfoEnum = MyNetLibrary.SMBIOS.SystemInfoMode;
 using Z790Lib.Enums;
 using Z790Lib.Structs;
 
@@ -53,10 +54,31 @@ namespace Z790Lib.Models.OverClock
             }
         }
 
+        /// <summary>
+        /// The pages name the three values AdaptiveVoltage, OffsetVoltage and OverrideVoltage, the
+        /// per-core voltages MaxOffsetVoltage, MaxOffsetVoltage2 and MaxVoltage.
+        /// </summary>
+        private static PropertyNameEnum valueName(PropertyNameEnum name)
+        {
+            switch (name)
+            {
+                case PropertyNameEnum.AdaptiveVoltage:
+                case PropertyNameEnum.MaxOffsetVoltage:
+                    return PropertyNameEnum.Adaptive;
+                case PropertyNameEnum.OffsetVoltage:
+                case PropertyNameEnum.MaxOffsetVoltage2:
+                    return PropertyNameEnum.Offset;
+                case PropertyNameEnum.OverrideVoltage:
+                case PropertyNameEnum.MaxVoltage:
+                    return PropertyNameEnum.TargetVol;
+            }
+            return name;
+        }
+
         public int GetValue(PropertyNameEnum name)
         {
             int retVal = 0;
-            switch (name)
+            switch (valueName(name))
             {
                 case PropertyNameEnum.Adaptive:
                     retVal = _adaptive;
@@ -77,6 +99,7 @@ namespace Z790Lib.Models.OverClock
         /// </summary>
         public bool SetValue(PropertyNameEnum name, int value)
         {
+            name = valueName(name);
             if (_ranges.ContainsKey(name))
             {
                 var range = _ranges[name];
@@ -109,6 +132,7 @@ namespace Z790Lib.Models.OverClock
         /// </summary>
         public Range GetRange(PropertyNameEnum name)
         {
+            name = valueName(name);
             if (_ranges.ContainsKey(name))
             {
                 return _ranges[name];
@@ -118,6 +142,7 @@ namespace Z790Lib.Models.OverClock
 
         public void SetRange(PropertyNameEnum name, Range range)
         {
+            name = valueName(name);
             if (_ranges.ContainsKey(name))
             {
                 _ranges[name] = range;

@@ -1,6 +1,5 @@
 using ELeetX.Core.Enums;
 using ELeetX.Core.Structs;
-using MyNetLibrary.Classes;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;

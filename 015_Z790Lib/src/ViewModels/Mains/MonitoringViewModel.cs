@@ -1,7 +1,3 @@
-using JALNOVEX.UI.CPU;
-using JALNOVEX.UI.Fans;
-using JALNOVEX.UI.Monitoring;
-using JALNOVEX.UI.Multifunctional;
 using ELeetX.Core;
 using ELeetX.Core.Enums;
 using ELeetX.Core.Events;
@@ -142,9 +138,9 @@ namespace Z790Lib.ViewModels.Mains
         /// </summary>
         private void timerTick(object sender, EventArgs e)
         {
-            for ( int i = 0;i< _voltages.Count;i++)
+            for ( int i = 0;i< VoltageItems.Count;i++)
             {
-                float value = _superIO.VoltageMonitor( _voltages[i]);
+                float value = _superIO.VoltageMonitor( VoltageItems[i].PropertyName);
 
                 VoltageItems[i].Info = value.ToString("0.000");
             }

@@ -1,10 +1,9 @@
 using ELeetX.Core;
 using ELeetX.Core.Enums;
 using ELeetX.Core.Structs;
-using ELeetX.Core.Utils;
 using Z790Lib.Interfaces;
 using Z790Lib.Models;
-using Z790Lib.Views.Mains;
+using MyNetLibrary;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;

@@ -1,5 +1,3 @@
-using JALNOVEX.UI.BIOS;
-using JALNOVEX.UI.Multifunctional;
 using ELeetX.Core;
 using ELeetX.Core.Enums;
 using ELeetX.Core.Events;

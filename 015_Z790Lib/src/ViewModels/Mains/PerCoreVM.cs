@@ -5,7 +5,6 @@ using Prism.Commands;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Z790Lib.Core;
 using Z790Lib.Interfaces;
 
 namespace Z790Lib.ViewModels.Mains
@@ -357,15 +356,15 @@ namespace Z790Lib.ViewModels.Mains
 
                         if (item.IsOverride)
                         {
-                            _atomVoltageItems[i].SetVoltage(PropertyNameEnum.PerAtomOverrideVoltage,
-                                                            item.GetVoltage(PropertyNameEnum.PerAtomOverrideVoltage));
+                            _atomVoltageItems[i].SetVoltage(PropertyNameEnum.OverrideVoltage,
+                                                            item.GetVoltage(PropertyNameEnum.OverrideVoltage));
                         }else
                         {
-                            _atomVoltageItems[i].SetVoltage(PropertyNameEnum.PerAtomVoltageMax,
-                                                            item.GetVoltage(PropertyNameEnum.PerAtomVoltageMax));
+                            _atomVoltageItems[i].SetVoltage(PropertyNameEnum.AdaptiveVoltage,
+                                                            item.GetVoltage(PropertyNameEnum.AdaptiveVoltage));
 
-                            _atomVoltageItems[i].SetVoltage(PropertyNameEnum.PerAtomVoltageMin,
-                                                            item.GetVoltage(PropertyNameEnum.PerAtomVoltageMin));
+                            _atomVoltageItems[i].SetVoltage(PropertyNameEnum.OffsetVoltage,
+                                                            item.GetVoltage(PropertyNameEnum.OffsetVoltage));
                         }
                     }
                 }
@@ -438,8 +437,8 @@ namespace Z790Lib.ViewModels.Mains
                 ComboVoltageItemVM item = sender as ComboVoltageItemVM;
                 if (item != null && item.ComboVoltage.IsOverride)
                 {
-                    item.SetVoltage(PropertyNameEnum.PerAtomOverrideVoltage,
-                                    item.GetVoltage(PropertyNameEnum.PerAtomOverrideVoltage));
+                    item.SetVoltage(PropertyNameEnum.OverrideVoltage,
+                                    item.GetVoltage(PropertyNameEnum.OverrideVoltage));
                 }
             }
             else
@@ -459,9 +458,9 @@ namespace Z790Lib.ViewModels.Mains
 
             for(int i = 0; i<_comboVoltages.Length; i++)
             {
-                // Only the PerCoreVcore entry gets the per-core toggle. The toggle starts as the
+                // Only the Vcore entry gets the per-core toggle. The toggle starts as the
                 // inverse of its override state, and _vcore keeps the entry for OnApply.
-                bool isPerCoreVc = _comboVoltages[i].PropertyName == PropertyNameEnum.PerCoreVcore;
+                bool isPerCoreVc = _comboVoltages[i].PropertyName == PropertyNameEnum.Vcore;
 
                 ComboVoltageItemVM item = new ComboVoltageItemVM(_comboVoltages[i],isPerCoreVc);
                 item.ValueChanged += this.ComboVoltage_ValueChanged;
@@ -525,7 +524,7 @@ namespace Z790Lib.ViewModels.Mains
             for (int i = 0; i < _comboVoltages.Length; i++)
             {
                 _comboVoltages[i].RestoreDefault();
-                if (_comboVoltages[i].PropertyName == PropertyNameEnum.PerCoreVcore)
+                if (_comboVoltages[i].PropertyName == PropertyNameEnum.Vcore)
                     ComboVoltageItems[i].IsPerVcore = true;
             }
 

@@ -4,7 +4,6 @@ using Prism.Mvvm;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using Z790Lib.Core;
 using System;
 using Z790Lib.Views.Mains;
 

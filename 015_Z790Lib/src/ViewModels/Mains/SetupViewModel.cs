@@ -8,6 +8,7 @@ using ELeetX.Core.Events;
 using ELeetX.Core.Interfaces;
 using ELeetX.Core.Models;
 using ELeetX.Core.ViewModels;
+using MyNetLibrary;
 
 using Prism.Commands;
 using Prism.Events;

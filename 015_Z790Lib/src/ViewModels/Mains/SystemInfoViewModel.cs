@@ -8,7 +8,7 @@ using Prism.Mvvm;
 using Prism.Regions;
 using ELeetX.Core.Enums;
 using MyNetLibrary.WinRing0;
-using Z790Lib.Hardware.BIOS;
+using MyNetLibrary;
 using Z790Lib.Hardware.CPU;
 using Z790Lib.Interfaces;
 using Z790Lib.Models;

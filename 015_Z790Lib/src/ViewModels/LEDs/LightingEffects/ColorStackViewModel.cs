@@ -5,8 +5,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Z790Lib.Functions;
-using Z790Lib.Models.LEDConfig;
 
 namespace Z790Lib.ViewModels.LEDs.LightingEffects
 {

@@ -1,8 +1,6 @@
 using ELeetX.Core.Models.LightingEffects;
 using Prism.Mvvm;
 using Prism.Regions;
-using Z790Lib.Functions;
-using Z790Lib.Models.LEDConfig;
 
 namespace Z790Lib.ViewModels.LEDs.LightingEffects
 {
