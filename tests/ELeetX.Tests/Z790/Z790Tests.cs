@@ -111,6 +111,7 @@ namespace ELeetX.Tests.Z790Module
             Assert.Equal(1050, sa.GetVoltage());
             Assert.True(sa.SetVoltage(1100));
             Assert.Equal(new byte[] { 91, 0 }, board.Sa.Get(0x21));     // (91 + 19) x 10
+            sa.SetVoltage(1050);
 
             var vcore = eLeetX.CpuControl.CpuVoltages.GetItems().Single(v => v.PropertyName == PropertyNameEnum.Vcore);
             vcore.IsOverride = true;
@@ -119,6 +120,18 @@ namespace ELeetX.Tests.Z790Module
             board.Vcore.Set(0x00, 0);
             Assert.Equal(new byte[] { 0x14, 0x05 }, board.Vcore.Get(0x21));   // 1300
             Assert.Equal(0x30, board.Vcore.Get(0xF0)[0] & 0x30);              // override on
+        }
+
+        [Fact]
+        public void SetsBclkAndPegDmiClocks()
+        {
+            var board = Z790Board.Start();
+            Assert.True(eLeetX.BCLK.SetValue(10250));
+            Assert.Equal(10250, eLeetX.BCLK.GetValue());
+            Assert.True(eLeetX.PegDmiCLK.SetValue(10100));
+            Assert.Equal(new byte[] { 0x74, 0x27 }, board.ClockGen.Get(0x02));
+            Assert.False(eLeetX.PegDmiCLK.SetValue(11001));
+            Assert.True(eLeetX.BCLK.SetValue(10000));
         }
 
         [Fact]
@@ -171,6 +184,28 @@ namespace ELeetX.Tests.Z790Module
             // SysFan1 is EC fan 2: its eight temperatures from 0x21 + 2 x 16, padded with (127, 100).
             Assert.Equal(new byte[] { 25, 35, 45, 55, 65, 127, 127, 127 }, Enumerable.Range(0x21 + 32, 8).Select(a => board.GetEcMemory((ushort)(0xC700 + a))));
             Assert.Equal(new Point(55, 55), fans.GetNodes(PropertyNameEnum.SysFan1)[3]);
+        }
+
+        [Fact]
+        public void MonitorsTheBoardsSensors()
+        {
+            Z790Board.Start();
+            var superIO = eLeetX.SuperIO;
+            Assert.Contains(PropertyNameEnum.CPU_VR, superIO.TemperatureNames);     // an E799 has it
+            Assert.DoesNotContain(PropertyNameEnum.VRM1, superIO.TemperatureNames);
+            Assert.Equal((1.25f, 45, 1200), (superIO.VoltageMonitor(PropertyNameEnum.CpuCore),
+                superIO.TemperatureMonitor(PropertyNameEnum.CpuTemp), superIO.FanMonitor(PropertyNameEnum.CpuFan)));
+        }
+
+        [Fact]
+        public void ShowsSystemInformation()
+        {
+            Z790Board.Start();
+            var info = new Z790Lib.ViewModels.Mains.SystemInfoViewModel(null);
+            Assert.Contains(info.MainboardItems, i => i.Info == "Z790 DARK (1.0.1)");
+            Assert.Contains(info.CpuItems, i => i.Info == "13th Gen Intel Core i5-13600K");
+            Assert.Contains(info.CpuItems, i => i.Info == "Raptor Lake");
+            Assert.Equal(("DDR5", "2 x 32-bit"), (info.MemoryItems[0].Info, info.MemoryItems[1].Info));
         }
 
         [Fact]
