@@ -353,6 +353,11 @@ namespace Z790Lib.Models
                     var ser = new XmlSerializer(typeof(ProfileSetting));
                     textReader = new StreamReader(fileName);
                     var data = (ProfileSetting)ser.Deserialize(textReader);
+                    // The file's profiles for this hardware replace those of the same number.
+                    foreach (var info in data.Profiles)
+                        if (isMatchTypes(getDetectTypes(info)))
+                            _profiles[info.Index] = info.Datas;
+                    SaveSetting();
                 }
                 finally
                 {
