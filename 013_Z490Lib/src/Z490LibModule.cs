@@ -1,6 +1,5 @@
 using ELeetX.Core;
 using ELeetX.Core.Events;
-using MyNetLibrary.Timers;
 using MyNetLibrary.WinRing0;
 using Prism.Events;
 using Prism.Ioc;
@@ -18,6 +17,7 @@ using Z490Lib.Views;
 using Z490Lib.Views.LEDs;
 using Z490Lib.Views.LEDs.LightingEffects;
 using Z490Lib.Views.Mains;
+using Z590Lib.ViewModels.LEDs.LightingEffects;
 
 namespace Z490Lib
 {
@@ -84,15 +84,17 @@ namespace Z490Lib
             containerRegistry.RegisterForNavigation<Views.Main>("Z490Main");
             containerRegistry.RegisterForNavigation<LEDforE499>("Z490LEDforE499");
             containerRegistry.RegisterForNavigation<LEDforE497>("Z490LEDforE497");
-            containerRegistry.RegisterForNavigation<StaticOn>("Z490LEDStaticOn");
-            containerRegistry.RegisterForNavigation<Breathing>("Z490LEDBreathing");
-            containerRegistry.RegisterForNavigation<Rainbow>("Z490LEDRainbow");
-            containerRegistry.RegisterForNavigation<Pulse>("Z490LEDPulse");
-            containerRegistry.RegisterForNavigation<RainbowWave>("Z490LEDRainbowWave");
-            containerRegistry.RegisterForNavigation<Wave>("Z490LEDWave");
-            containerRegistry.RegisterForNavigation<ColorStack>("Z490LEDColorStack");
-            containerRegistry.RegisterForNavigation<Star>("Z490LEDStar");
-            containerRegistry.RegisterForNavigation<Temperature>("Z490LEDTemperature");
+            containerRegistry.RegisterForNavigation<StaticOn, StaticOnViewModel>("Z490LEDStaticOn");
+            // The StaticOn page also shows a zone switched off.
+            containerRegistry.RegisterForNavigation<StaticOn, StaticOnViewModel>("Z490LEDStaticOff");
+            containerRegistry.RegisterForNavigation<Breathing, BreathingViewModel>("Z490LEDBreathing");
+            containerRegistry.RegisterForNavigation<Rainbow, RainbowViewModel>("Z490LEDRainbow");
+            containerRegistry.RegisterForNavigation<Pulse, PulseViewModel>("Z490LEDPulse");
+            containerRegistry.RegisterForNavigation<RainbowWave, RainbowWaveViewModel>("Z490LEDRainbowWave");
+            containerRegistry.RegisterForNavigation<Wave, WaveViewModel>("Z490LEDWave");
+            containerRegistry.RegisterForNavigation<ColorStack, ColorStackViewModel>("Z490LEDColorStack");
+            containerRegistry.RegisterForNavigation<Star, StarViewModel>("Z490LEDStar");
+            containerRegistry.RegisterForNavigation<Temperature, TemperatureViewModel>("Z490LEDTemperature");
         }
     }
 }

@@ -417,6 +417,15 @@ namespace MachineStandIn
             return device;
         }
 
+        /// <summary>
+        /// A device with behaviour of its own (an SmbusDevice subclass) at address.
+        /// </summary>
+        public T AddSmbusDevice<T>(byte address, T device) where T : SmbusDevice
+        {
+            _smbusDevices[(byte)(address & 0xFE)] = device;
+            return device;
+        }
+
         private bool isSmbusPort(uint port)
         {
             return _hasSmbus && port >= _smbusBase && port < _smbusBase + 32;

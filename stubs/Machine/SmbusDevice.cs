@@ -21,7 +21,7 @@ namespace MachineStandIn
         /// <summary>
         /// Sets a register on the current page; Set(0x00, page) chooses the page of a paged device.
         /// </summary>
-        public void Set(byte command, params byte[] contents)
+        public virtual void Set(byte command, params byte[] contents)
         {
             _registers[key(command)] = (byte[])contents.Clone();
         }
@@ -38,7 +38,7 @@ namespace MachineStandIn
         /// <summary>
         /// The contents of a register on the current page; null when it was never set.
         /// </summary>
-        public byte[] Get(byte command)
+        public virtual byte[] Get(byte command)
         {
             return _registers.TryGetValue(key(command), out byte[] contents) ? contents : null;
         }

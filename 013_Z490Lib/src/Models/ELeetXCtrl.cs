@@ -11,6 +11,9 @@ using Z490Lib.Hardware.CPU;
 using Z490Lib.Hardware.Mainboard;
 using Z490Lib.Hardware.Memory;
 using Z490Lib.Models.LEDs;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.BCLK;
+using Computer = Z490Lib.Hardware.Computer;
 
 namespace Z490Lib.Models
 {

@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Z490Lib.Events;
+using Z590Lib.Events;
 using Z490Lib.Hardware;
 using Z490Lib.Hardware.CPU;
 using Z490Lib.Hardware.Mainboard;
@@ -29,6 +29,7 @@ using Z490Lib.Models;
 using Z490Lib.Models.LEDs;
 using Z490Lib.Properties;
 using Z490Lib.ViewModels.Mains;
+using InfoItemVM = Z590Lib.ViewModels.Mains.InfoItemVM;
 
 namespace Z490Lib.ViewModels
 {
@@ -765,7 +766,7 @@ namespace Z490Lib.ViewModels
 			// must hold at least that many entries.
 			string name = _cpu.CoreClocks[index].ToString("0.00");
 			string vid = _cpu.CoreVoltages[index].ToString("0.000");
-			int temp = _cpu.CoreTemperatures[index];
+			int temp = (int)_cpu.CoreTemperatures[index];
 
 			// Fixed widths keep the columns lined up, e.g. "4700.00 MHz , 1.250 V , 65 °C".
 			return $"{name,7} MHz , {vid,5} V , {temp,2} °C";

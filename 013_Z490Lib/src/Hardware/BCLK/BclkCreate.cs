@@ -1,3 +1,5 @@
+using Z590Lib.Hardware.BCLK;
+
 namespace Z490Lib.Hardware.BCLK
 {
 

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Z490Lib.Hardware.LPC;
-using Z490Lib.Hardware.SMBUS;
+using MyNetLibrary;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.CPU;
+using Z590Lib.Hardware.LPC;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 using Z490Lib.Models;
-using Z490Lib.Models.ELeetXSetting;
+using static Z490Lib.Models.ELeetXSetting;
 using MyNetLibrary.WinRing0;
 using System.Threading;
 using System.Linq;
@@ -331,8 +334,8 @@ namespace Z490Lib.Hardware.CPU
 
                 ComboVoltage2 vddc = new ComboVoltage2("Vcore", mailboxVolCtrl, mpvr);
                 vddc.SetControlRange(ControlMode.AdaptiveTarget, 800, _smbios.IsExtremeOCMode ?
-                    (coreCount > 6 ? 17200 : 15200) : 1500, 1);
-                vddc.SetControlRange(ControlMode.AdaptiveOffset, -500, _smbios.IsExtremeOCMode ? 500 : 300);
+                    (coreCount > 6 ? 17200 : 15200) : 1500, 1, 0);
+                vddc.SetControlRange(ControlMode.AdaptiveOffset, -500, _smbios.IsExtremeOCMode ? 500 : 300, 1, 0);
                 _voltageContorls.Add(vddc);
             }
             ushort vendorID;
@@ -347,8 +350,8 @@ namespace Z490Lib.Hardware.CPU
                     {
                         ComboVoltage vccgt = new ComboVoltage("VGT", mailboxVolCtrl, superIO, 0x0d);
 
-                        vccgt.SetControlRange(ControlMode.AdaptiveTarget, 1200, 1500, 1);
-                        vccgt.SetControlRange(ControlMode.AdaptiveOffset, -500, _smbios.IsExtremeOCMode ? 500 : 300);
+                        vccgt.SetControlRange(ControlMode.AdaptiveTarget, 1200, 1500, 1, 0);
+                        vccgt.SetControlRange(ControlMode.AdaptiveOffset, -500, _smbios.IsExtremeOCMode ? 500 : 300, 1, 0);
                         vccgt.SetControlRange(ControlMode.OverrideTarget, 1000, _smbios.IsExtremeOCMode ? 1500 : 1400, 1, 1000);
                         _voltageContorls.Add(vccgt);
                     }

@@ -2,7 +2,11 @@ using MyNetLibrary.WinRing0;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Z490Lib.Hardware.LPC;
+using MyNetLibrary;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.CPU;
+using Z590Lib.Hardware.LPC;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 using Z490Lib.Models;
 
 namespace Z490Lib.Hardware.CPU

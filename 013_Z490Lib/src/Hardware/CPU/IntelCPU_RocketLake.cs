@@ -1,7 +1,10 @@
 using System.Collections.Generic;
-using Z490Lib.Hardware.LPC;
+using MyNetLibrary;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.CPU;
+using Z590Lib.Hardware.LPC;
 using Z490Lib.Hardware.Mainboard;
-using Z490Lib.Hardware.SMBUS;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 using Z490Lib.Models;
 using MyNetLibrary.WinRing0;
 using System.Threading;

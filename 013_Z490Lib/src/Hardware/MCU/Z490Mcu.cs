@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Media;
-using Z490Lib.Hardware.SMBUS;
+using SMBUS = Z590Lib.Hardware.SMBUS;
 
 namespace Z490Lib.Hardware.MCU
 {
@@ -138,7 +138,7 @@ namespace Z490Lib.Hardware.MCU
         #endregion
 
         #region Member Variable Definition
-        private Z490Lib.Hardware.SMBUS.SMBUS _smbus;
+        private SMBUS.SMBUS _smbus;
 
         private readonly byte _slaveAddress = 0x58;
 
@@ -238,7 +238,7 @@ namespace Z490Lib.Hardware.MCU
             }
 
             // Held only for the transfer and released before the reply is parsed.
-            SMBUS.SMBUS.WaitSmBusMutex();
+            SMBUS.SMBUS.WaitSmBusMutex(-1);
 
             byte[] buffers = new byte[1];
             result = _smbus.ReadBlock(_slaveAddress, (byte)Command.ReadInformation, ref buffers);
@@ -279,7 +279,7 @@ namespace Z490Lib.Hardware.MCU
 
             // The mutex is held across the write and its read-back, so the status read belongs to
             // this write.
-            SMBUS.SMBUS.WaitSmBusMutex();
+            SMBUS.SMBUS.WaitSmBusMutex(-1);
             result = _smbus.WriteBlock(_slaveAddress, (byte)command, buffers);
             if (result == true)
             {
@@ -1148,7 +1148,7 @@ namespace Z490Lib.Hardware.MCU
         private void initialSpeedRange()
         {
             // One mutex hold covers all seven range reads.
-            SMBUS.SMBUS.WaitSmBusMutex();
+            SMBUS.SMBUS.WaitSmBusMutex(-1);
             int min, max, def;
             if (GetSpeedRange((byte)Command.SpeedBreathing, out min, out max, out def) == true)
             {

@@ -9,12 +9,12 @@ using System.Collections.Generic;
 
 
 using System.Windows.Media;
-using Z490Lib.Hardware.LPC;
+using Z590Lib.Hardware.LPC;
 using Z490Lib.Hardware.MCU;
 
-using LightingEffects = Z490Lib.Models.LEDs.LightingEffects;
+using LightingEffects = Z590Lib.Models.LEDs.LightingEffects;
 
-using Z490Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
 using Z490Lib.Models.LEDs.Z490;
 using Z490Lib.Properties;
 using MyNetLibrary;
@@ -529,7 +529,7 @@ namespace Z490Lib.Models.LEDs
 
         private void initialDark()
         {
-            _ec = new EC(Chip._EC, 80);
+            _ec = new EC(80);
             IsSupportDark = isSupportDark();
             bool isOn;
             if (IsSupportDark)

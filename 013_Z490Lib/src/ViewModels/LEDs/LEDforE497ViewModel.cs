@@ -3,7 +3,7 @@ using Prism.Events;
 using Prism.Regions;
 using System;
 using Z490Lib.Hardware.MCU;
-using Z490Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
 
 namespace Z490Lib.ViewModels.LEDs
 {
@@ -117,7 +117,7 @@ namespace Z490Lib.ViewModels.LEDs
             // While linked, the active zone stays the sync zone whichever tile is highlighted.
             _ledCtrl.ActiveLEDZone = IsLEDLinked ? LedZone.E497_SYNC : deviceID;
             NavigationParameters param = new NavigationParameters();
-            param.Add("LEDRegion", _ledRegionViews); param.Add("DeviceID", deviceID); param.Add("Model", model);
+            param.Add("LEDRegion", _ledRegionViews); param.Add("DeviceID", deviceID.ToString()); param.Add("Model", model);
             // Unknown opens the StaticOn page after caching, so _navigatePath still holds Unknown.
             // The view name is e.g. "Z490LEDStaticOn".
             if (navigatePath == LightEffect.Unknown) { navigatePath = LightEffect.StaticOn; }

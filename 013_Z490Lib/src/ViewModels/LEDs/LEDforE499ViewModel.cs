@@ -3,7 +3,7 @@ using Prism.Events;
 using Prism.Regions;
 using System;
 using Z490Lib.Hardware.MCU;
-using Z490Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
 
 namespace Z490Lib.ViewModels.LEDs
 {
@@ -98,7 +98,7 @@ namespace Z490Lib.ViewModels.LEDs
             _navigatePath = navigatePath; _deviceID = deviceID; _model = model;
             _ledCtrl.ActiveLEDZone = IsLEDLinked ? LedZone.E499_SYNC : deviceID;
             NavigationParameters param = new NavigationParameters();
-            param.Add("LEDRegion", _ledRegionViews); param.Add("DeviceID", deviceID); param.Add("Model", model);
+            param.Add("LEDRegion", _ledRegionViews); param.Add("DeviceID", deviceID.ToString()); param.Add("Model", model);
             // Unknown opens the StaticOn page, while the cached path keeps Unknown.
             if (navigatePath == LightEffect.Unknown) { navigatePath = LightEffect.StaticOn; }
             _regionManager.RequestNavigate("LEDRegion", "Z490LED" + navigatePath.ToString(), param);

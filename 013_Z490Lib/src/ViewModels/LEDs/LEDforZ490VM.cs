@@ -12,11 +12,11 @@ using Prism.Regions;
 using ELeetX.Core;
 using ELeetX.Core.Events;
 
-using Z490Lib.Events;
+using Z590Lib.Events;
 using Z490Lib.Models;
 using Z490Lib.Models.LEDs;
-using Z490Lib.Models.LEDs.LightingEffects;
-using Z490Lib.Models.LEDs.LightColors;
+using Z590Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightColors;
 using Z490Lib.Hardware.MCU;
 
 namespace Z490Lib.ViewModels.LEDs
@@ -123,7 +123,7 @@ namespace Z490Lib.ViewModels.LEDs
         //-- LEDCtrl --
         protected Z490LEDCtrl _ledCtrl = null;
         protected Z490Mcu _ledMcu = null;
-        protected RegionView _ledRegionViews = new RegionView();
+        protected Z590Lib.Models.RegionView _ledRegionViews = new Z590Lib.Models.RegionView();
         /// <summary>
         /// Upper bound for the external ARGB length. It fits in the byte sent to the MCU.
         /// </summary>

@@ -4,8 +4,11 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using ELeetX.Core;
-using Z490Lib.Events;
+using Z590Lib.Events;
 using Z490Lib.Hardware;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.BCLK;
+using MyNetLibrary;
 using Z490Lib.Hardware.BCLK;
 using Z490Lib.Hardware.Mainboard;
 using Z490Lib.Hardware.CPU;
@@ -17,6 +20,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Windows.Threading;
 using ValueType = Z490Lib.Hardware.CPU.ValueType;
+using ClockItemVM = Z590Lib.ViewModels.Mains.ClockItemVM;
 
 namespace Z490Lib.ViewModels.Mains
 {

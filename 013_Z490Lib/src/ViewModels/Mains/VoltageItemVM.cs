@@ -2,6 +2,7 @@ using Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;
 using Z490Lib.Hardware;
+using Z590Lib.Hardware;
 
 namespace Z490Lib.ViewModels.Mains
 {

@@ -4,6 +4,7 @@ namespace Z490Lib.Views.Mains
     using System.Windows.Controls;
 
     using Z490Lib.ViewModels.Mains;
+    using Z590Lib.Views.Mains;
 
 
     /// <summary>

@@ -64,7 +64,7 @@ namespace Z590Lib.Hardware.CPU
 
       return MicroArchitecture.None;
     }
-    private static CPUID[][] GetProcessorThreads()
+    internal static CPUID[][] GetProcessorThreads()
     {
       var cpuids = new List<CPUID>();
 
@@ -113,7 +113,7 @@ namespace Z590Lib.Hardware.CPU
 
       return threadsArray;
     }
-    private static CPUID[][] GroupThreadsByCore(IEnumerable<CPUID> threads)
+    internal static CPUID[][] GroupThreadsByCore(IEnumerable<CPUID> threads)
     {
       // Cores are ordered by CoreId. Threads keep their enumeration order within a core.
       var threadsByCore = new SortedDictionary<uint, List<CPUID>>();

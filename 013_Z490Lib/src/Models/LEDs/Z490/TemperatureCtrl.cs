@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Z490Lib.Hardware.Mainboard;
 using Z490Lib.Hardware.MCU;
-using Z490Lib.Models.LEDs.LightingEffects;
+using Z590Lib.Models.LEDs.LightingEffects;
 using Z490Lib.Properties;
 
 namespace Z490Lib.Models.LEDs.Z490

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using Z490Lib.Hardware;
+using Z590Lib.Hardware;
 using Z490Lib.Hardware.MCU;
 using Z490Lib.Properties;
 

@@ -21,6 +21,7 @@ namespace Z590Lib.Models.LEDs.LightingEffects
         LedMapping,
         Music,
         Undefined,
+        Unknown,
     }
 
     public enum Direction : byte

@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using System;
 using System.Collections.Generic;
@@ -7,7 +8,7 @@ using ValueType = Z490Lib.Hardware.CPU.ValueType;
 
 namespace Z490Lib.Hardware.Memory
 {
-    class E499MemoryCtrl : IMemoryCtrl, IProfile
+    class CometMemoryCtrl : IMemoryCtrl, IProfile
     {
         //********************  for implementation of IMemoryCtrl.cs  ******************** //
 
@@ -19,7 +20,7 @@ namespace Z490Lib.Hardware.Memory
 
         private readonly bool _isSupportOC;
 
-        public E499MemoryCtrl()
+        public CometMemoryCtrl()
         {
             _timings = new Dictionary<TimingType, Timing>();
 

@@ -1,3 +1,4 @@
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using System;
 using System.Collections.Generic;
@@ -6,7 +7,7 @@ using Z490Lib.Models;
 
 namespace Z490Lib.Hardware.Memory
 {
-    class E499Memory : IMemory
+    class CometMemory : IMemory
     {
         SMBIOS _smbios;
         ISupportCPU _cpu;
@@ -55,7 +56,7 @@ namespace Z490Lib.Hardware.Memory
             new Timing(PropertyName.RefreshCmdDelay, "Refresh Cmd Delay (tRFC)", 0x23c, 0x10, 0x3ff)
         };
 
-        public E499Memory()
+        public CometMemory()
         {
             _smbios = SMBIOS.Instance;
 
