@@ -283,7 +283,7 @@ namespace Z490Lib.Models.LEDs
             // Settings are recorded before the hardware is written. When TemperatureCtrl takes the
             // effect, the MCU switch below is skipped.
             updateSetting(zone, model);
-            if (_tempCtrl.OnApply(zone, model))
+            if (_tempCtrl != null && _tempCtrl.OnApply(zone, model))
                 return;
 
             switch(model.LightEffect )
@@ -476,8 +476,8 @@ namespace Z490Lib.Models.LEDs
             }
             else
             {
-                // Needs _tempCtrl, so saving before initialLED throws.
-                if (_tempCtrl.TempFWs[zone].IsActive)
+                // Before initialLED there is no temperature controller, so no zone in temperature mode.
+                if (_tempCtrl != null && _tempCtrl.TempFWs[zone].IsActive)
                 {
                     model = CreateModel(zone, LightEffect.Temperature);
                 }
@@ -705,7 +705,7 @@ namespace Z490Lib.Models.LEDs
 
         private LightEffect getLightEffect(LedZone zone)
         {
-            if (_tempCtrl.TempFWs[zone].IsActive)
+            if (_tempCtrl != null && _tempCtrl.TempFWs[zone].IsActive)
             {
                 return LightEffect.Temperature;
             }
