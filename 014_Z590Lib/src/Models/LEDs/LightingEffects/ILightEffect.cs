@@ -23,6 +23,7 @@ namespace Z590Lib.Models.LEDs.LightingEffects
         Undefined,
         // The X570 board's name of Undefined.
         None = Undefined,
+        Unknown,
     }
 
     public enum Direction : byte
