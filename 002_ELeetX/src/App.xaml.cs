@@ -35,6 +35,7 @@ namespace ELeetX
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             moduleCatalog.AddModule<Z590Lib.Z590LibModule>();
+            moduleCatalog.AddModule<W999Lib.W999LibModule>();
             moduleCatalog.AddModule<WifiLib.WifiLibModule>();
         }
 

@@ -12,6 +12,8 @@ using W999Lib.Hardware;
 using W999Lib.Hardware.CPU;
 using W999Lib.Hardware.Mainboard;
 using W999Lib.Hardware.Memory;
+using Z590Lib.Hardware;
+using Computer = W999Lib.Hardware.Computer;
 
 namespace W999Lib.Models
 {

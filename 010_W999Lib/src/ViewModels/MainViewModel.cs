@@ -1,15 +1,15 @@
 using ELeetX.Core;
-using W999Lib.Events;
+using Z590Lib.Events;
 using W999Lib.Hardware;
 using W999Lib.Hardware.CPU;
 using W999Lib.Hardware.Memory;
 using W999Lib.Hardware.Mainboard;
-using W999Lib.Interface;
 using W999Lib.Models;
 using W999Lib.Properties;
 using W999Lib.ViewModels.Mains;
 using W999Lib.Views.Mains;
 using Microsoft.Win32;
+using MyNetLibrary;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Interactivity.InteractionRequest;
@@ -23,6 +23,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using RegionView = Z590Lib.Models.RegionView;
+using Utility = Z590Lib.Models.Utility;
 
 namespace W999Lib.ViewModels
 {

@@ -2,7 +2,7 @@ using System;
 
 namespace Z590Lib.Models
 {
-    class Utility
+    public class Utility
     {
         /// <summary>
         /// Input is in KB. 1536 gives "1.50 MB", 2048 gives "2 MB" and 0 gives "0 KB". Values of

@@ -4,6 +4,13 @@ using Xunit;
 
 namespace ELeetX.Tests.MyNetLibrary
 {
+    // The boards started in this collection also save their settings, into the one user settings
+    // file of the process that the "Settings" tests write too: the collection runs alone.
+    [CollectionDefinition("Ring0", DisableParallelization = true)]
+    public class Ring0Collection
+    {
+    }
+
     // Ring0 is static: every test that plugs a machine into it belongs to this collection.
     [Collection("Ring0")]
     public class Ring0Tests

@@ -1,8 +1,15 @@
+using MyNetLibrary;
 using MyNetLibrary.WinRing0;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using W999Lib.Models;
+using Z590Lib.Hardware;
+using Z590Lib.Hardware.CPU;
+using Z590Lib.Models;
+using ELeetXSetting = Z590Lib.Models.ProfileSetting;
+using SMBUS = Z590Lib.Hardware.SMBUS;
+using ValueType = Z590Lib.Hardware.CPU.ValueType;
 
 namespace W999Lib.Hardware.CPU
 {

@@ -1,5 +1,6 @@
 using Prism.Mvvm;
 using W999Lib.Hardware;
+using Z590Lib.Hardware;
 
 namespace W999Lib.ViewModels.Mains {
     /// <summary>

@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using Prism.Regions;
 using Prism.Events;
 using ELeetX.Core.Events;
+using RegionView = Z590Lib.Models.RegionView;
 
 namespace W999Lib.ViewModels.Mains
 {

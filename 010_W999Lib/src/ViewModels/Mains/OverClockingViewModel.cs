@@ -13,7 +13,10 @@ using W999Lib.Models;
 using W999Lib.Hardware;
 using W999Lib.Hardware.Mainboard;
 using W999Lib.Hardware.CPU;
-using W999Lib.Events;
+using Z590Lib.Events;
+using Z590Lib.Hardware;
+using RegionView = Z590Lib.Models.RegionView;
+using ValueType = Z590Lib.Hardware.CPU.ValueType;
 
 namespace W999Lib.ViewModels.Mains {
     /// <summary>

@@ -7,6 +7,10 @@ using Prism.Regions;
 using W999Lib.Models;
 using W999Lib.Hardware.CPU;
 using W999Lib.Hardware.Memory;
+using MyNetLibrary;
+using MemoryType = Z590Lib.Hardware.Memory.MemoryType;
+using RegionView = Z590Lib.Models.RegionView;
+using Utility = Z590Lib.Models.Utility;
 
 namespace W999Lib.ViewModels.Mains {
     /// <summary>
@@ -64,7 +68,7 @@ namespace W999Lib.ViewModels.Mains {
         ELeetXCtrl _eLeetX;
         ISupportCPU _cpu;
         Hardware.Memory.IMemory _memory;
-        Hardware.SMBIOS _smbios;
+        SMBIOS _smbios;
         public ObservableCollection<InfoItemVM> MainboardItems { get; set; }
         public ObservableCollection<InfoItemVM> CpuItems { get; set; }
         public ObservableCollection<InfoItemVM> MemoryItems { get; set; }
@@ -80,7 +84,7 @@ namespace W999Lib.ViewModels.Mains {
             }
             _cpu = _eLeetX.CPU;
             _memory = _eLeetX.Memory;
-            _smbios = Hardware.SMBIOS.Instance;
+            _smbios = SMBIOS.Instance;
             // These steps need _cpu, _memory and _smbios assigned first; initialCPU reads
             // _smbios.Processor as well as _cpu.
             initialMainboard();
@@ -397,10 +401,11 @@ namespace W999Lib.ViewModels.Mains {
                 uint lineSize = (cp.ebx & 0xfff) + 1;
                 uint sets = cp.ecx + 1;
                 uint size = way * partitions * lineSize * sets;
-                uint level = (cp.eax & 0x1f);
-                uint type = (cp.eax >> 5) & 0x7;
+                uint level = (cp.eax >> 5) & 0x7;
+                uint type = (cp.eax & 0x1f);
                 string _info;
-                // The outer switch goes by EAX bits 4–0 and the inner one by bits 7–5. Entries
+                // The outer switch goes by EAX bits 7–5 (the level) and the inner one by bits 4–0
+                // (the type: 1 data, 2 instruction, 3 unified). Entries
                 // matching no case are dropped. A second entry for the same key makes
                 // Dictionary.Add throw ArgumentException.
                 switch (level) {

@@ -2,6 +2,7 @@ using Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;
 using W999Lib.Hardware;
+using Z590Lib.Hardware;
 
 namespace W999Lib.ViewModels.Mains
 {

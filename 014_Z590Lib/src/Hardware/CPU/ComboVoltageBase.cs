@@ -84,7 +84,7 @@ namespace Z590Lib.Hardware.CPU
 
         protected bool _isNoDefault;
 
-        public void SetControlRange(ControlMode controlMode, int min, int max, int step, int defaultVol)
+        public void SetControlRange(ControlMode controlMode, int min, int max, int step, int defaultVol = 0)
         {
             var range = new Range()
             {

@@ -5,7 +5,7 @@
 
 namespace Z590Lib.Hardware.LPC
 {
-    class LPCIO_EC
+    public class LPCIO_EC
     {
         private ISuperIO _superIO = null;
 

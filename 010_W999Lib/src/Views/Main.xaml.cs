@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace W999Lib.Views
+{
+    /// <summary>
+    /// The board's page: the summary, the menu, the profile and setup buttons, and the region the
+    /// menu navigates.
+    /// </summary>
+    public partial class Main : UserControl
+    {
+        public Main()
+        {
+            InitializeComponent();
+        }
+    }
+}
