@@ -140,3 +140,27 @@ namespace ELeetX.Tests.W999Module
         }
     }
 }
+
+namespace ELeetX.Tests.W999Module
+{
+    [Collection("Settings")]
+    public class W999SetupTests
+    {
+        [Fact]
+        public void TheSetupDialogAppliesItsChoicesOnlyOnOK()
+        {
+            var ea = new EventAggregator();
+            var minimized = new List<bool>();
+            ea.GetEvent<ELeetX.Core.Events.StartMinimized_Changed>().Subscribe(minimized.Add);
+            var update = new ELeetX.Models.UpdateOnLine { UpdatePeriod = ELeetX.Core.Interfaces.UpdatePeriod.Never };
+            var setup = new SetupViewModel(ea, update) { IsStartMinimized = true, UpdatePeriod = ELeetX.Core.Interfaces.UpdatePeriod.Weekly };
+
+            setup.CancelCommand.Execute();
+            Assert.Empty(minimized);
+            Assert.Equal(ELeetX.Core.Interfaces.UpdatePeriod.Never, update.UpdatePeriod);
+            setup.OKCommand.Execute();
+            Assert.Equal(new[] { true }, minimized);
+            Assert.Equal(ELeetX.Core.Interfaces.UpdatePeriod.Weekly, update.UpdatePeriod);
+        }
+    }
+}
