@@ -38,6 +38,7 @@ namespace ELeetX
             moduleCatalog.AddModule<Z490Lib.Z490LibModule>();
             moduleCatalog.AddModule<Z790Lib.Z790LibModule>();
             moduleCatalog.AddModule<X570Lib.X570LibModule>();
+            moduleCatalog.AddModule<W999Lib.W999LibModule>();
             moduleCatalog.AddModule<WifiLib.WifiLibModule>();
         }
 
