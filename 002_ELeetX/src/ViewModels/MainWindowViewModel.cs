@@ -241,7 +241,7 @@ namespace ELeetX.ViewModels
             productInfo.IsChecked = false;
             ProductInfos.Add(productInfo);
         }
-        private bool _isELEDEnable;
+        private bool _isELEDEnable = true;
         public bool IsELEDEnable
         {
             get { return _isELEDEnable; }
