@@ -1,22 +1,14 @@
 namespace Z790Lib.Enums
 {
     /// <summary>
-    /// The lighting zones of the Z690/Z790 boards: the controllers' own zones, the masks and the
-    /// zones the LED pages name. The controllers map a zone to their device zone by name
-    /// (Enum.Parse both ways), so each name that reaches a controller is also a LEDZone name of
-    /// ZensaLix.Hardwares.Z790 or .Z690. CpuLED is 0, the zone the LED page asks as 0.
+    /// The lighting zones of the Z690/Z790 boards as the LED pages name them, and the masks. The
+    /// controllers map a page's zone to their device zone by a table (LEDControl, LEDControlZ690;
+    /// chosen values, see README) and a mask by name, so All and All_ARGB are also LEDZone names
+    /// of ZensaLix.Hardwares.Z790 and .Z690. ARGB_1 is 0, the zone the LED page asks as 0 (the
+    /// Z790 boards' first header, which keeps an LED count).
     /// </summary>
     public enum LedZoneEnum
     {
-        CpuLED,
-        All,
-        All_ARGB,
-        ARGB,
-        ARGB1,
-        ARGB2,
-        ARGB3,
-        ARGB4,
-        ARGB5,
         ARGB_1,
         ARGB_2,
         ARGB_3,
@@ -28,12 +20,7 @@ namespace Z790Lib.Enums
         ARGB_PCH,
         RGB_PWM1,
         RGB_PWM2,
-        CPU_Fan,
-        D_LED1,
-        D_LED2,
-        Addr_1,
-        Addr_2,
-        Addr_3,
-        Addr_4,
+        All,
+        All_ARGB,
     }
 }

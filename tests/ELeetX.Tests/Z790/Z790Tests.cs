@@ -149,27 +149,30 @@ namespace ELeetX.Tests.Z790Module
         }
 
         [Fact]
-        public void SetsZonesOnTheZ790AndZ690Controllers()
+        public void SetsThePagesZonesOnTheZ790AndZ690Controllers()
         {
             Z790Board.Start();
             var z790 = new LedMcu(5, 5, productId: 0x300E);
             HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice>(pid == z790.ProductId ? new[] { z790 } : new IHidDevice[0]);
+            // The E799 page's headers; the cover (ARGB5) is the E798's only.
             var led = new LEDControl(null, "E799");
-            Assert.Equal(new[] { LedZoneEnum.ARGB1, LedZoneEnum.ARGB2, LedZoneEnum.ARGB3, LedZoneEnum.ARGB4, LedZoneEnum.ARGB5 }, led.LEDZones.ToArray());
+            Assert.Equal(new[] { LedZoneEnum.ARGB_1, LedZoneEnum.ARGB_2, LedZoneEnum.ARGB_3, LedZoneEnum.ARGB_4 }, led.LEDZones.ToArray());
+            Assert.Equal(LedZoneEnum.ARGB_COVER, new LEDControl(null, "E798").LEDZones[4]);
             Assert.True(led.SetLightEffect(Z790LEDZone.ARGB2, LightEffectEnum.RAINBOW_WAVE));
-            Assert.True(led.SetLEDNumber(LedZoneEnum.ARGB2, 12));
+            Assert.True(led.SetLEDNumber(LedZoneEnum.ARGB_2, 12));
             var again = new LEDControl(null, "E799");
             Assert.True(again.GetLightEffect(Z790LEDZone.ARGB2, out var effect) && effect == LightEffectEnum.RainbowWave);
-            Assert.True(again.GetLEDNumber(LedZoneEnum.ARGB2, out int number) && number == 12);
+            Assert.True(new global::ZensaLix.Hardwares.Z790.Led(z790).GetLEDNumber(Z790LEDZone.ARGB2, out byte number) && number == 12);
 
             var z690 = new LedMcu(7, 5, productId: 0x300C);
             HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice>(pid == z690.ProductId ? new[] { z690 } : new IHidDevice[0]);
+            // The E699 page has neither the PCH nor the cover; the audio LEDs are on no page.
             var led690 = new LEDControlZ690(null, "E699");
-            Assert.Equal(7, led690.LEDZones.Count);
+            Assert.Equal(new[] { LedZoneEnum.ARGB_1201, LedZoneEnum.ARGB_1202, LedZoneEnum.RGB_PWM1, LedZoneEnum.RGB_PWM2 }, led690.LEDZones.ToArray());
             Assert.True(led690.SetLightEffect(Z690LEDZone.Addr_1, LightEffectEnum.Star));
-            Assert.True(led690.SetLEDNumber(LedZoneEnum.D_LED1, 20));
+            Assert.True(led690.SetLEDNumber(LedZoneEnum.ARGB_1202, 20));
             Assert.True(led690.GetLightEffect(Z690LEDZone.Addr_1, out effect) && effect == LightEffectEnum.STAR);
-            Assert.True(led690.GetLEDNumber(LedZoneEnum.D_LED1, out number) && number == 20);
+            Assert.True(new global::ZensaLix.Hardwares.Z690.Led(z690).GetLEDNumber(Z690LEDZone.D_LED1, out number) && number == 20);
         }
 
         [Fact]

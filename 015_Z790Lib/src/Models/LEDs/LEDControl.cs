@@ -79,15 +79,28 @@ namespace Z790Lib.Models.LEDs
         private bool _isDarkMode;
 
         /// <summary>
-        /// Device zones are mapped to LedZoneEnum by name. Enum.Parse throws if the device reports
-        /// a name that LedZoneEnum lacks.
+        /// The zones the LED pages name and the device zones they light (chosen, see README): the
+        /// four ARGB headers and the cover.
+        /// </summary>
+        private static readonly Dictionary<LedZoneEnum, LEDZone> _pageZones = new Dictionary<LedZoneEnum, LEDZone>
+        {
+            { LedZoneEnum.ARGB_1, LEDZone.ARGB1 },
+            { LedZoneEnum.ARGB_2, LEDZone.ARGB2 },
+            { LedZoneEnum.ARGB_3, LEDZone.ARGB3 },
+            { LedZoneEnum.ARGB_4, LEDZone.ARGB4 },
+            { LedZoneEnum.ARGB_COVER, LEDZone.ARGB5 },
+        };
+
+        /// <summary>
+        /// Device zones are mapped to the pages' zones by _pageZones. First throws if the device
+        /// reports a zone that _pageZones lacks.
         /// </summary>
         private List<LedZoneEnum> getLedZones()
         {
             var zones = new List<LedZoneEnum>();
             foreach (var z in _mcu.LEDZones)
             {
-                LedZoneEnum zone = (LedZoneEnum)Enum.Parse(typeof(LedZoneEnum), z.ToString());
+                LedZoneEnum zone = _pageZones.First(p => p.Value == z).Key;
                 zones.Add(zone);
             }
 
@@ -95,12 +108,15 @@ namespace Z790Lib.Models.LEDs
         }
 
         /// <summary>
-        /// Maps by identical member name, so each LedZoneEnum value used needs a same-named LEDZone
-        /// member or Enum.Parse throws. Save writes keys from LEDZone names and Load reads them by
-        /// LedZoneEnum names, so the two rely on this match.
+        /// A page's zone maps by _pageZones, a mask (All) by identical member name, so any other
+        /// LedZoneEnum value needs a same-named LEDZone member or Enum.Parse throws. Save and Load
+        /// both key a zone's lines by its LEDZone name.
         /// </summary>
         private LEDZone toLEDZone(LedZoneEnum zone)
         {
+            LEDZone z;
+            if (_pageZones.TryGetValue(zone, out z))
+                return z;
             return (LEDZone)Enum.Parse(typeof(LEDZone), zone.ToString());
         }
 
@@ -152,8 +168,8 @@ namespace Z790Lib.Models.LEDs
                     }
                 }
 
-                // Default selection is ARGB on E798 and CpuLED on every other model.
-                SelectedZone = Product == "E798" ? LedZoneEnum.ARGB : LedZoneEnum.CpuLED;
+                // Default selection is the cover on E798 and the first header on every other model.
+                SelectedZone = Product == "E798" ? LedZoneEnum.ARGB_COVER : LedZoneEnum.ARGB_1;
                 ActiveZone = SelectedZone;
             }
         }
@@ -492,7 +508,7 @@ namespace Z790Lib.Models.LEDs
         /// <summary>
         /// _zoneAllMode holds the last mode sent to an "All" zone, so the sync command goes out
         /// only when that mode changes. Any single-zone write resets it. Example: All STATIC syncs,
-        /// then All STATIC again does not, then CpuLED WAVE resets, then All STATIC syncs again.
+        /// then All STATIC again does not, then ARGB1 WAVE resets, then All STATIC syncs again.
         /// </summary>
         private void setLEDMode(LEDZone zone, LEDMode mode)
         {
@@ -538,7 +554,7 @@ namespace Z790Lib.Models.LEDs
                     }
                 }
 
-                SelectedZone = Product == "E798" ? LedZoneEnum.ARGB : LedZoneEnum.CpuLED;
+                SelectedZone = Product == "E798" ? LedZoneEnum.ARGB_COVER : LedZoneEnum.ARGB_1;
                 ActiveZone = SelectedZone;
 
                 rev = true;
@@ -723,13 +739,13 @@ namespace Z790Lib.Models.LEDs
 
         /// <summary>
         /// Reads up to three keys per zone: the effect, its settings and its LED count. For
-        /// example: CpuLED, CpuLEDModel, CpuLEDLEDs.
+        /// example: ARGB1, ARGB1Model, ARGB1LEDs.
         /// </summary>
         private bool loadZone(LedZoneEnum ledZone, out ILightEffect model,
                                 Dictionary<string, string> pairs)
         {
             model = null;
-            var sZone = ledZone.ToString();
+            var sZone = toLEDZone(ledZone).ToString();
             var sModel = sZone + "Model";
             var sNum = sZone + "LEDs";
 
@@ -744,8 +760,8 @@ namespace Z790Lib.Models.LEDs
                 if (pairs.ContainsKey(sModel))
                     model.SetProfile(pairs[sModel]);
 
-                // set led number for zone: cpu, argb2...4 ---hardware doesn't store them.
-                if (ledZone == LedZoneEnum.CpuLED
+                // set led number for zone: argb1...4 ---hardware doesn't store them.
+                if (ledZone == LedZoneEnum.ARGB_1
                     || ledZone == LedZoneEnum.ARGB_2
                     || ledZone == LedZoneEnum.ARGB_3
                     || ledZone == LedZoneEnum.ARGB_4)
@@ -770,8 +786,8 @@ namespace Z790Lib.Models.LEDs
 
         /// <summary>
         /// The link flag and selected zone come first, then each zone's lines. Example:
-        /// "IsLEDLinked=False", "LEDZone=CpuLED", "CpuLED=STATIC", "CpuLEDModel=&lt;settings&gt;",
-        /// "CpuLEDLEDs=12".
+        /// "IsLEDLinked=False", "LEDZone=ARGB_1", "ARGB1=STATIC", "ARGB1Model=&lt;settings&gt;",
+        /// "ARGB1LEDs=12".
         /// </summary>
         public void Save(out List<string> profile)
         {
@@ -842,10 +858,10 @@ namespace Z790Lib.Models.LEDs
             }
 
             // The count is saved only for the four zones that loadZone restores.
-            if (z == LEDZone.CpuLED
-                || z == LEDZone.ARGB_2
-                || z == LEDZone.ARGB_3
-                || z == LEDZone.ARGB_4)
+            if (z == LEDZone.ARGB1
+                || z == LEDZone.ARGB2
+                || z == LEDZone.ARGB3
+                || z == LEDZone.ARGB4)
             {
                 byte n;
                 if (_mcu.GetLEDNumber(z, out n))

@@ -64,25 +64,44 @@ namespace Z790Lib.Models.LEDs
         bool _isDarkMode;
 
         /// <summary>
-        /// Zones are mapped by name, so every MCU zone name must exist in LedZoneEnum; Enum.Parse
-        /// throws otherwise.
+        /// The zones the LED pages name and the MCU zones they light (chosen, see README): the two
+        /// ARGB headers on the zones that keep an LED count, the PCH, the cover and the audio LEDs
+        /// on the other ARGB zones, the RGB headers last.
+        /// </summary>
+        static readonly Dictionary<EZLib.LedZoneEnum, LEDZone> _pageZones = new Dictionary<EZLib.LedZoneEnum, LEDZone>
+        {
+            { EZLib.LedZoneEnum.ARGB_1201, LEDZone.CPU_Fan },
+            { EZLib.LedZoneEnum.ARGB_1202, LEDZone.D_LED1 },
+            { EZLib.LedZoneEnum.ARGB_PCH, LEDZone.D_LED2 },
+            { EZLib.LedZoneEnum.ARGB_COVER, LEDZone.Addr_1 },
+            { EZLib.LedZoneEnum.ARGB_AUDIO, LEDZone.Addr_2 },
+            { EZLib.LedZoneEnum.RGB_PWM1, LEDZone.Addr_3 },
+            { EZLib.LedZoneEnum.RGB_PWM2, LEDZone.Addr_4 },
+        };
+
+        /// <summary>
+        /// MCU zones are mapped to the pages' zones by _pageZones; First throws for an MCU zone
+        /// that _pageZones lacks.
         /// </summary>
         List<EZLib.LedZoneEnum> getLedZones()
         {
             var zones = new List<EZLib.LedZoneEnum>();
             foreach (var z in _mcu.LEDZones)
             {
-                var zone = (EZLib.LedZoneEnum)Enum.Parse(typeof(EZLib.LedZoneEnum), z.ToString());
+                var zone = _pageZones.First(p => p.Value == z).Key;
                 zones.Add(zone);
             }
             return zones;
         }
 
         /// <summary>
-        /// Mapping is by name; a zone with no LEDZone counterpart throws.
+        /// A page's zone maps by _pageZones, a mask by name; a zone with no LEDZone counterpart
+        /// throws.
         /// </summary>
         LEDZone toLEDZone(EZLib.LedZoneEnum zone)
         {
+            if (_pageZones.TryGetValue(zone, out LEDZone ledZone))
+                return ledZone;
             return (LEDZone)Enum.Parse(typeof(LEDZone), zone.ToString());
         }
 
@@ -130,9 +149,10 @@ namespace Z790Lib.Models.LEDs
                     ZoneModels.Add(zone, model);
                 }
             }
-            // E698 defaults to ARGB1; all other models default to the whole ARGB group.
-            SelectedZone = Product == "E698" ? EZLib.LedZoneEnum.ARGB1 : EZLib.LedZoneEnum.All_ARGB;  // default zone
-            ActiveZone = SelectedZone;
+            // E698 defaults to the page's ARGB1 (ARGB_1202); all other models default to the
+            // whole ARGB group, linked from that header.
+            SelectedZone = EZLib.LedZoneEnum.ARGB_1202;  // default zone
+            ActiveZone = Product == "E698" ? SelectedZone : EZLib.LedZoneEnum.All_ARGB;
         }
 
         public bool IsDarkMode
@@ -447,7 +467,7 @@ namespace Z790Lib.Models.LEDs
         /// Setting a mode on any zone whose name contains "All" requests a sync only when the
         /// all-zone mode changes. Any single-zone write resets the remembered mode to Off, so the
         /// next all-zone write syncs again. Example: Static on All syncs, Static on All again does
-        /// not, Static on ARGB1 resets, then Static on All syncs again.
+        /// not, Static on CPU_Fan resets, then Static on All syncs again.
         /// </summary>
         void setLEDMode(LEDZone zone, LEDMode mode)
         {
@@ -492,8 +512,8 @@ namespace Z790Lib.Models.LEDs
                         ZoneModels[zone] = model;
                     }
                 }
-                SelectedZone = Product == "E698" ? EZLib.LedZoneEnum.ARGB1 : EZLib.LedZoneEnum.All_ARGB;  // default zone
-                ActiveZone = SelectedZone;
+                SelectedZone = EZLib.LedZoneEnum.ARGB_1202;  // default zone
+                ActiveZone = Product == "E698" ? SelectedZone : EZLib.LedZoneEnum.All_ARGB;
 
                 bRet = true;
             }
@@ -678,7 +698,7 @@ namespace Z790Lib.Models.LEDs
         bool loadZone(EZLib.LedZoneEnum ledZone, out ILightEffect model, Dictionary<string, string> pairs)
         {
             model = null;
-            string zone = ledZone.ToString();
+            string zone = toLEDZone(ledZone).ToString();
             string zoneModel = zone + "Model";
 
             var ledzone = toLEDZone(ledZone);
@@ -739,7 +759,7 @@ namespace Z790Lib.Models.LEDs
         /// <summary>
         /// Fallback order: the cached model, then a temperature model, then the mode currently on
         /// the MCU, then Off. Zone keys use the LEDZone name. Off writes no "Model" line, and LED
-        /// counts are written only for ARGB1 and ARGB2.
+        /// counts are written only for CPU_Fan and D_LED1.
         /// </summary>
         bool saveZone(EZLib.LedZoneEnum ledZone, out List<string> strs)
         {
@@ -767,7 +787,7 @@ namespace Z790Lib.Models.LEDs
                 strs.Add(str);
             }
 
-            if (ledZone2 == LEDZone.ARGB1 || ledZone2 == LEDZone.ARGB2)
+            if (ledZone2 == LEDZone.CPU_Fan || ledZone2 == LEDZone.D_LED1)
             {
                 if (_mcu.GetLEDNumber(ledZone2, out byte number))
                 {

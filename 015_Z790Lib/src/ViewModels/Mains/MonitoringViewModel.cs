@@ -34,9 +34,9 @@ namespace Z790Lib.ViewModels.Mains
 
         private readonly List<PropertyNameEnum> _voltages = new List<PropertyNameEnum>
         {
-                PropertyNameEnum.VCORE       ,
-                PropertyNameEnum.VCCIO       ,
-                PropertyNameEnum.VCCIN_AUX   
+                PropertyNameEnum.CpuCore     ,
+                PropertyNameEnum.CpuVddq     ,
+                PropertyNameEnum.Vdd_pch_aux 
         };
 
         private bool _isSmartFan;
