@@ -1,9 +1,9 @@
 namespace ZensaLix.Hardwares.Z690
 {
     /// <summary>
-    /// Zone flags: bit i is Led.LEDZones[i]. CPU_Fan is the RGB header, the others are
-    /// addressable. All_RGB carries bit 8 beside CPU_Fan's bit so that the two keep their own
-    /// names; only the low byte reaches the controller. The last names are the zones the board
+    /// Zone flags: bit i is Led.LEDZones[i]. The first ArgbZonesCount (5) zones are addressable,
+    /// as the colour stack payload takes them; Addr_3 and Addr_4 are the RGB headers. The last
+    /// names are the zones the board
     /// pages select or name in profiles, mapped here by name: each has its own value outside the
     /// controller's byte. The values are chosen (see README).
     /// </summary>
@@ -17,8 +17,8 @@ namespace ZensaLix.Hardwares.Z690
         Addr_3 = 0x20,
         Addr_4 = 0x40,
 
-        All_RGB = 0x101,
-        All_ARGB = 0x7E,
+        All_RGB = 0x60,
+        All_ARGB = 0x1F,
         All = 0x7F,
 
         ARGB = 0x200,

@@ -95,6 +95,12 @@ namespace ELeetX.Tests.ZensaLix
             var again = new Z590.Led(mcu);
             Assert.True(again.GetLEDMode(Z590.LEDZone.ARGB4, out var mode) && mode == Z590.LEDMode.Star);
             Assert.True(again.GetLEDMode(Z590.LEDZone.RGB1, out mode) && mode == Z590.LEDMode.Rainbow);
+
+            // The Z690's addressable zones are its first five, the ones its colour stack takes.
+            var z690 = new Z690.Led(new LedMcu(7, 5));
+            Assert.True(z690.SetLEDMode(Z690.LEDZone.All, Z690.LEDMode.Star, (int)Z690.LEDMode.Rainbow));
+            Assert.True(z690.GetLEDMode(Z690.LEDZone.CPU_Fan, out var z690Mode) && z690Mode == Z690.LEDMode.Star);
+            Assert.True(z690.GetLEDMode(Z690.LEDZone.Addr_4, out z690Mode) && z690Mode == Z690.LEDMode.Rainbow);
         }
 
         /// <summary>
