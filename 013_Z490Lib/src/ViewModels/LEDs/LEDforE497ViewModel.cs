@@ -99,7 +99,7 @@ namespace Z490Lib.ViewModels.LEDs
             _ledsIndex = _ledsEffects.IndexOf(model.LightEffect);
             _ledsModels[_ledsIndex] = model;
             if (zone == LedZone.OB_ARGB) { Navigate(_ledsEffects[_ledsIndex], model); }
-            RaisePropertyChanged("LedsIndex");
+            RaisePropertyChanged("LEDsIndex");
         }
         protected override void Navigate(LightEffect navigatePath, ILightEffect model)
         {
