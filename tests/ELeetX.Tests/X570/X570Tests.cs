@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using ELeetX.Core;
 using ELeetX.Core.Events;
 using ELeetX.Tests.Z590Module;
 using MyNetLibrary;
 using Prism.Events;
+using Prism.Regions;
 using Stubs;
 using Xunit;
 using ZensaLix.Hardwares;
@@ -12,6 +14,7 @@ using X570Lib;
 using X570Lib.Models;
 using X570Lib.Models.LEDs;
 using X570Lib.ViewModels;
+using X570Lib.ViewModels.LEDs;
 using X570Lib.ViewModels.Mains;
 using Z590Lib.Hardware.CPU;
 using Z590Lib.Models.LEDs.LightingEffects;
@@ -182,6 +185,42 @@ namespace ELeetX.Tests.X570Module
             led.Save(out var profile);
             Assert.Equal(new[] { "IsLEDLinked=True", "LEDZone=ARGB3" }, profile.Take(2));
             Assert.Equal(new[] { "ARGB3=Rainbow", "ARGB3Model=255,50", "ARGB3LEDs=30" }, profile.SkipWhile(p => !p.StartsWith("ARGB3")).Take(3));
+        }
+
+        [Fact]
+        public void TheLedPagesOnboardZoneIsADeviceZone()
+        {
+            X570Board.Start();
+            var mcu = new LedMcu(6, 4);
+            HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice>(pid == mcu.ProductId ? new[] { mcu } : new IHidDevice[0]);
+            var led = new X570LEDCtrl(null, "A579");
+            led.OnInitialize();
+            foreach (var zone in led.LEDZones)
+                led.ZoneModels[zone] = new Rainbow();
+            var ledCtrl = typeof(ELeetXCtrl).GetField("_ledCtrl", BindingFlags.NonPublic | BindingFlags.Instance);
+            ledCtrl.SetValue(eLeetX, led);
+            try
+            {
+                var regions = new Navigations();
+                var page = new LEDforA579ViewModel(regions, null, null);
+                // What the page's Onboard box selects when it opens.
+                page.SetZoneSelected(LEDZone.ARGB1);
+                Assert.True(page.ZoneOnboard.IsSelected);
+                Assert.Equal(("LEDRegion", "X570LEDRainbow", "ARGB1"), (regions.Region, regions.Source, regions.Parameters["DeviceID"] as string));
+            }
+            finally
+            {
+                ledCtrl.SetValue(eLeetX, null);
+            }
+        }
+
+        private class Navigations : IRegionManager
+        {
+            public string Region, Source;
+            public NavigationParameters Parameters;
+
+            public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters)
+                => (Region, Source, Parameters) = (regionName, source, navigationParameters);
         }
     }
 }

@@ -640,7 +640,7 @@ namespace X570Lib.Models.LEDs
 		private const string LED_ZONE = "LEDZone";
 		private const string LED_LINK = "IsLEDLinked";
 		/// <summary>
-		/// Entries look like "LEDZone=ArgbLED". An entry with no '=' or a repeated key throws, and
+		/// Entries look like "LEDZone=ARGB1". An entry with no '=' or a repeated key throws, and
 		/// text after a second '=' is dropped.
 		/// </summary>
 		public void Load(List<string> profile)

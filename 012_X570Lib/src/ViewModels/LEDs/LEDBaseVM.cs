@@ -70,7 +70,7 @@ namespace X570Lib.ViewModels.LEDs
 
         public Dictionary<LEDZone, ZoneVM> ZoneVMs { get; set; } = new Dictionary<LEDZone, ZoneVM>();
 
-        public ZoneVM ZoneOnboard { get { return getZoneVM(LEDZone.Onboard); } }
+        public ZoneVM ZoneOnboard { get { return getZoneVM(LEDZone.ARGB1); } }
         public ZoneVM ZoneRGB1 { get { return getZoneVM(LEDZone.RGB1); } }
         public ZoneVM ZoneRGB2 { get { return getZoneVM(LEDZone.RGB2); } }
         public ZoneVM ZoneARGB3 { get { return getZoneVM(LEDZone.ARGB3); } }

@@ -22,7 +22,7 @@ namespace X570Lib.Views.LEDs
 
         private void Onboard_DropDownOpened(object sender, EventArgs e)
         {
-            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.Onboard);
+            _viewModel?.SetZoneSelected(ZensaLix.Hardwares.Z590.LEDZone.ARGB1);
         }
 
         private void RGB1_DropDownOpened(object sender, EventArgs e)
