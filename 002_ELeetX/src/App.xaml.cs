@@ -12,6 +12,7 @@ using Prism.Mvvm;
 using Prism.Unity;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Threading;
 using System.Windows;
 
 namespace ELeetX
@@ -45,6 +46,9 @@ namespace ELeetX
         protected override Window CreateShell()
         {
             AppProperties.SupportLibs = new Dictionary<string, bool>();
+            // A second start: the modules give way; the main window's view model takes the mutex.
+            AppProperties.IsAppRunAlready = Mutex.TryOpenExisting("ELeetX1", out var running);
+            running?.Dispose();
             var shell = Container.Resolve<MainWindow>();
             ViewModelLocator.SetAutoWireViewModel(shell, false);
             try

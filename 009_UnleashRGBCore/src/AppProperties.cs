@@ -71,7 +71,10 @@ namespace ELeetX.Core
 
         public static bool IsRing0NotOpen { get; set; }
 
-        public static bool IsLEDControlOn { get; set; }
+        /// <summary>
+        /// On at start: the start gives LED control away only when another program holds it.
+        /// </summary>
+        public static bool IsLEDControlOn { get; set; } = true;
 
         /// <summary>
         /// One entry per board module: true when the module found its board on this machine.

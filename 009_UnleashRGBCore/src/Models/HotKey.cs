@@ -111,12 +111,15 @@ namespace ELeetX.Core.Models
 		public bool IsRegister
 		{
 			get { return _isRegister; }
-			// Only a change to false acts; assigning true does nothing, so call Register instead.
+			// A change registers or unregisters the key.
 			set
 			{
-				if (_isRegister != value && !value)
+				if (_isRegister != value)
 				{
-					Unregister();
+					if (value)
+						Register();
+					else
+						Unregister();
 				}
 			}
 		}

@@ -3,8 +3,11 @@ using ELeetX.Core.Models;
 using ELeetX.Models;
 using ELeetX.Properties;
 using System;
+using System.Collections;
+using System.Linq;
 using System.Globalization;
 using System.Reflection;
+using System.Resources;
 using System.Windows.Input;
 using Xunit;
 
@@ -61,6 +64,26 @@ namespace ELeetX.Tests.Program
             Settings.Default.ProfilesHotKey = "F3,,,,,,,,";
             Assert.Throws<FormatException>(() => new HotkeysCtrl());
             Settings.Default.ProfilesHotKey = ",,,,,,,,";
+        }
+    }
+
+    public class ResourceNameTests
+    {
+        private static string[] names(string assembly)
+        {
+            using (var reader = new ResourceReader(Assembly.Load(assembly).GetManifestResourceStream(assembly + ".g.resources")))
+                return reader.Cast<DictionaryEntry>().Select(entry => (string)entry.Key).ToArray();
+        }
+
+        [Fact]
+        public void PagesAndResourcesAreNamedAsThePagesNameThem()
+        {
+            // MainWindow names its icon "Resource/ELEET X1.ico", relative to views/mainwindow.
+            Assert.Contains("views/mainwindow.baml", names("ELeetX"));
+            Assert.Contains("views/resource/eleet%20x1.ico", names("ELeetX"));
+            // WPF finds a library's default styles at themes/generic.baml.
+            Assert.Contains("themes/generic.baml", names("JALNOVEX.UI"));
+            Assert.Contains("themes/generic.baml", names("SmartFan.UI"));
         }
     }
 }

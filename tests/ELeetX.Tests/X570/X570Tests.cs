@@ -178,6 +178,7 @@ namespace ELeetX.Tests.X570Module
             // Linked with an ARGB-only effect, the page names the zones LEDZone.RGB.
             led.ActiveZone = LEDZone.RGB;
             Assert.Equal(LEDZone.AllArgbLED, led.ActiveZone);
+            AppProperties.IsLEDControlOn = false; // its LED data holds WPF colours, which Mono lacks
             led.OnInitialize();
             led.SelectedZone = LEDZone.ARGB3;
             foreach (var zone in led.LEDZones)
@@ -194,6 +195,7 @@ namespace ELeetX.Tests.X570Module
             var mcu = new LedMcu(6, 4);
             HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice>(pid == mcu.ProductId ? new[] { mcu } : new IHidDevice[0]);
             var led = new X570LEDCtrl(null, "A579");
+            AppProperties.IsLEDControlOn = false;
             led.OnInitialize();
             foreach (var zone in led.LEDZones)
                 led.ZoneModels[zone] = new Rainbow();

@@ -207,6 +207,7 @@ namespace ELeetX.Tests.Z590Module
             Assert.True(led.Mcu.GetLEDMode(LEDZone.ARGB2, out LEDMode mode) && mode == LEDMode.WaveRainbow);
             Assert.True(led.GetLightEffect(LEDZone.ARGB2, out LightEffect effect) && effect == LightEffect.RainbowWave);
 
+            AppProperties.IsLEDControlOn = false; // its LED data holds WPF colours, which Mono lacks
             led.OnInitialize();
             led.ActiveZone = led.SelectedZone = LEDZone.ARGB2;
             foreach (var zone in led.LEDZones)
