@@ -169,12 +169,17 @@ namespace W999Lib.ViewModels.Mains {
 
         /// <summary>
         /// Keeps ratios non-increasing by index. Raising an item lifts the lower items before it,
-        /// and lowering one pulls down the higher items after it.
+        /// and lowering one pulls down the higher items after it. A mesh change only keeps the mesh
+        /// at or below the last core.
         /// </summary>
         void ratioChangedHandler(object sender, int e) {
             ((DelegateCommandBase)ApplyCommand).IsActive = true;
             RatioItemVM item = sender as RatioItemVM;
             int index = item.Index;
+            if (index == _cpu.CoreCount) {
+                checkMeshRatio();
+                return;
+            }
             if (_cpu.CoreRatioStage == 1) {
                 if (index == 0) {
                     for (int i = 1; i < _coreRatios.Count; i++) {

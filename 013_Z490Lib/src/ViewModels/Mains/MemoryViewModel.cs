@@ -112,22 +112,23 @@ namespace Z490Lib.ViewModels.Mains
         }
 
         /// <summary>
-        /// A loaded profile replaces pending edits with hardware values.
+        /// A loaded profile replaces pending edits with the profile's values and applies them.
         /// </summary>
         private void onProfileLoaded()
         {
-            revertByHardware();
+            revertByHardware(ValueType.Profile);
+            onApply();
 
             // Applyを無効化
             ApplyCommand.IsActive = false;
         }
 
-        private void revertByHardware()
+        private void revertByHardware(ValueType valueType = ValueType.Current)
         {
             for (int i = 0; i < SliderItems.Count; i++)
             {
                 uint    val;
-                if (_memoryCtrl.GetTimingValue(_timingTypes[i], ValueType.Current, out val))
+                if (_memoryCtrl.GetTimingValue(_timingTypes[i], valueType, out val))
                 {
                     SliderItems[i].Value = (int)val;
                 }

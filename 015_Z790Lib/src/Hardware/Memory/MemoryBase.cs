@@ -392,12 +392,17 @@ namespace Z790Lib.Hardware.Memory
             {
                 _monitorTimingPairs.Add(ts.PropertyName, ts);
             }
-            // The summary asks the primary timings as P1-P4 and the command rate as Command_Rate.
+            // The summary asks the primary timings as P1-P4 and the command rate as Command_Rate;
+            // the system information asks them as CAS, RCDRD, RP and RAS.
             _monitorTimingPairs.Add(PropertyNameEnum.P1, _monitorTimingPairs[PropertyNameEnum.DramCasLatency]);
             _monitorTimingPairs.Add(PropertyNameEnum.P2, _monitorTimingPairs[PropertyNameEnum.DramRasToCasDelay]);
             _monitorTimingPairs.Add(PropertyNameEnum.P3, _monitorTimingPairs[PropertyNameEnum.DramRasPrecharge]);
             _monitorTimingPairs.Add(PropertyNameEnum.P4, _monitorTimingPairs[PropertyNameEnum.DramRasActiveTime]);
             _monitorTimingPairs.Add(PropertyNameEnum.Command_Rate, _monitorTimingPairs[PropertyNameEnum.InterleaveMode]);
+            _monitorTimingPairs.Add(PropertyNameEnum.CAS, _monitorTimingPairs[PropertyNameEnum.DramCasLatency]);
+            _monitorTimingPairs.Add(PropertyNameEnum.RCDRD, _monitorTimingPairs[PropertyNameEnum.DramRasToCasDelay]);
+            _monitorTimingPairs.Add(PropertyNameEnum.RP, _monitorTimingPairs[PropertyNameEnum.DramRasPrecharge]);
+            _monitorTimingPairs.Add(PropertyNameEnum.RAS, _monitorTimingPairs[PropertyNameEnum.DramRasActiveTime]);
         }
 
         /// <summary>
