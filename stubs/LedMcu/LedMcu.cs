@@ -19,8 +19,8 @@ namespace Stubs
         private const byte LedNumber = 0x02, ColorStack = 0x0A, SpeedRanges = 0x0B;
 
         // Min, default and max cycle of Breathing, Rainbow, Pulse, Rainbow Wave, Wave, Star and
-        // Color Stack.
-        private static readonly ushort[] Ranges =
+        // Color Stack; a test may give the device ranges of its own.
+        public ushort[] Ranges =
         {
             1000, 5000, 20000, 1000, 5000, 20000, 1000, 5000, 20000, 1008, 3000, 10000,
             10, 40, 500, 500, 2000, 10000, 10, 40, 500,

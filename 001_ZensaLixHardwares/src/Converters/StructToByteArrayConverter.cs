@@ -15,6 +15,7 @@ namespace ZensaLix.Converters
             IntPtr ptr = Marshal.AllocHGlobal(size);
             try
             {
+                Marshal.Copy(bytes, 0, ptr, size);
                 Marshal.StructureToPtr(obj, ptr, false);
                 Marshal.Copy(ptr, bytes, 0, size);
             }

@@ -92,12 +92,12 @@ namespace ZensaLix.Hardwares.Z590
 
             LEDZones = new List<LEDZone>
             {
-                LEDZone.RGB1,
-                LEDZone.RGB2,
+                LEDZone.ARGB3,
+                LEDZone.ARGB4,
                 LEDZone.ARGB1,
                 LEDZone.ARGB2,
-                LEDZone.ARGB3,
-                LEDZone.ARGB4
+                LEDZone.RGB1,
+                LEDZone.RGB2
             };
 
             // When the device is not initialised, McuVersion stays null and the fallback speed

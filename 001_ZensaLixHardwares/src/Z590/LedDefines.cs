@@ -1,25 +1,27 @@
 namespace ZensaLix.Hardwares.Z590
 {
     /// <summary>
-    /// Zone flags: bit i is Led.LEDZones[i]. The masks below carry several spellings of one
-    /// value; every spelling of a mask contains "All" except the RGB ones. The last names are
-    /// zones of other boards' controllers that callers select or name in profiles: each has its
-    /// own value, outside the controller's byte, so that its name survives ToString. The values
-    /// are chosen (see README).
+    /// Zone flags: bit i is Led.LEDZones[i]. ARGB3 and ARGB4 (the pages' RGB3/RGB4) are bits
+    /// 0-1, the zones that keep an LED count; the four ARGB zones are bits 0-3, the ones the
+    /// colour stack payload takes (ARGB1-2, bits 2-3, the onboard ones); RGB1-2 are bits 4-5.
+    /// The masks below carry several spellings of one value; every spelling of a mask contains
+    /// "All" except the RGB ones. The last names are zones of other boards' controllers that
+    /// callers select or name in profiles: each has its own value, outside the controller's
+    /// byte, so that its name survives ToString. The values are chosen (see README).
     /// </summary>
     public enum LEDZone
     {
         Empty = 0x00,
-        RGB1 = 0x01,
-        RGB2 = 0x02,
+        RGB1 = 0x10,
+        RGB2 = 0x20,
         ARGB1 = 0x04,
         ARGB2 = 0x08,
-        ARGB3 = 0x10,
-        ARGB4 = 0x20,
+        ARGB3 = 0x01,
+        ARGB4 = 0x02,
 
-        All_RGB = 0x03,
+        All_RGB = 0x30,
         RGBLED = All_RGB,
-        All_ARGB = 0x3C,
+        All_ARGB = 0x0F,
         AllARGB = All_ARGB,
         AllArgbLED = All_ARGB,
         All = 0x3F,

@@ -33,7 +33,7 @@ namespace X570Lib.Properties {
         /// </summary>
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0100")]
+        [global::System.Configuration.DefaultSettingValueAttribute("A100")]
         public string X570_Firmware_Version {
             get {
                 return ((string)(this["X570_Firmware_Version"]));

@@ -33,7 +33,7 @@ namespace Z590Lib.Properties {
         /// </summary>
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0100")]
+        [global::System.Configuration.DefaultSettingValueAttribute("A100")]
         public string Z590_Firmware_Version {
             get {
                 return ((string)(this["Z590_Firmware_Version"]));

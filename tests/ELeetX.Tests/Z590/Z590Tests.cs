@@ -212,7 +212,7 @@ namespace ELeetX.Tests.Z590Module
             foreach (var zone in led.LEDZones)
                 led.ZoneModels[zone] = new Rainbow();
             led.Save(out var profile);
-            Assert.Equal(new[] { "IsLEDLinked=False", "LEDZone=ARGB2", "RGB1=Rainbow", "RGB1Model=255,50" }, profile.Take(4));
+            Assert.Equal(new[] { "IsLEDLinked=False", "LEDZone=ARGB2", "ARGB3=Rainbow", "ARGB3Model=255,50" }, profile.Take(4));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace ELeetX.Tests.ZensaLix
             var led = new Z590.Led(mcu);
             Assert.True(led.SetRainbow(Z590.LEDZone.ARGB2, 200, 75));
             Assert.True(led.SetLEDMode(Z590.LEDZone.ARGB2, Z590.LEDMode.Rainbow));
-            Assert.True(led.SetLEDNumber(Z590.LEDZone.RGB2, 12));
+            Assert.True(led.SetLEDNumber(Z590.LEDZone.ARGB4, 12));
             Assert.True(led.SetDarkMode(true));
 
             var again = new Z590.Led(mcu);
@@ -32,8 +32,8 @@ namespace ELeetX.Tests.ZensaLix
             Assert.True(again.GetLEDMode(Z590.LEDZone.ARGB1, out mode) && mode == Z590.LEDMode.StaticOff);
             Assert.True(again.GetRainbow(Z590.LEDZone.ARGB2, out byte brightness, out int speed));
             Assert.Equal((200, 75), (brightness, speed));
-            Assert.True(again.GetLEDNumber(Z590.LEDZone.RGB2, out byte number) && number == 12);
-            Assert.True(again.GetDefaultLEDNumber(Z590.LEDZone.RGB2, out number) && number == 30);
+            Assert.True(again.GetLEDNumber(Z590.LEDZone.ARGB4, out byte number) && number == 12);
+            Assert.True(again.GetDefaultLEDNumber(Z590.LEDZone.ARGB4, out number) && number == 30);
             Assert.True(again.GetDarkMode(out bool dark) && dark);
         }
 
@@ -86,7 +86,7 @@ namespace ELeetX.Tests.ZensaLix
         {
             var mcu = new LedMcu(6, 4);
             var z590 = new Z590.Led(mcu);
-            Assert.Equal(new[] { "RGB1", "RGB2", "ARGB1", "ARGB2", "ARGB3", "ARGB4" }, z590.LEDZones.Select(z => z.ToString()));
+            Assert.Equal(new[] { "ARGB3", "ARGB4", "ARGB1", "ARGB2", "RGB1", "RGB2" }, z590.LEDZones.Select(z => z.ToString()));
             Assert.Equal(Enumerable.Range(0, 7).Select(i => (Z690.LEDZone)(1 << i)), new Z690.Led(new LedMcu(7, 5)).LEDZones);
             Assert.Equal(Enumerable.Range(0, 5).Select(i => (Z790.LEDZone)(1 << i)), new Z790.Led(new LedMcu(5, 5)).LEDZones);
             Assert.All(z590.LEDZones, z => Assert.Equal(z, (Z590.LEDZone)(1 << z590.LEDZones.IndexOf(z))));

@@ -564,8 +564,8 @@ namespace Z790Lib.Models.LEDs
         }
 
         /// <summary>
-        /// Created on first use of this property. Close, onLEDCtrlOn and saveZone read _tempCtrl
-        /// directly, so they see null until then.
+        /// Created on first use of this property. Close and onLEDCtrlOn read _tempCtrl directly,
+        /// so they see null until then.
         /// </summary>
         public LEDTempCtrl TempCtrl
         {
@@ -814,8 +814,7 @@ namespace Z790Lib.Models.LEDs
 
         /// <summary>
         /// The model comes from ZoneModels first, then the temperature controller, then the
-        /// hardware's current mode, and last a NONE model. The second step reads _tempCtrl
-        /// directly, so it needs the controller to exist when a zone is missing from ZoneModels.
+        /// hardware's current mode, and last a NONE model.
         /// </summary>
         private bool saveZone(LedZoneEnum ledZone, out List<string> strs)
         {
@@ -827,7 +826,7 @@ namespace Z790Lib.Models.LEDs
             {
                 model = ZoneModels[ledZone];
             }
-            else if (_tempCtrl.ZoneTemps.ContainsKey(ledZone))
+            else if (TempCtrl.ZoneTemps.ContainsKey(ledZone))
             {
                 model = _tempCtrl.ZoneTemps[ledZone].Model;
             }

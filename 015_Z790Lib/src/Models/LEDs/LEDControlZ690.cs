@@ -769,7 +769,7 @@ namespace Z790Lib.Models.LEDs
             LEDMode ledMode = default(LEDMode);
             if (ZoneModels.ContainsKey(ledZone))
                 model = ZoneModels[ledZone];
-            else if (_tempCtrl.ZoneTemps.ContainsKey(ledZone))
+            else if (TempCtrl.ZoneTemps.ContainsKey(ledZone))
                 model = _tempCtrl.ZoneTemps[ledZone].Model;  // temperature model
             else if (_mcu.GetLEDMode(ledZone2, out ledMode))      // current MCU setting/profile
             {
