@@ -32,6 +32,7 @@ namespace ELeetX.Tests.ZensaLix
             var mcu = new LedMcu(6, 4);
             HidDevice.Finder = (vid, pid, page, exclusive) => new List<IHidDevice> { mcu };
             var led = new Z590LEDCtrl(null, "E599");
+            AppProperties.IsLEDControlOn = false; // its LED data holds WPF colours, which Mono lacks
             led.OnInitialize();
             foreach (var zone in led.LEDZones)
                 led.ZoneModels[zone] = new Rainbow();
