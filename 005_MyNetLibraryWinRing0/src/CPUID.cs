@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using MyNetLibrary.WinRing0;
 
 namespace MyNetLibrary {
@@ -105,8 +106,9 @@ namespace MyNetLibrary {
             int at = brand.IndexOf('@');
             if (at >= 0)
                 brand = brand.Substring(0, at);
-            foreach (string word in new[] { "(R)", "(TM)", "(tm)", " CPU", " Processor", "-Core" })
+            foreach (string word in new[] { "(R)", "(TM)", "(tm)", " CPU", " Processor" })
                 brand = brand.Replace(word, "");
+            brand = Regex.Replace(brand, @"\d+-Core", "");
             while (brand.Contains("  "))
                 brand = brand.Replace("  ", " ");
             return brand.Trim();

@@ -1,12 +1,16 @@
 using System.Linq;
+using System.Reflection;
 using ELeetX.Tests.W999Module;
+using ELeetX.Tests.X570Module;
 using ELeetX.Tests.Z490Module;
+using ELeetX.Tests.Z590Module;
 using ELeetX.Tests.Z790Module;
 using Prism.Events;
 using Xunit;
 using Z490Lib.Hardware.MCU;
 using Z490Lib.Models.LEDs;
 using Z590Lib.Events;
+using ValueType = Z590Lib.Hardware.CPU.ValueType;
 
 namespace ELeetX.Tests
 {
@@ -58,6 +62,53 @@ namespace ELeetX.Tests
             vm.RatioItems[W999Board.Cores].Ratio = 44;   // the mesh, kept at the last core's 42
             vm.ApplyCommand.Execute();
             Assert.Equal((0x2A2Dul, 0x1C04ul, 42ul), (board.GetMsr(0x1AD), board.GetMsr(0x1AE), board.GetMsr(0x620) & 0xFF));
+        }
+
+        [Fact]
+        public void X570DefaultAfterAPerCcxApplyKeepsTheDefaultRatios()
+        {
+            X570Board.Start();
+            var cpu = X570Lib.Models.ELeetXCtrl.Instance.CPU;
+            var vm = new X570Lib.ViewModels.Mains.OverClockingViewModel(null, null);
+            vm.OverclockIndex = 1;
+            vm.PerRatioItems[1].Ratio = 4300;
+            vm.ApplyCommand.Execute();
+            vm.DefaultCommand.Execute();
+            Assert.True(cpu.GetPerRatios(out var ratios, ValueType.Default));
+            Assert.Equal(new[] { 4200, 4100 }, ratios[0]);
+        }
+
+        [Fact]
+        public void Z590PageWithoutPerCoreControlStaysInPackageMode()
+        {
+            var board = Z590Board.Start();
+            var eLeetX = Z590Lib.Models.ELeetXCtrl.Instance;
+            // No per-core control, as ELeetXCtrl leaves it for a locked CPU, and none kept by the CPU.
+            var perCore = new[] { (eLeetX, "_perCoreCtrl"), ((object)eLeetX.CPU, "_perCore") }
+                .Select(f => (f.Item1, f.Item1.GetType().GetField(f.Item2, BindingFlags.NonPublic | BindingFlags.Instance))).ToList();
+            var held = perCore.Select(f => f.Item2.GetValue(f.Item1)).ToList();
+            perCore.ForEach(f => f.Item2.SetValue(f.Item1, null));
+            try
+            {
+                var ea = new EventAggregator();
+                var vm = new Z590Lib.ViewModels.Mains.OverClockingViewModel(ea, null);
+                var package = (Z590Lib.ViewModels.Mains.PackageVM)vm.OverclockVMs.Single();
+                vm.DefaultCommand.Execute();
+                Assert.True(eLeetX.CPU.GetCoreRatios(out var defaults, ValueType.Default));
+                package.RatioItems[0].Ratio = defaults[0] - 1;
+                vm.ApplyCommand.Execute();
+                Assert.Equal((ulong)defaults[0] - 1, board.GetMsr(0x1AD) & 0xFF);
+                var profiles = Z590Lib.Models.ELeetXProfile.Instance;
+                profiles.SaveProfile(6);
+                profiles.LoadProfile(6);
+                ea.GetEvent<ProfileLoaded>().Publish();
+                profiles.DeleteProfile(6);
+            }
+            finally
+            {
+                for (int i = 0; i < perCore.Count; i++)
+                    perCore[i].Item2.SetValue(perCore[i].Item1, held[i]);
+            }
         }
     }
 }

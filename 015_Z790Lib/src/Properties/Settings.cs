@@ -33,7 +33,7 @@ namespace Z790Lib.Properties {
         /// </summary>
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0100")]
+        [global::System.Configuration.DefaultSettingValueAttribute("A100")]
         public string FirmwareVersion {
             get {
                 return ((string)(this["FirmwareVersion"]));
@@ -63,7 +63,7 @@ namespace Z790Lib.Properties {
         /// </summary>
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0100")]
+        [global::System.Configuration.DefaultSettingValueAttribute("A100")]
         public string Z690FirmwareVersion {
             get {
                 return ((string)(this["Z690FirmwareVersion"]));

@@ -129,7 +129,7 @@ namespace ELeetX.Tests.X570Module
             var info = new SystemInfoViewModel(null);
             Assert.Equal("AMD Ryzen SOC (Rev. 00)", info.MainboardItems.Single(i => i.Name == "Chipset").Info);
             var cpu = info.CpuItems.ToDictionary(i => i.Name, i => i.Info);
-            Assert.Equal(("Matisse", "4 x 512 KB (8-way)", "16 MB (16-way)"), (cpu["Code Name"], cpu["Level 2"], cpu["Level 3"]));
+            Assert.Equal(("AMD Ryzen 3 3300X", "Matisse", "4 x 512 KB (8-way)", "16 MB (16-way)"), (cpu["Name"], cpu["Code Name"], cpu["Level 2"], cpu["Level 3"]));
             var memory = info.MemoryItems.ToDictionary(i => i.Name, i => i.Info);
             Assert.Equal(("DDR4", "Dual", "18 clocks"), (memory["Type"], memory["Channels #"], memory["RAS# Precharge (tRP)"]));
         }

@@ -196,7 +196,7 @@ namespace X570Lib.Hardware.CPU
             }
 
             // Only the outer list is new. The inner lists are the same objects as in
-            // _defaultPerCCXRatios.
+            // _defaultPerCCXRatios; GetPerRatios hands out copies of them.
             _currentPerCCXRatios = new List<List<int>>(_defaultPerCCXRatios);
 
             // Used here as a "cores group evenly by CCX" flag. The scan below clears it on the
@@ -467,24 +467,24 @@ namespace X570Lib.Hardware.CPU
 
         #region Implement ISupportCPU.SetPerCCXRatios
         /// <summary>
-        /// The copies are shallow: the inner lists are shared with the internal tables.
+        /// The copies are deep, so a caller's edits do not reach the internal tables.
         /// </summary>
         public bool GetPerRatios(out List<List<int>> ratios, ValueType valueType = ValueType.Current)
         {
             switch (valueType)
             {
                 case ValueType.Default:
-                    ratios = new List<List<int>>(_defaultPerCCXRatios);
+                    ratios = _defaultPerCCXRatios.Select(r => new List<int>(r)).ToList();
                     return true;
                 case ValueType.Profile:
                     if (_profileIsPerMode)
                     {
-                        ratios = new List<List<int>>(_profilePerCCXRatios);
+                        ratios = _profilePerCCXRatios.Select(r => new List<int>(r)).ToList();
                         return true;
                     }
                     break;
                 case ValueType.Current:
-                    ratios = new List<List<int>>(_currentPerCCXRatios);
+                    ratios = _currentPerCCXRatios.Select(r => new List<int>(r)).ToList();
                     return true;
             }
 

@@ -1056,7 +1056,9 @@ namespace Z590Lib.Hardware.CPU
         }
         private bool loadPerCore(List<string> profile, out string ring)
         {
-            return this.PerCore.SetProfile(profile, out ring);
+            // A CPU without overclocking has no per-core control.
+            ring = "";
+            return this.PerCore != null && this.PerCore.SetProfile(profile, out ring);
         }
         private bool savePerCore(out List<string> profile)
         {
@@ -1064,7 +1066,7 @@ namespace Z590Lib.Hardware.CPU
 
             // Returns false when per-core mode is off, so Save falls back to the plain ratio
             // entries.
-            if (!PerCore.IsPerCore)
+            if (PerCore?.IsPerCore != true)
                 return false;
             return this.PerCore.GetProfile(out profile);
         }

@@ -1096,13 +1096,15 @@ namespace Z590Lib.Hardware.CPU
 
         private bool loadPerCore(List<string> profile, out string ring)
         {
-            return PerCore.SetProfile(profile, out ring);
+            // A CPU without overclocking has no per-core control.
+            ring = "";
+            return PerCore != null && PerCore.SetProfile(profile, out ring);
         }
 
         private bool savePerCore(out List<string> profile)
         {
             profile = new List<string>();
-            if (!this.PerCore.IsPerCore)
+            if (this.PerCore?.IsPerCore != true)
             {
                 return false;
             }

@@ -98,8 +98,9 @@ namespace Z590Lib.ViewModels.Mains
         private void onDefault()
         {
             // The mode flag is written before the entry's values, so hardware uses the mode of the
-            // shown entry. Afterwards UI and hardware agree, so Apply is turned off.
-            _perCore.IsPerCore = (_overclockIndex == (int)OverclockType.PerCore);
+            // shown entry. Afterwards UI and hardware agree, so Apply is turned off. A CPU without
+            // per-core control has only the Package entry.
+            if (_perCore != null) _perCore.IsPerCore = (_overclockIndex == (int)OverclockType.PerCore);
 
             OverclockVMs[_overclockIndex].OnDefault();
 
@@ -110,7 +111,7 @@ namespace Z590Lib.ViewModels.Mains
 
         private void onApply()
         {
-            _perCore.IsPerCore = (_overclockIndex == (int)OverclockType.PerCore);
+            if (_perCore != null) _perCore.IsPerCore = (_overclockIndex == (int)OverclockType.PerCore);
 
             OverclockVMs[_overclockIndex].OnApply();
 
@@ -129,7 +130,7 @@ namespace Z590Lib.ViewModels.Mains
         {
             // Sets the field directly, skipping the setter's ExitUI, EnterUI and Apply
             // recalculation, then raises the change by hand.
-            _overclockIndex = _perCore.IsPerCore ? (int)OverclockType.PerCore : (int)OverclockType.Package;
+            _overclockIndex = _perCore?.IsPerCore == true ? (int)OverclockType.PerCore : (int)OverclockType.Package;
             RaisePropertyChanged("OverclockIndex");
 
             OverclockVMs[_overclockIndex].OnProfileLoaded();
@@ -157,8 +158,8 @@ namespace Z590Lib.ViewModels.Mains
         {
             bool result = false;
 
-            if (_perCore.IsPerCore && _overclockIndex == (int)OverclockType.PerCore) result = true;
-            else if (_perCore.IsPerCore == false && _overclockIndex == (int)OverclockType.Package) result = true;
+            if (_perCore?.IsPerCore == true && _overclockIndex == (int)OverclockType.PerCore) result = true;
+            else if (_perCore?.IsPerCore != true && _overclockIndex == (int)OverclockType.Package) result = true;
 
             return result;
         }
