@@ -84,10 +84,11 @@ namespace ELeetX.Tests
             var board = Z590Board.Start();
             var eLeetX = Z590Lib.Models.ELeetXCtrl.Instance;
             // No per-core control, as ELeetXCtrl leaves it for a locked CPU, and none kept by the CPU.
-            var perCore = new[] { (eLeetX, "_perCoreCtrl"), ((object)eLeetX.CPU, "_perCore") }
-                .Select(f => (f.Item1, f.Item1.GetType().GetField(f.Item2, BindingFlags.NonPublic | BindingFlags.Instance))).ToList();
-            var held = perCore.Select(f => f.Item2.GetValue(f.Item1)).ToList();
-            perCore.ForEach(f => f.Item2.SetValue(f.Item1, null));
+            var ctrlField = eLeetX.GetType().GetField("_perCoreCtrl", BindingFlags.NonPublic | BindingFlags.Instance);
+            var cpuField = eLeetX.CPU.GetType().GetField("_perCore", BindingFlags.NonPublic | BindingFlags.Instance);
+            object heldCtrl = ctrlField.GetValue(eLeetX), heldCpu = cpuField.GetValue(eLeetX.CPU);
+            ctrlField.SetValue(eLeetX, null);
+            cpuField.SetValue(eLeetX.CPU, null);
             try
             {
                 var ea = new EventAggregator();
@@ -106,8 +107,8 @@ namespace ELeetX.Tests
             }
             finally
             {
-                for (int i = 0; i < perCore.Count; i++)
-                    perCore[i].Item2.SetValue(perCore[i].Item1, held[i]);
+                ctrlField.SetValue(eLeetX, heldCtrl);
+                cpuField.SetValue(eLeetX.CPU, heldCpu);
             }
         }
     }
