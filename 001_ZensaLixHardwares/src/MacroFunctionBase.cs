@@ -396,7 +396,7 @@ namespace ZensaLix.Hardwares
             //** .> period-greater than
             {0x34, 0x37 },
             ///* /? slash-question mark
-            {0x35, 0x54 },
+            {0x35, 0x38 },
             ///* Caps Lock
             {0x3A, 0x39 },
             ///* F1
