@@ -709,7 +709,7 @@ namespace ZensaLix.Hardwares.X12
                 }
             }
 
-            if (bRet)
+            if (bRet && saveToHardware)
             {
                 _pulseExtFeatureReport.CommandDirection = 2;
                 _pulseExtFeatureReport.LedCommand = LedLightEffectCommand.PulseExt;
@@ -724,7 +724,8 @@ namespace ZensaLix.Hardwares.X12
                 // Truncated to a byte: a colorNumber of 300 is stored as 44.
                 _pulseLensFeatureReport.Reserved = (byte)colorNumber;
 
-                bRet = _hidDevice.SetFeature<PulseFeatureReport>(_pulseLensFeatureReport);
+                if (saveToHardware)
+                    bRet = _hidDevice.SetFeature<PulseFeatureReport>(_pulseLensFeatureReport);
             }
 
             if (bRet)
@@ -786,7 +787,7 @@ namespace ZensaLix.Hardwares.X12
             if (!getPulseReport())
                 return bRet;
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 4; i++)
             {
                 LedZone tempZone = (LedZone)(byte)(1 << i);
                 if ((zone & tempZone) == tempZone)
@@ -949,7 +950,7 @@ namespace ZensaLix.Hardwares.X12
                 }
             }
 
-            if (bRet)
+            if (bRet && saveToHardware)
             {
                 _triggerExtFeatureReport.CommandDirection = 2;
                 _triggerExtFeatureReport.LedCommand = LedLightEffectCommand.TriggerExt;
