@@ -399,6 +399,11 @@ namespace ZensaLix.Hardwares.X12
 
                     MacroAction info = actions[i];
 
+                    if ((dataIndex + 3) > maximumMacorDataLength)
+                    {
+                        throw new MacroFullException();
+                    }
+
                     // delay ---------
                     if (info.TimeSpan.TotalMilliseconds > 0)
                     {
