@@ -697,7 +697,7 @@ namespace ZensaLix.Hardwares.X15
                 {
                     // Checked once per action before its delay record; the per-action checks below
                     // then guard only the payload bytes.
-                    if (i >= maximumMacorDataLength)
+                    if (i + 3 > maximumMacorDataLength)
                     {
                         break;
                     }
@@ -899,10 +899,16 @@ namespace ZensaLix.Hardwares.X15
                                 if (VirtualKeyCodeToHidUsageMapping1.ContainsKey(Ab))
                                 {
                                     // Key release reuses the key's press code with the high bit
-                                    // set, e.g. A (0x41) presses as 4 and releases as 0x84. This
-                                    // branch writes without checking the remaining length.
-                                    macroData[i] = (byte)(VirtualKeyCodeToHidUsageMapping1[Ab] | 0x80);
-                                    ++i;
+                                    // set, e.g. A (0x41) presses as 4 and releases as 0x84.
+                                    if ((i + 1) < maximumMacorDataLength)
+                                    {
+                                        macroData[i] = (byte)(VirtualKeyCodeToHidUsageMapping1[Ab] | 0x80);
+                                        ++i;
+                                    }
+                                    else
+                                    {
+                                        throw new JalnovexCore.Exceptions.MacroFullException();
+                                    }
                                 }
                                 else if (VirtualKeyCodeToHidUsageMapping2.ContainsKey(Ab))
                                 {
