@@ -854,9 +854,8 @@ namespace ZensaLix.Hardwares.X17
             bool ret = false;
             if (!getPulseReport())
                 return ret;
-            // Bit 4 has no pulse report; a zone mask whose lowest set bit is 4 would index past
-            // the four-element array.
-            for (int i = 0; i < 5; i++)
+            // Bit 4 has no pulse report, so only the first four zone bits are checked.
+            for (int i = 0; i < _pulseFeatureReports.Length; i++)
             {
                 LedZone testZone = (LedZone)(1 << i);
                 if ((zone & testZone) == testZone)
