@@ -156,6 +156,7 @@ namespace ZensaLix.Hardwares.X20 {
                     }
                     else
                     {
+                        Ret = false;
                         continue;
                     }
                 }
