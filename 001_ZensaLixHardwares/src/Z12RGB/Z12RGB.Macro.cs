@@ -730,7 +730,7 @@ namespace ZensaLix.Hardwares.Z12RGB {
                     // the device decides whether the key really counts, and Parameter1 of that
                     // definition names the macro.
                     if(primaryKeyParameter.KeyParameter[i].KeyParameterFunction == (Byte)KeyFunction.MacroFunction) {
-                        KeyFunctionRamFeatureReport keyFunctionRamFeatureReport = new KeyFunctionRamFeatureReport(GeneralUsbSubCommand.Set, GeneralUsbSubCommand.Primary, (LedKeyPosition)i, new KeyDefine());
+                        KeyFunctionRamFeatureReport keyFunctionRamFeatureReport = new KeyFunctionRamFeatureReport(GeneralUsbSubCommand.Get, GeneralUsbSubCommand.Primary, (LedKeyPosition)i, new KeyDefine());
                         if(ExecuteReport(ref keyFunctionRamFeatureReport, 5)) {
                             if(keyFunctionRamFeatureReport.KeyDefine.Function == KeyFunction.MacroFunction) {
                                 string macroName = GetMacroName(keyFunctionRamFeatureReport.KeyDefine.Parameter1);
@@ -750,7 +750,7 @@ namespace ZensaLix.Hardwares.Z12RGB {
                     #region Secondary
                     if (secondaryParameter.KeyParameter[i].KeyParameterFunction == (Byte)KeyFunction.MacroFunction)
                     {
-                        KeyFunctionRamFeatureReport keyFunctionRamFeatureReport = new KeyFunctionRamFeatureReport(GeneralUsbSubCommand.Set, GeneralUsbSubCommand.Secondary, (LedKeyPosition)i, new KeyDefine());
+                        KeyFunctionRamFeatureReport keyFunctionRamFeatureReport = new KeyFunctionRamFeatureReport(GeneralUsbSubCommand.Get, GeneralUsbSubCommand.Secondary, (LedKeyPosition)i, new KeyDefine());
                         if (ExecuteReport(ref keyFunctionRamFeatureReport, 5))
                         {
                             if (keyFunctionRamFeatureReport.KeyDefine.Function == KeyFunction.MacroFunction)
