@@ -1235,8 +1235,10 @@ namespace ZensaLix.Hardwares.Z20RGB
             }
 
             ProfileUsbFeatureReport report = ProfileUsbFeatureReports[_profileIndex];
+            // Returns false when the cached report has no proximity-sensor block, as GetTof does.
+            if (report.Tof == null)
+                return false;
             report.Command.Command = ProfileFunction.Write;
-            // Report.Tof is used without a null check here, unlike in SetTof.
             report.Tof.TOFLEDMainMode = LedMainLightingEffectMode.FadeInOut;
             report.Tof.TOFLEDSubMode = LedSubLightingEffectMode.None;
 
@@ -1291,6 +1293,8 @@ namespace ZensaLix.Hardwares.Z20RGB
             }
 
             ProfileUsbFeatureReport report = ProfileUsbFeatureReports[_profileIndex];
+            if (report.Tof == null)
+                return false;
             report.Command.Command = ProfileFunction.Write;
             report.Tof.TOFLEDMainMode = LedMainLightingEffectMode.ByRow;
             report.Tof.TOFLEDSubMode = LedSubLightingEffectMode.None;
