@@ -304,7 +304,7 @@ namespace ZensaLix.Hardwares.Z20RGB
 
                     // This check comes before the delay record of each action. A delay may be
                     // written even when the action that follows it no longer fits.
-                    if (startIndex >= maximumMacorDataLength)
+                    if ((startIndex + 3) > maximumMacorDataLength)
                         break; //保存的指標位置超過巨集資料容量上限了，故停止以保護記憶體。
 
                     var action = actions[i];
@@ -705,17 +705,31 @@ namespace ZensaLix.Hardwares.Z20RGB
 
                             }
 
-                            // Unlike the key-down path, these one-byte writes are not preceded by
-                            // a room check.
+                            // As in the key-down path, these one-byte writes are preceded by a
+                            // room check.
                             if ((ScanCodeToVirtualKeyCode.ContainsKey(u_scanCode)) && (u_scanCode == u_newScanCode))
                             {
-                                macroData[startIndex] = (byte)(ScanCodeToVirtualKeyCode[u_scanCode] | 0x80);
-                                startIndex++;
+                                if ((startIndex + 1) < maximumMacorDataLength)
+                                {
+                                    macroData[startIndex] = (byte)(ScanCodeToVirtualKeyCode[u_scanCode] | 0x80);
+                                    startIndex++;
+                                }
+                                else
+                                {
+                                    throw new MacroFullException();
+                                }
                             }
                             else if (ScanCodeToVirtualKeyCode2.ContainsKey(u_newScanCode))
                             {
-                                macroData[startIndex] = (byte)(ScanCodeToVirtualKeyCode2[u_newScanCode] | 0x80);
-                                startIndex++;
+                                if ((startIndex + 1) < maximumMacorDataLength)
+                                {
+                                    macroData[startIndex] = (byte)(ScanCodeToVirtualKeyCode2[u_newScanCode] | 0x80);
+                                    startIndex++;
+                                }
+                                else
+                                {
+                                    throw new MacroFullException();
+                                }
                             }
                             else if (VirtualKeyCodeToHidUsageMapping2.ContainsKey(u_virtualKeyCode))
                             {
