@@ -278,6 +278,8 @@ namespace ZensaLix.Hardwares.Z20RGBTKL
                         if (action.TimeSpan.TotalMilliseconds == 1) 
                         {
                             
+                            if (length + 3 >= maximumMacorDataLength)
+                                throw new MacroFullException();
                             macroData[length] = (byte)MacroCommandEnum.Delay;
                             length++;
                             // The double is cast to byte, so any fractional milliseconds are
@@ -311,6 +313,8 @@ namespace ZensaLix.Hardwares.Z20RGBTKL
                     }
                     else if (action.TimeSpan.TotalMilliseconds == 0)
                     {
+                        if (length + 3 >= maximumMacorDataLength)
+                            throw new MacroFullException();
                         macroData[length] = (byte)MacroCommandEnum.Delay;
                         length++;
                         macroData[length] = (byte)MacroCommandEnum.Delay16ms;
@@ -671,11 +675,15 @@ namespace ZensaLix.Hardwares.Z20RGBTKL
                                 
                                 if (ScanCodeToVirtualKeyCode.ContainsKey(scanCode) && scanCode == extendedScanCode)
                                 {                                   
+                                    if (length + 1 >= maximumMacorDataLength)
+                                        throw new MacroFullException();
                                     macroData[length] = (byte)(ScanCodeToVirtualKeyCode[scanCode] | 0x80);
                                     length++;
                                 }
                                 else if (ScanCodeToVirtualKeyCode2.ContainsKey(extendedScanCode))
                                 {                                    
+                                    if (length + 1 >= maximumMacorDataLength)
+                                        throw new MacroFullException();
                                     macroData[length] = (byte)(ScanCodeToVirtualKeyCode2[extendedScanCode] | 0x80);
                                     length++;
                                 }
