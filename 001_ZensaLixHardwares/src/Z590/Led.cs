@@ -594,8 +594,8 @@ namespace ZensaLix.Hardwares.Z590
             LEDUsbCommand usbCommand = new LEDUsbCommand(LEDMainCommand.LEDNumber, LEDSubCommand.Empty, LEDSubCommand.Empty);
 
             byte[] datas = new byte[dataReportCount];
-            // Only the first two bit positions are filled from zone in this loop.
-            for (int index = 0; index < 2; index++)
+            // Every bit position is filled from zone in this loop.
+            for (int index = 0; index < dataReportCount; index++)
             {
                 LEDZone index_zone = (LEDZone)(1 << index);
 
@@ -1343,9 +1343,9 @@ namespace ZensaLix.Hardwares.Z590
 
                 if (isSuccess)
                 {
-                    // The cache is patched with the regular-curve payload for every requested
-                    // zone.
-                    updateZonesRainbowWave(zone, argb);
+                    // The cache is patched with the same payload each requested zone received.
+                    updateZonesRainbowWave(zone & ~(LEDZone)0x0C, argb);
+                    updateZonesRainbowWave(zone & (LEDZone)0x0C, argb_onboard);
                 }
             }
 
