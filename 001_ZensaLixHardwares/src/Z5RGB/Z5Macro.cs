@@ -820,6 +820,11 @@ namespace ZensaLix.Hardwares.Z5RGB
                     }
 
                     MacroAction action = actions[i];
+                    if (lastIndex + 3 > maximumMacorDataLength)
+                    {
+                        throw new MacroFullException();
+                    }
+
                     // Delay value rule: exactly 1 ms is stored as 0, and any other positive span
                     // is stored as ms*2-1, low byte first. Example: 100 ms gives 199, written as
                     // 0xC7,0x00. 300 ms gives 599, written as 0x57,0x02. A fractional span is
@@ -1221,15 +1226,29 @@ namespace ZensaLix.Hardwares.Z5RGB
                             if (ScanCodeToVirtualKeyCode.ContainsKey(scanCode) &&
                                 scanCode == scanCode2)
                             {
-                                // Unlike the press path, these release writes have no bounds check
-                                // of their own.
-                                macroData[lastIndex] = (byte)((byte)(ScanCodeToVirtualKeyCode[scanCode]) | 0x80);
-                                lastIndex++;
+                                // Like the press path, these release writes check the bounds
+                                // first.
+                                if (lastIndex + 1 < maximumMacorDataLength)
+                                {
+                                    macroData[lastIndex] = (byte)((byte)(ScanCodeToVirtualKeyCode[scanCode]) | 0x80);
+                                    lastIndex++;
+                                }
+                                else
+                                {
+                                    throw new MacroFullException();
+                                }
                             }
                             else if (ScanCodeToVirtualKeyCode2.ContainsKey(scanCode2))
                             {
-                                macroData[lastIndex] = (byte)((byte)(ScanCodeToVirtualKeyCode2[scanCode2]) | 0x80);
-                                lastIndex++;
+                                if (lastIndex + 1 < maximumMacorDataLength)
+                                {
+                                    macroData[lastIndex] = (byte)((byte)(ScanCodeToVirtualKeyCode2[scanCode2]) | 0x80);
+                                    lastIndex++;
+                                }
+                                else
+                                {
+                                    throw new MacroFullException();
+                                }
                             }
                             else if (VirtualKeyCodeToHidUsageMapping2.ContainsKey(virtualKeyCode))
                             {
