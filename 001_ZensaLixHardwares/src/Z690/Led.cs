@@ -1003,9 +1003,10 @@ namespace ZensaLix.Hardwares.Z690
                 ret = report.Command.ResponseCommand == ResponseCommand.Success;
                 if (ret)
                 {
-                    // The cache stores cSpeed for every selected zone, including 0x0C zones that
-                    // were sent onboardSpeed.
-                    updateZonesRainbowWave(zone, cSpeed);
+                    // The cache stores cSpeed for selected zones outside 0x0C and onboardSpeed for
+                    // selected 0x0C zones, matching what each was sent.
+                    updateZonesRainbowWave(zone & ~(LEDZone)0x0C, cSpeed);
+                    updateZonesRainbowWave(zone & (LEDZone)0x0C, onboardSpeed);
                 }
             }
             return ret;
