@@ -1417,8 +1417,12 @@ namespace ZensaLix.Hardwares.Z790
 				if (retVal)
 				{
 					// The cache stores the value computed with RainbowWaveMin for every requested
-					// zone, including the one sent updateOnboard.
+					// zone, and the zone sent updateOnboard then stores that value instead.
 					updateZonesRainbowWave(zone, update);
+					if (((byte)zone & 0x10) > 0)
+					{
+						updateZonesRainbowWave((LEDZone)0x10, updateOnboard);
+					}
 				}
 			}
 			return retVal;
