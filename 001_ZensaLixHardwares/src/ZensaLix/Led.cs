@@ -417,7 +417,10 @@ namespace ZensaLix
                     
                     // The effect parameters go out before the mode switch, so the zone starts the
                     // effect with its new values.
-                    result=SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
+                    if (result)
+                    {
+                        result=SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
+                    }
 
                     return result;
                 }
@@ -588,7 +591,10 @@ namespace ZensaLix
 
                     // The mode switch comes last, so breathing starts with both reports already
                     // applied.
-                    result=SetLightEffectMode(zones, LedMode.Breathing, restart , saveToHardware);
+                    if (result)
+                    {
+                        result=SetLightEffectMode(zones, LedMode.Breathing, restart , saveToHardware);
+                    }
 
                     return result;
                 }
@@ -759,7 +765,10 @@ namespace ZensaLix
                     }
                     // Rainbow is the only effect here that takes brightness, and it is stored in
                     // the effect report rather than the mode report.
-                    result = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
+                    if (result)
+                    {
+                        result = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
+                    }
 
                     return result;
                 }
@@ -979,14 +988,14 @@ namespace ZensaLix
                     }
 
                     // The Ext and lens reports are sent only if every zone write succeeded.
-                    if (result)
+                    if (result && saveToHardware)
                     {
                         _pulseExtFeatureReport.CommandDirection = 2;
                         _pulseExtFeatureReport.LedCommand = LedLightEffectCommand.PulseExt;
                         result = _hidDevice.SetFeature(_pulseExtFeatureReport);
                     }
 
-                    if (result)
+                    if (result && saveToHardware)
                     {
                         _pulseLensFeatureReport.CommandDirection = 2;
                         _pulseLensFeatureReport.LedCommand = LedLightEffectCommand.PulseLens;
@@ -1337,7 +1346,7 @@ namespace ZensaLix
                         }
                     }
 
-                    if (result)
+                    if (result && saveToHardware)
                     {
                         _triggerExtFeatureReport.CommandDirection = 2;
                         _triggerExtFeatureReport.LedCommand = LedLightEffectCommand.TriggerExt;
@@ -1555,7 +1564,10 @@ namespace ZensaLix
 
                     // The mode switch comes after both reports, so the zone starts heartbeat with
                     // its new values.
-                    result = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
+                    if (result)
+                    {
+                        result = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
+                    }
 
                     return result;
                 }
