@@ -29,8 +29,8 @@ namespace JALNOVEX.UI.CustomControls
         {
             if (backgroundElement != null && buttonHover != null)
             {
-                // The radius is half of Height, so a Height of 40 gives 20 and fully round ends.
-                backgroundElement.CornerRadius = buttonHover.CornerRadius = new CornerRadius(Height / 2);
+                // The radius is half of ActualHeight, so an ActualHeight of 40 gives 20 and fully round ends.
+                backgroundElement.CornerRadius = buttonHover.CornerRadius = new CornerRadius(ActualHeight / 2);
             }
         }
     }
