@@ -23,6 +23,7 @@ namespace FirmwareUpdate.Models
         public FirmwareUpdate(IHidDevice hidDevice)
         {
             _hidDevice = hidDevice;
+            BlockSize = _blockSize;
         }
 
         public int BlockSize
