@@ -170,6 +170,10 @@ namespace FirmwareUpdate.Models
                                 msg += " info:" + imsg;
                             }
                         }
+                        else
+                        {
+                            _hidDevice = null;
+                        }
                     }
                     else
                     {
