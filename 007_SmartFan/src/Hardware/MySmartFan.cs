@@ -741,6 +741,7 @@ namespace SmartFan.Hardware
 
             this._ec.GetProtocol(ECPage.AcpiRam, ref this._acpiRamPage);
             this._ec.GetProtocol(ECPage.SmartFan, ref this._smartFanPage);
+            this._ec.GetProtocol(ECPage.SmartFanRom, ref this._smartFanRomPage);
 
             // Nothing is written to flash when the stored settings already match the live ones.
             if (!this.UpdateData()) return false;
