@@ -423,11 +423,15 @@ namespace SmartFan.UI.ViewModels
         }
         public void DoCancel()
         {
+            _timer.Stop();
+            _timer.Tick -= timerTick;
             _oriFanModel.Apply();
         }
 
         public void Apply()
         {
+            _timer.Stop();
+            _timer.Tick -= timerTick;
             applyCheckedFans();
 
             // Flash is written after all checked fans have been updated, so copied settings are
