@@ -107,8 +107,8 @@ namespace W999Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
-                    ratios = new List<int>(_profileCoreRatios);
-                    return true;
+                    ratios = new List<int>(_profileCoreRatios ?? new List<int>());
+                    return _profileCoreRatios != null;
             }
 
             ratios = new List<int>();
