@@ -42,12 +42,12 @@ namespace W999Lib.Models
             #region Load WinRing0 library
             //For high speed RAM detect.
             Ring0.Open();
-            // If the driver is not open, regWing0.exe from the current working directory is run
+            // If the driver is not open, regWing0.exe from the application directory is run
             // and awaited, then opening is retried once.
             if (!Ring0.IsOpen)
             {
-                string currentPath = Directory.GetCurrentDirectory();
-                string filePath = currentPath + "\\regWing0.exe";
+                string currentPath = AppDomain.CurrentDomain.BaseDirectory;
+                string filePath = Path.Combine(currentPath, "regWing0.exe");
                 try
                 {
                     // A missing file or refused elevation throws here. The error is ignored and
