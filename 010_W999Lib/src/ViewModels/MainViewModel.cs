@@ -295,8 +295,7 @@ namespace W999Lib.ViewModels
             get => _isClockExpanded;
             set
             {
-                // Only a true value refreshes. A false value can therefore be assigned before
-                // initialInformations creates _timer and _cpu.
+                // Only a true value refreshes.
                 SetProperty(ref _isClockExpanded, value);
                 if(_isClockExpanded)
                 {
@@ -465,8 +464,6 @@ namespace W999Lib.ViewModels
             LoadCommand = new DelegateCommand(Load);
             SaveCommand = new DelegateCommand(Save);
 
-            // Must stay false here: a true value would call updateInformations before _timer
-            // exists.
             IsClockExpanded = false;
             IsMemoryChecked = false;
 
@@ -562,12 +559,17 @@ namespace W999Lib.ViewModels
         }
 
         /// <summary>
-        /// Requires initialInformations to have completed. The timer runs only while the clock or
+        /// Does nothing until initialInformations has completed. The timer runs only while the clock or
         /// memory section is expanded; collapsing both stops it. Expanding either restarts it
         /// through the property setter.
         /// </summary>
         private void updateInformations()
         {
+            if (_timer == null)
+            {
+                return;
+            }
+
             if(!IsClockExpanded && !IsMemoryExpanded)
             {
                 _timer.Stop();
@@ -816,7 +818,7 @@ namespace W999Lib.ViewModels
         {
             if(isDragMove)
             {
-                _timer.Stop();
+                _timer?.Stop();
             }
             else
             {
