@@ -112,7 +112,10 @@ namespace W999Lib.ViewModels.Mains {
             _eventAggregator?.GetEvent<WindowsClosing>()?.Subscribe(onWindowsClosing);
             _applicationCommands = applicationCommands;
             DefaultCommand = new DelegateCommand(onDefault);
-            ApplyCommand = new DelegateCommand(onApply);
+            ApplyCommand = new DelegateCommand(() => {
+                voltageItemsToValues();
+                onApply();
+            });
         }
 
         void onInitialize() {
