@@ -288,7 +288,13 @@ namespace W999Lib.ViewModels.Mains
                     // value.
                     bool isDefault = (IsChecked && VolCtrl.IsOverride) ||
                         (!IsChecked && !VolCtrl.IsOverride);
-                    SelectedIndex = VolCtrl.GetItemsIndex(mode, isDefault);
+                    int index = VolCtrl.GetItemsIndex(mode, isDefault);
+                    if (index >= 0)
+                    {
+                        _selectedIndex = index;
+                        RaisePropertyChanged("SelectedIndex");
+                        updateVoltageUI();
+                    }
                     break;
                 case VoltageType.Offset:
                     IsNameVisible = !IsChecked;
