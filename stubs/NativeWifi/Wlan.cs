@@ -14,6 +14,7 @@ namespace NativeWifi
         public enum WlanNotificationCodeAcm
         {
             ScanComplete = 7,
+            ScanFail = 8,
             ConnectionComplete = 10,
             Disconnected = 21
         }

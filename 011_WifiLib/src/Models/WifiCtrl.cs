@@ -26,6 +26,7 @@ namespace WifiLib.Models
 
 		private bool _isScanning = false;
 		private bool _isScanOn = false;
+		private readonly object _syncLock = new object();
 
 		public WifiCtrl()
 		{
@@ -138,6 +139,8 @@ namespace WifiLib.Models
 			catch (Exception ex)
 			{
 				IsScanState = false;
+
+				_isScanning = false;
 			}
 		}
 
@@ -152,6 +155,8 @@ namespace WifiLib.Models
 		{
 			bool result = false;
 
+			lock (_syncLock)
+			{
 			// When nothing matched, the previous info for this guid is kept and no update event is
 			// raised.
 			if (!networkList(guid)) return result;
@@ -176,6 +181,7 @@ namespace WifiLib.Models
 				result = true;
 
 				InterfaceInfoUpdated?.Invoke(this, guid);
+			}
 			}
 
 			return result;
@@ -354,15 +360,18 @@ namespace WifiLib.Models
 
 		private void timerTick(object sender, EventArgs e)
 		{
+			lock (_syncLock)
+			{
 			if (!checkWifi()) return;
 
-			// _isScanning keeps the timer from issuing a new scan until a ScanComplete arrives. A
-			// ScanComplete from any one adapter clears it.
+			// _isScanning keeps the timer from issuing a new scan until a ScanComplete or ScanFail
+			// arrives. One from any one adapter clears it.
 			if (!_isScanning && _isScanOn)
 			{
 				_isScanning = true;
 
 				doScan();
+			}
 			}
 		}
 
@@ -376,6 +385,11 @@ namespace WifiLib.Models
 					{
 						updateInterface(notifyData.interfaceGuid);
 
+						_isScanning = false;
+					}
+
+					else if ((Wlan.WlanNotificationCodeAcm)notifyData.NotificationCode == Wlan.WlanNotificationCodeAcm.ScanFail)
+					{
 						_isScanning = false;
 					}
 
