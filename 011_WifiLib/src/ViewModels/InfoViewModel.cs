@@ -87,15 +87,6 @@ namespace WifiLib.ViewModels
             }
             NetworkItems = items;
 
-            foreach (var item in NetworkItems)
-            {
-                if (item.Name == "Test-AP")
-                {
-                    item.IsConnected = true;
-                    break;
-                }
-            }
-
             // NetworkItems has no change notification of its own, so the replaced collection must
             // be announced here.
             RaisePropertyChanged("NetworkItems");
