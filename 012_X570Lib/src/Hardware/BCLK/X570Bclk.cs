@@ -99,14 +99,14 @@ namespace X570Lib.Hardware.BCLK
         }
 
         /// <summary>
-        /// Returns true only when the rounded value already matches. Every path that writes returns
-        /// false, and _bclk is not refreshed after a write.
+        /// Returns true only when the rounded value already matches the value read from hardware.
+        /// Every path that writes returns false, and _bclk is not refreshed after a write.
         /// </summary>
         public bool SetBclk(int setBclk)
         {
             var valBclk = correctBclk(setBclk);
 
-            if (_bclk == 0) GetBclk();
+            GetBclk();
             if (valBclk == _bclk) return true;
 
             uint sendToMSRValue = 0;
