@@ -202,13 +202,17 @@ namespace X570Lib.Hardware.CPU
             // Used here as a "cores group evenly by CCX" flag. The scan below clears it on the
             // first mismatch.
             _isPerMode = true;
-            getMultiplier();
+            // A failed read or a missing CCD or CCX count falls back to all-core mode.
+            if (getMultiplier() || _ccdCount == 0 || _ccxCount == 0)
+            {
+                _isPerMode = false;
+                return;
+            }
 
             //check all core
             var eachCore = _coreCount / (_ccdCount * _ccxCount);
             // eachCore is the number of cores per CCX, assuming an even split: 16 cores, 2 CCDs
-            // and 1 CCX give 8. A CCD or CCX count of 0 makes that division throw. Multipliers is
-            // still null here if getMultiplier failed.
+            // and 1 CCX give 8. Both counts are non-zero and Multipliers is set here.
             var preFreq = Multipliers[0];
             var count = 0;
             var ratios = new List<int>();
