@@ -44,20 +44,23 @@ namespace X570Lib.Hardware.LPC {
                 ushort v = (ushort)(voltage + _offset);
                 if (_smbus.WriteWord(_address, 0x21, v))
                 {
-                    // Enable Feedback Selection Override
+                    // Enable Feedback Selection Override, or disable it when the UI flag is off in OverrideTarget mode
                     ushort data = 0;
                     // The read-modify-write keeps the other bits of 0xF0. _voltage is cached only
                     // when every step succeeds, so a late failure can leave the new target written
                     // while _voltage keeps the old value.
                     if (_smbus.ReadWord(_address, 0xF0, ref data))
                     {
-                        data |= 0x30;
+                        if (ControlMode == ControlMode.OverrideTarget && !_isOverrideUI)
+                            data &= 0xffcf;
+                        else
+                            data |= 0x30;
                         if (_smbus.WriteWord(_address, 0xF0, data))
                         {
                             _voltage = voltage;
                             if (ControlMode == ControlMode.OverrideTarget)
                             {
-                                _isOverride = true;
+                                _isOverride = _isOverrideUI;
                             }
                             return true;
                         }
