@@ -242,6 +242,8 @@ namespace X570Lib.ViewModels.Mains
                     // shows the new one. Example message: "Profile 2, Profile 5 Hotkey cannot
                     // used."
                     errorProfiles += "Profile " + (index + 1);
+                    if (_hotKeys[index] != null)
+                        sameHotkeyIds[_hotKeys[index].Id] = index;
                     continue;
                 }
                 _hotkeysCtrl.SetProfileHotKey(index + 1, hotkey);
