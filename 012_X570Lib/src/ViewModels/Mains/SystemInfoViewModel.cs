@@ -384,7 +384,7 @@ namespace X570Lib.ViewModels.Mains
             _cacheInfos.Add(_cacheKeys[2], cacheInfo);
             // Bits 31 to 18 count 512 KB units, so halving gives MB; 64 units give 32 MB.
             uint l3size = ((l3 >> 18) / 2);
-            // temp becomes the size in MB of one L3 slice for the architectures listed.
+            // temp becomes the size in MB of one L3 slice for the architectures listed, and 0 otherwise.
             switch (_cpu.SupportMicroArchitecture)
             {
                 case MicroArchitecture.Vermeer:
@@ -395,12 +395,15 @@ namespace X570Lib.ViewModels.Mains
                 case MicroArchitecture.Renoir:
                     temp = 16;
                     break;
+                default:
+                    temp = 0;
+                    break;
             }
             // Bits 31 to 22 of EBX hold the number of ways minus one, so 15 gives 16-way.
             way = (cores >> 22) + 1;
             // For example, 64 MB with 16 MB slices gives "4 x 16 MB". A count of 0 or 1 shows only
             // the total.
-            uint cacheCount = l3size / temp;
+            uint cacheCount = temp == 0 ? 0 : l3size / temp;
             if (cacheCount > 1)
                 cacheInfo = cacheCount.ToString() + " x " + temp.ToString() + " MB (" + way.ToString() + "-way)";
             else
