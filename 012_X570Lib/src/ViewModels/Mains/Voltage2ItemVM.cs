@@ -55,12 +55,12 @@ namespace X570Lib.ViewModels.Mains
             this.IsNameVisible = true;
             this.VoltageItems = new ObservableCollection<string>(VolCtrl.GetItems(ControlMode.Default));
             this.IsItemsVisible = true;
-            // Writing the field directly raises no VoltageChanged during construction. The
-            // returned index must fall inside VoltageItems, because it is used as an index on the
-            // next line.
+            // Writing the field directly raises no VoltageChanged during construction. A negative
+            // index is kept but, as in the setter, is not pushed to the control.
             _selectedIndex = VolCtrl.GetItemsIndex(ControlMode.Default, false);
 
-            VolCtrl.VoltageUI = VoltageItems[_selectedIndex];
+            if (_selectedIndex >= 0)
+                VolCtrl.VoltageUI = VoltageItems[_selectedIndex];
         }
 
         public void UpdateUI(bool isDefault = false)
@@ -234,7 +234,8 @@ namespace X570Lib.ViewModels.Mains
             IsRadio2Visible = true;
             _volMode = VolCtrl.IsOverride ? 1 : 0;
             VolCtrl.IsOverrideUI = VolCtrl.IsOverride;
-            VolCtrl.VoltageUI = _volMode == 0 ? VoltageItems[_selectedIndex] : Voltage1Items[_selectedIndex];
+            if (_selectedIndex >= 0)
+                VolCtrl.VoltageUI = _volMode == 0 ? VoltageItems[_selectedIndex] : Voltage1Items[_selectedIndex];
         }
     }
 }
