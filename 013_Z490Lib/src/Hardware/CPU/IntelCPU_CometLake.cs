@@ -225,6 +225,8 @@ namespace Z490Lib.Hardware.CPU
                 // A failed read leaves index unchanged, so the next domain's bytes fill the same
                 // slots.
                 domainID++;
+                if (domainID == 0)
+                    break;
             }
         }
 
@@ -510,8 +512,8 @@ namespace Z490Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
-                    ratios = new List<int>(_profileCoreRatios);
-                    return true;
+                    ratios = new List<int>(_profileCoreRatios ?? new List<int>());
+                    return _profileCoreRatios != null;
                 case ValueType.Current:
                     // Current always re-reads the registers first.
                     updateCoreRatios();
