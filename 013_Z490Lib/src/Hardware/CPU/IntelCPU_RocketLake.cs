@@ -158,6 +158,10 @@ namespace Z490Lib.Hardware.CPU
                         }
                     }
                 }
+                else
+                {
+                    break;
+                }
                 domainIndex++;
             }
         }
@@ -287,7 +291,7 @@ namespace Z490Lib.Hardware.CPU
             }
             int highestRatio = ratios[0];
             values.Add(highestRatio);
-            for (int i = 1; i < coreCount; i++)
+            for (int i = 1; i < coreCount && i < ratios.Count; i++)
             {
                 if (ratios[i] > highestRatio || ratios[i] < CoreRatioRange[0])
                 {
@@ -724,6 +728,10 @@ namespace Z490Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
+                    if (_profileCoreRatios == null)
+                    {
+                        break;
+                    }
                     ratios = new List<int>(_profileCoreRatios);
                     return true;
                 case ValueType.Current:
