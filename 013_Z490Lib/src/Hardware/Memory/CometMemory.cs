@@ -79,7 +79,8 @@ namespace Z490Lib.Hardware.Memory
                 _properties.Add(PropertyName.MemoryChannels, ((eax & 0xc00) >> 10));
             }
             
-            _properties.Add(PropertyName.MemoryFrequency, getMemoryFrequency());
+            if (b)
+                _properties.Add(PropertyName.MemoryFrequency, getMemoryFrequency());
 
             int firstChannelNum = -1;
             ushort channelMask = _smbios.MemoryChannelsMask;
@@ -107,6 +108,7 @@ namespace Z490Lib.Hardware.Memory
                     }
                 }
 
+                if (dic.ContainsKey(PropertyName.CommandRate))
                 switch(dic[PropertyName.CommandRate])
                 {
                     case 0: case 3:
@@ -173,6 +175,8 @@ namespace Z490Lib.Hardware.Memory
                 return false;
 
             int c = (int)channel;
+            if (!_channels[c].ContainsKey(propertyName))
+                return false;
             name = _propertyNames[propertyName];
             if(propertyName== PropertyName.CommandRate)
             {
