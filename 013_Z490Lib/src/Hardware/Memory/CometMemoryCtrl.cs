@@ -241,7 +241,7 @@ namespace Z490Lib.Hardware.Memory
                     }
                     break;
                 case ValueType.Profile:
-                    if(_timingsProfile.ContainsKey(type))
+                    if(_timingsProfile != null && _timingsProfile.ContainsKey(type))
                     {
                         value = _timingsProfile[type];
                         return true;
