@@ -116,6 +116,8 @@ namespace Z490Lib.Models
                     return true;
                 }
             };
+            _computer.Close();
+            _ea?.GetEvent<Initialized>()?.Publish(null);
             return false;
         }
 
