@@ -203,6 +203,11 @@ namespace Z490Lib.Models.LEDs.Z490
                 initialMainboardMonitors();
             }
 
+            if (null == _mainboard)
+            {
+                return;
+            }
+
             _tempFWs[zone].SetTemp(tempInfo);
             _timer.Enabled = true;
         }
