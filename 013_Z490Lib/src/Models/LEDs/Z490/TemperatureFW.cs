@@ -202,7 +202,10 @@ namespace Z490Lib.Models.LEDs.Z490
                     }
                     else
                     {
-                        _activeMonitor.MonitorChanged -= onMonitorChanged;
+                        if (null != _activeMonitor)
+                        {
+                            _activeMonitor.MonitorChanged -= onMonitorChanged;
+                        }
                         _activeMonitor = null;
                     }
 
