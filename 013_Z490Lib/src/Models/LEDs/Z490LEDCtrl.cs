@@ -427,6 +427,7 @@ namespace Z490Lib.Models.LEDs
                 // not applied on their own.
                 var changeZone = isSync? ActiveLEDZone:  LedZone.EXT_RGB;
                 ExtRGBModel = model;
+                _modeExtRGB = model.LightEffect;
                 OnApply(changeZone, model);
             }
             if(loadZone(LedZone.EXT_ARGB,out model, pairs))
@@ -492,7 +493,7 @@ namespace Z490Lib.Models.LEDs
             }
             // StaticOff zones are left out of the profile. Load rebuilds a missing zone as
             // StaticOff through loadZone's fallback.
-            if(model.LightEffect!=LightEffect.StaticOff)
+            if(model != null && model.LightEffect!=LightEffect.StaticOff)
             {
                 string str = zone.ToString() + "=" + model.LightEffect.ToString();
                 strs.Add(str);
