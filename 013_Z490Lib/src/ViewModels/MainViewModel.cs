@@ -623,6 +623,11 @@ namespace Z490Lib.ViewModels
 
 		private void updateInformations()
 		{
+			if (_timer == null)
+			{
+				return;
+			}
+
 			// The refresh stops while both the clock and memory panels are collapsed. Expanding
 			// either one calls this again, which restarts the timer.
 			if (IsClockExpanded == false && IsMemoryExpanded == false)
@@ -923,7 +928,7 @@ namespace Z490Lib.ViewModels
 			// or memory panel is expanded.
 			if (isDragMove)
 			{
-				_timer.Stop();
+				_timer?.Stop();
 			}
 			else
 			{
