@@ -114,6 +114,11 @@ namespace Z490Lib.ViewModels.Mains
             {
                 _coreRatios = coreRatios;
             }
+            else
+            {
+                _coreRatios = new List<int>();
+                for (int i = 0; i < _cpu.CoreCount; i++) _coreRatios.Add(coreMin);
+            }
             // With more than 10 cores, the "00" format pads the index: core 3 shows as "Core #03".
             // With an empty format it shows as "Core #3".
             string prefix = _cpu.CoreCount > 10 ? "00" : "";
