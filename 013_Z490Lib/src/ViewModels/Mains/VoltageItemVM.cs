@@ -182,7 +182,7 @@ namespace Z490Lib.ViewModels.Mains
             switch (VolType)
             {
                 case VoltageType.Target:
-                    ret = VolCtrl.IsVoltageIncorrect(ControlMode.AdaptiveTarget, VoltageItems[index]);
+                    ret = VolCtrl.IsVoltageIncorrect(IsChecked ? ControlMode.AdaptiveTarget : ControlMode.OverrideTarget, VoltageItems[index]);
                     break;
                 case VoltageType.Offset:
                     ret = VolCtrl.IsVoltageIncorrect(ControlMode.AdaptiveOffset, VoltageItems[index]);
