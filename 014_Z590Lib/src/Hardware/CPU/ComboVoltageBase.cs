@@ -63,9 +63,9 @@ namespace Z590Lib.Hardware.CPU
                 return true;
             }
             catch (Exception) { }
-            // Text that does not parse, or lies off the step grid, yields the default register and
-            // false.
-            reg = controlRange.values[controlRange.defaultVol];
+            // Text that does not parse, or lies off the step grid, yields the default register (0
+            // when there is no default) and false.
+            controlRange.values.TryGetValue(controlRange.defaultVol, out reg);
             return false;
         }
 
