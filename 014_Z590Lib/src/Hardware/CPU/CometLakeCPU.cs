@@ -130,6 +130,8 @@ namespace Z590Lib.Hardware.CPU
                             break;
                     }
                 }
+                else
+                    break;
                 ++NumExtParam;
             }
         }
@@ -759,8 +761,8 @@ namespace Z590Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
-                    ratios = new List<int>(_profileCoreRatios);
-                    return true;
+                    ratios = _profileCoreRatios == null ? new List<int>() : new List<int>(_profileCoreRatios);
+                    return _profileCoreRatios != null;
                 case ValueType.Current:
                     updateCoreRatios();
                     ratios = new List<int>(_coreRatios);
