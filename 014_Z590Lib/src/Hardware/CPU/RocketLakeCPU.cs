@@ -252,6 +252,10 @@ namespace Z590Lib.Hardware.CPU
                         }
                     }
                 }
+                else
+                {
+                    break;
+                }
                 indexSeg++;
             }
         }
@@ -764,6 +768,11 @@ namespace Z590Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
+                    if (_profileCoreRatios == null)
+                    {
+                        ratios = new List<int>();
+                        return false;
+                    }
                     ratios = new List<int>(_profileCoreRatios);
                     return true;
                 case ValueType.Current:
