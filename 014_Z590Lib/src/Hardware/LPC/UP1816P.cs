@@ -226,8 +226,9 @@ namespace Z590Lib.Hardware.LPC
                 }
             }
 
-            // If no step matched, x leaves the loop as 128, which carries into bit 7. E.g. range
-            // 1, x 2 gives 0x82.
+            // If no step matched, x is held at the largest step, 127, so bit 7 keeps the range.
+            // E.g. range 1, x 2 gives 0x82.
+            if (x > 127) x = 127;
             return (byte)((range << 7) + x);
         }
 
