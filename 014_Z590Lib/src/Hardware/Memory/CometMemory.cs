@@ -137,7 +137,8 @@ namespace Z590Lib.Hardware.Memory
                 _properties.Add(PropertyName.MemoryChannels, (mailboxValue & 0x00000c00) >> 10);
             }
             
-            _properties.Add(PropertyName.MemoryFrequency, getMemoryFrequency());
+            if (_properties.ContainsKey(PropertyName.MemoryMultiplier))
+                _properties.Add(PropertyName.MemoryFrequency, getMemoryFrequency());
 
             int firstChannelNumber = -1;
             ushort memoryChannelsMask = _smbios.MemoryChannelsMask;
@@ -179,9 +180,11 @@ namespace Z590Lib.Hardware.Memory
                     }
                 }
 
-                // Requires the CommandRate read to have succeeded. Raw field 0 or 3 becomes 1T, 1
+                // Applies only when the CommandRate read succeeded. Raw field 0 or 3 becomes 1T, 1
                 // becomes 2T and 2 becomes 3T.
-                switch (channel[PropertyName.CommandRate])
+                uint commandRate;
+                if (channel.TryGetValue(PropertyName.CommandRate, out commandRate))
+                switch (commandRate)
                 {
                     case 0:
                     case 3:
@@ -295,6 +298,8 @@ namespace Z590Lib.Hardware.Memory
             // Only _firstChannel is refreshed; other channels report their construction-time
             // values.
             updateMemory(propertyName);
+
+            if (!_channels[ch].ContainsKey(propertyName)) return false;
 
             if (propertyName == PropertyName.CommandRate)
             {
