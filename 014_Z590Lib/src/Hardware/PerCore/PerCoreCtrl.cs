@@ -364,6 +364,7 @@ namespace Z590Lib.Hardware.PerCore {
       if (!ret) {
         return ret;
       }
+      ret = false;
       for (int i = 0; i < TIMES; i++) {
         if (enablePerCoreVoltage(true)) {
           ret = true;
