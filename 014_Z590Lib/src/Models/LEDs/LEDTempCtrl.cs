@@ -362,6 +362,7 @@ namespace Z590Lib.Models.LEDs
             // Sets the field directly because the IsActived setter calls OnApply and would
             // recurse.
             _isActived = true;
+            registerMonitor(false);
             registerMonitor(true);
             UpdateLight();
         }
