@@ -262,6 +262,10 @@ namespace Z590Lib.ViewModels.LEDs
         private void onProfileLoaded()
         {
             // Rebuilds every zone view model from the models the controller now holds.
+            if (_ledCtrl == null)
+            {
+                return;
+            }
             var zoneModels = _ledCtrl.ZoneModels;
             foreach (var zone in zoneModels.Keys)
             {
@@ -287,6 +291,10 @@ namespace Z590Lib.ViewModels.LEDs
         {
             // While this flag is set, NavigateApply leaves ActiveZone alone, so re-selecting zones
             // keeps the ActiveZone the profile restored.
+            if (_ledCtrl == null)
+            {
+                return;
+            }
             _isProfileLoaded = true;
 
             SetZoneSelected(_ledCtrl.SelectedZone);
@@ -471,7 +479,7 @@ namespace Z590Lib.ViewModels.LEDs
 
             // 3. ARGB auto load profile
             {
-                if (_ledCtrl.IsUpdateData)
+                if (_ledCtrl != null && _ledCtrl.IsUpdateData)
                 {
                     // The flag is cleared before reloading, so one pending update triggers exactly
                     // one reload.
