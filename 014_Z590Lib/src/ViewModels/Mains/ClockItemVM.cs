@@ -41,7 +41,7 @@ namespace Z590Lib.ViewModels.Mains
 
                 // string
                 float tempClock = _value / 100f;
-                _valueStr = tempClock.ToString("0.00");
+                _valueStr = tempClock.ToString("0.00", CultureInfo.InvariantCulture);
                 RaisePropertyChanged("ValueStr");
             }
         }
@@ -56,7 +56,9 @@ namespace Z590Lib.ViewModels.Mains
                     SetProperty(ref _valueStr, value);
                     // Truncates to hundredths, so "100.257" gives 10025. Nothing is clamped here;
                     // the range check is left to whoever handles ClockChanged.
-                    int val = (int)(temp * 100.0);
+                    int val = decimal.TryParse(value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out decimal exact) && Math.Abs(exact) <= decimal.MaxValue / 100
+                        ? (int)(double)(exact * 100m)
+                        : (int)(temp * 100.0);
                     ClockChanged?.Invoke(this, val);
                 }
             }
