@@ -94,6 +94,8 @@ namespace Z590Lib.ViewModels.Mains
         /// </summary>
         private void onDefault()
         {
+            if (SliderItems == null) return;
+
             for (int i = 0; i < SliderItems.Count; i++)
             {
                 uint    val;
@@ -123,6 +125,8 @@ namespace Z590Lib.ViewModels.Mains
 
         private void revertByHardware()
         {
+            if (SliderItems == null) return;
+
             for (int i = 0; i < SliderItems.Count; i++)
             {
                 uint    val;
