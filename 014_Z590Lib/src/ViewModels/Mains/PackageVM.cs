@@ -47,7 +47,7 @@ namespace Z590Lib.ViewModels.Mains
         bool _isShowLimitMsg = false;
 
 
-        public bool IsInitialized { get; private set; } = true;
+        public bool IsInitialized { get; private set; } = false;
 
         public PackageVM(DelegateCommand applyCommand)
         {
@@ -85,6 +85,8 @@ namespace Z590Lib.ViewModels.Mains
             _timer.Interval = TimeSpan.FromMilliseconds(1000);
             _timer.Tick += timerTick;
             _timer.Start();
+
+            IsInitialized = true;
         }
 
         private void initialClock()
