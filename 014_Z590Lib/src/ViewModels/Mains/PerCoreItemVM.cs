@@ -318,8 +318,15 @@ namespace Z590Lib.ViewModels.Mains
                         RaisePropertyChanged("VcoreMode");
                     }
                     _voltage.IsOverride = _isOverride;
-                    _voltage.TargetVol  = _isOverride ? _overrideVoltages[_overrideIndex] : _adaptiveVoltages[_adaptiveIndex];
-                    _voltage.OffsetVol  = _offsetVoltages[_offsetIndex];
+                    int targetIndex = _isOverride ? _overrideIndex : _adaptiveIndex;
+                    if (targetIndex >= 0)
+                    {
+                        _voltage.TargetVol  = _isOverride ? _overrideVoltages[_overrideIndex] : _adaptiveVoltages[_adaptiveIndex];
+                    }
+                    if (_offsetIndex >= 0)
+                    {
+                        _voltage.OffsetVol  = _offsetVoltages[_offsetIndex];
+                    }
                     VoltageChanged?.Invoke(this, 0);
                 }
             }
