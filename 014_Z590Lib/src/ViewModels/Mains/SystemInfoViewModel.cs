@@ -447,6 +447,7 @@ namespace Z590Lib.ViewModels.Mains
 
                     cacheParameters.Add(cp);
                 }
+                else break;
 
                 ecx++;
             }
