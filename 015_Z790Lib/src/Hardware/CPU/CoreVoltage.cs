@@ -123,7 +123,7 @@ namespace Z790Lib.Hardware.CPU
             if (vol == 0)
                 return 0;
             // Scales by 1024/1000, so 1200 gives 1228.8, which rounds to 1229.
-            return (UInt16)Math.Round(vol * 1024 / 1000.0f);
+            return unchecked((UInt16)(int)Math.Round(vol * 1024 / 1000.0f));
         }
 
         public int MailboxToVoltage(UInt16 value)
