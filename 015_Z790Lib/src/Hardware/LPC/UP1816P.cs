@@ -107,12 +107,9 @@ namespace Z790Lib.Hardware.LPC
                     {
                         // When bytes are shared, currentVoltage is kept while it still encodes to
                         // the byte read, rather than jumping to the first voltage for that byte.
-                        if (volDataPairs.ContainsKey(currentVoltage))
+                        if (!volDataPairs.ContainsKey(currentVoltage) || volDataPairs[currentVoltage] != data)
                         {
-                            if (volDataPairs[currentVoltage] != data)
-                            {
-                                currentVoltage = vol;
-                            }
+                            currentVoltage = vol;
                         }
                     }
                 }
