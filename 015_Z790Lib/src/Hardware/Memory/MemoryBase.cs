@@ -365,7 +365,7 @@ namespace Z790Lib.Hardware.Memory
                 if (temp != value)
                 {
                     //计算新的邮箱值
-                    temp = (original & ~(timing.AndMask << timing.ShiftRight)) | (uint)(value << timing.ShiftRight);
+                    temp = (original & ~(timing.AndMask << timing.ShiftRight)) | (((uint)value & timing.AndMask) << timing.ShiftRight);
                     //设置值
                     Ring0.setOverclockingMailbox(0x1f, timing.Register, 0, temp);
                 }
@@ -573,6 +573,10 @@ namespace Z790Lib.Hardware.Memory
         {
 
             var output = 0;
+            if (propertyName == PropertyNameEnum.MemoryMultiplier)
+                return DramMultiplier;
+            if (propertyName == PropertyNameEnum.DramFrequency)
+                return (int)DramFrequency;
             if (_monitorTimingPairs.ContainsKey(propertyName))
                 output = (int)getMonitorTiming(_monitorTimingPairs[propertyName]);
             return output;
@@ -670,7 +674,7 @@ namespace Z790Lib.Hardware.Memory
                 var strName = name.ToString();
                 if (dict.ContainsKey(strName))
                 {
-                    setOCTiming(_controlTimingPairs[name],int.Parse(dict[strName]));
+                    SetProperty(name, int.Parse(dict[strName]));
                 }
             }
         }
