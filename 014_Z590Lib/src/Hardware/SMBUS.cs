@@ -363,9 +363,16 @@ namespace Z590Lib.Hardware.SMBUS
 
             var cmd = (byte)((byte)HST_CNT_FLAGS.START | (byte)SMB_CMD.SC_BLOCK);
             Ring0.WriteIoPortByte(_smbBase + (uint)SMB_OFFSET.HST_CNT, cmd);
-            // Waits a fixed 100 ms instead of polling HOST_BUSY. The result is true whenever the
-            // mutex was taken.
+            // Waits a fixed 100 ms instead of polling HOST_BUSY. The result is false when the
+            // controller is still busy or reports an error after the wait.
             Thread.Sleep(100);
+            byte sts = Ring0.ReadIoPortByte(_smbBase + (uint)SMB_OFFSET.HST_STS);
+            if ((sts & (byte)(HST_STS_FLAGS.HOST_BUSY | HST_STS_FLAGS.FAILED | HST_STS_FLAGS.BUS_ERR | HST_STS_FLAGS.DEV_ERR)) != 0)
+            {
+                ClearAllStatus();
+                ReleaseSmbusMutex();
+                return false;
+            }
             uint length = Ring0.ReadIoPortByte(_smbBase + (uint)SMB_OFFSET.HST_D0);
             data = new byte[length];
             for (int i = 0; i < length; i++)
@@ -409,10 +416,12 @@ namespace Z590Lib.Hardware.SMBUS
 
             var cmd = (byte)((byte)HST_CNT_FLAGS.START | (byte)SMB_CMD.SC_BLOCK);
             Ring0.WriteIoPortByte(_smbBase + (uint)SMB_OFFSET.HST_CNT, cmd);
+            bool idle = IsBusAvailable;
+            byte sts = Ring0.ReadIoPortByte(_smbBase + (uint)SMB_OFFSET.HST_STS);
             ReleaseSmbusMutex();
-            // The mutex is released before this check. The result reports whether the controller
-            // went idle within the polling window, not the transfer status.
-            return IsBusAvailable;
+            // The mutex is released after this check. The result reports whether the controller
+            // went idle within the polling window without error status bits set.
+            return idle && (sts & (byte)(HST_STS_FLAGS.FAILED | HST_STS_FLAGS.BUS_ERR | HST_STS_FLAGS.DEV_ERR)) == 0;
         }
         #endregion
     }
