@@ -518,12 +518,12 @@ namespace Z790Lib.Models.Fans
         /// <returns>Return fan's specified PropertyName and speed no more than 127 and 100 if succeeded, otherwise return Point(127, 100);.</returns>
         public Point GetNode(PropertyNameEnum propertyName, int index)
         {
-            // Requires GetNodes to have succeeded. The cached array is shared, so SetNode changes
-            // are seen by anyone holding the array GetNodes returned.
+            // The cached array is shared, so SetNode changes are seen by anyone holding the array
+            // GetNodes returned. An unread curve gives MaxNode like an out-of-range index.
             Point[] points = _nodesPairs.ContainsKey(propertyName) ? _nodesPairs[propertyName] : GetNodes(propertyName);
             Point max = MaxNode;
             // An out-of-range index returns MaxNode rather than throwing.
-            if (index >= 0 && index < NodesCount)
+            if (points != null && index >= 0 && index < NodesCount)
             {
                 max = points[index];
             }
@@ -551,7 +551,8 @@ namespace Z790Lib.Models.Fans
                 {
                     // Updates the cached array in place. GetNode above created the cache entry
                     // when the curve could be read.
-                    _nodesPairs[propertyName][index] = node;
+                    if (_nodesPairs.TryGetValue(propertyName, out Point[] cached))
+                        cached[index] = node;
                 }
                 else
                 {
@@ -603,7 +604,7 @@ namespace Z790Lib.Models.Fans
             //Get cached value first.
             Point[] cache_nodes = GetNodes(propertyName);
             // A different length counts as a change even when the common points match.
-            bool changed = cache_nodes.Length != nodes.Length;
+            bool changed = cache_nodes == null || cache_nodes.Length != nodes.Length;
             if (!changed)
             {
                 for (int i = 0; i < nodes.Length; i++)
