@@ -299,8 +299,8 @@ namespace Z790Lib.Models.LEDs
                 }
                 else if(zone == Enums.LedZoneEnum.All)
                 {
-                    // An All zone is never added to _zoneTemps here; it reuses whichever
-                    // controller already holds this exact model instance.
+                    // An All zone reuses whichever controller already holds this exact model
+                    // instance, and otherwise the selected zone's, whose model linked zones take.
                     foreach (var item in _zoneTemps.Values)
                     {
                         if(item.Model == model)
@@ -308,6 +308,16 @@ namespace Z790Lib.Models.LEDs
                             ctrl = item;
                             break;
                         }
+                    }
+                    if (ctrl == null)
+                    {
+                        var selected = _ledCtrl.SelectedZone;
+                        if (!_zoneTemps.TryGetValue(selected, out ctrl))
+                        {
+                            ctrl = new ZoneTempCtrl(_ledCtrl, selected, this);
+                            _zoneTemps.Add(selected, ctrl);
+                        }
+                        ctrl.Model = model as Temperature;
                     }
                 }
                 else
