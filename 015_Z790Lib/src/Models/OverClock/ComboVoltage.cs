@@ -340,6 +340,9 @@ namespace Z790Lib.Models.OverClock
                     vcore.SetRange(PropertyNameEnum.TargetVol, raa.VoltageRange);
                 }
 
+                if (vcore == null)
+                    return;
+
                 if (sysInfos.ContainsKey(SystemInfoEnum.VcoreAdaptiveTarget))
                 {
                     var range = sysInfos[SystemInfoEnum.VcoreAdaptiveTarget];
