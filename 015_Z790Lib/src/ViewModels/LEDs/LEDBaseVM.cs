@@ -221,6 +221,7 @@ namespace Z790Lib.ViewModels.LEDs
 
         private void updateView()
         {
+            if (_ledCtrl == null) { return; }
             // The flag keeps NavigateApply from overwriting ActiveZone, so the linked check two
             // lines down still reads the stored state.
             _isProfileLoaded = true;
@@ -363,7 +364,7 @@ namespace Z790Lib.ViewModels.LEDs
             }
             _mainRegionViews?.Register(this);
 
-            if (_ledCtrl.IsUpdateData)
+            if (_ledCtrl != null && _ledCtrl.IsUpdateData)
             {
                 // The flag is cleared before reloading, so one change is loaded only once.
                 _ledCtrl.IsUpdateData = false;
