@@ -46,7 +46,7 @@ namespace Z790Lib.ViewModels.Mains
                 // refresh is not echoed back as a user edit.
                 _value = value;
                 var V = _value / 100.0f;
-                _valueStr = V.ToString("0.00");
+                _valueStr = V.ToString("0.00", CultureInfo.InvariantCulture);
                 RaisePropertyChanged(nameof(ValueStr));
             }
         }
@@ -62,7 +62,7 @@ namespace Z790Lib.ViewModels.Mains
                 if (isNumeric(value, out var V))
                 {
                     SetProperty(ref _valueStr, value);
-                    _value = (int)(V * 100);
+                    _value = (int)Math.Round(V * 100, 9);
                     ValueChanged?.Invoke(this, _value);
                 }
             }
