@@ -101,6 +101,7 @@ namespace Z790Lib.ViewModels.Mains
         /// </summary>
         private void onDefault()
         {
+            if (SliderItems == null) return;
             for (int i = 0; i < SliderItems.Count; i++)
             {
                 SliderItems[i].Value = _timingRanges[i].DefaultValue;
@@ -120,6 +121,7 @@ namespace Z790Lib.ViewModels.Mains
 
         private void updateUI()
         {
+            if (SliderItems == null) return;
             for (int i = 0; i < SliderItems.Count; i++)
             {
                 int value = _memoryCtrl.GetProperty(_timingNames[i]);
