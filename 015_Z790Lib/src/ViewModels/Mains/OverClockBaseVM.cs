@@ -303,6 +303,9 @@ namespace Z790Lib.ViewModels.Mains
 
         public virtual void EnterUI()
         {
+            if (_timer == null)
+                return;
+
             // One refresh runs right away, so values show before the first tick.
             timerTick(null, null);
 
@@ -311,7 +314,7 @@ namespace Z790Lib.ViewModels.Mains
 
         public virtual void ExitUI()
         {
-            _timer.Stop();
+            _timer?.Stop();
         }
 
         public virtual void OnApply()
@@ -335,7 +338,7 @@ namespace Z790Lib.ViewModels.Mains
 
         public void OnWindowsClosing()
         {
-            _timer.Stop();
+            _timer?.Stop();
         }
 
         public virtual void RestoreUI()
