@@ -196,6 +196,9 @@ namespace Z790Lib.ViewModels.Mains
 
         protected void ratioRestoreUI()
         {
+            if (_cpu == null)
+                return;
+
             int[] ratios = _cpu.GetCoreRatios();
             setRatios(ratios, _coreItems);
 
