@@ -361,6 +361,8 @@ namespace Z790Lib.ViewModels.Mains
 
         private void monitorsUpdate()
         {
+            if (MemoryItems == null || _memory == null) { return; }
+
             // Index 2 skips the memory type and channel rows. Every later row is read as a timing
             // named by its PropertyName.
             for (int i = 2; i < MemoryItems.Count; i++)
