@@ -102,7 +102,10 @@ namespace Z790Lib.ViewModels.Mains
             {
                 _selectedIndex = index;
                 RaisePropertyChanged("SelectedIndex");
-                // Unlike a selection, restoring the default writes to the control at once.
+            }
+            // Unlike a selection, restoring the default writes to the control at once.
+            if (_voltageControl.GetVoltage() != _defaultValue)
+            {
                 _voltageControl.SetVoltage(_defaultValue);
             }
         }
