@@ -94,6 +94,8 @@ namespace X570Lib.Models
                     return true;
                 }
             }
+            _computer.Close();
+            _ea?.GetEvent<ELeetX.Core.Events.Initialized>()?.Publish(null);
             return false;
         }
 
