@@ -53,10 +53,10 @@ namespace Z490Lib.Models
             Ring0.Open();
             if (!Ring0.IsOpen)
             {
-                // The helper is started from the working directory and polled every 200 ms until
-                // it exits. Any failure to start it is ignored, and the second Open below decides
-                // the outcome.
-                string driverPath = System.IO.Directory.GetCurrentDirectory() + "\\regWing0.exe";
+                // The helper is started from the application directory and polled every 200 ms
+                // until it exits. Any failure to start it is ignored, and the second Open below
+                // decides the outcome.
+                string driverPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "regWing0.exe");
                 try
                 {
                     using (System.Diagnostics.Process driverExe = System.Diagnostics.Process.Start(driverPath))
