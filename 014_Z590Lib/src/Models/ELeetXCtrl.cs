@@ -37,7 +37,7 @@ namespace Z590Lib.Models
             Ring0.Open();
             if (!Ring0.IsOpen)
             {
-                string path = string.Concat(Directory.GetCurrentDirectory(), "\\regWing0.exe");
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "regWing0.exe");
                 try
                 {
                     using (var p = Process.Start(path))
