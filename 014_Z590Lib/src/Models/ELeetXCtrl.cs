@@ -93,6 +93,8 @@ namespace Z590Lib.Models
                     return true;
                 }
             }
+            _computer.Close();
+            _ea?.GetEvent<ELeetX.Core.Events.Initialized>()?.Publish(null);
             return false;
         }
 
