@@ -77,7 +77,7 @@ namespace W999Lib.Models
             _computer.Open();
 
             // Polls up to 100 times at 100 ms, about 10 s, sleeping on a worker thread. On timeout
-            // it returns false without publishing Initialized.
+            // it closes the computer, publishes Initialized with null and returns false.
             for (int i = 0; i < 100; i++)
             {
                 await Task.Run(() =>
@@ -106,6 +106,8 @@ namespace W999Lib.Models
                     return true;
                 }
             }
+            _computer.Close();
+            _ea?.GetEvent<Initialized>()?.Publish(null);
             return false;
         }
         #endregion
