@@ -41,16 +41,19 @@ namespace X570Lib.Hardware.LPC {
                 // 65535 wraps.
                 ushort v = (ushort)(voltage + _offset);
                 if (_smbus.WriteWord(_address, 0x21, v)) {
-                    // Enable Feedback Selection Override
+                    // Enable Feedback Selection Override, or disable it when the UI flag is off in OverrideTarget mode
                     byte data = 0;
                     if (_smbus.ReadByte(_address, 0xF0, ref data)) {
-                        data |= 0x30;
+                        if (ControlMode == ControlMode.OverrideTarget && !_isOverrideUI)
+                            data &= 0xcf;
+                        else
+                            data |= 0x30;
                         if (_smbus.WriteByte(_address, 0xF0, data)) {
                             // The value is cached only after every step succeeds. The target may
                             // already be written when a later step fails.
                             _voltage = voltage;
                             if (ControlMode == ControlMode.OverrideTarget) {
-                                _isOverride = true;
+                                _isOverride = _isOverrideUI;
                             }
                             return true;
                         }
