@@ -117,6 +117,8 @@ namespace Z590Lib.Hardware.LPC
                 }
                 if (!SetVoltage(vol))
                     ret = false;
+                if (ControlMode == ControlMode.OverrideTarget && !_isOverrideUI)
+                    IsOverrideUI = false;
 
                 if (_timer != null)
                     _timer.Enabled = isMonitoring;
