@@ -276,6 +276,8 @@ namespace Z490Lib.ViewModels.Mains
                     }
                     int index = key + 1;
                     ng += "Profile " + index;
+                    if (_hotKeys[key] != null)
+                        map[_hotKeys[key].Id] = key;
                 }
             }
 
