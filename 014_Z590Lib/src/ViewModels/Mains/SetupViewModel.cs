@@ -263,6 +263,8 @@ namespace Z590Lib.ViewModels.Mains
 						keyUsed += ", ";
 					}					
 					keyUsed += $"Profile {index + 1}";
+					if (_hotKeys[index] is not null)
+						hotkeyidIndexs[_hotKeys[index].Id] = index;
 				}
 			}
 
