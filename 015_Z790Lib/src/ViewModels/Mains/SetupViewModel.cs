@@ -310,6 +310,8 @@ namespace Z790Lib.ViewModels.Mains
                     if (errKeys.Length > 0)
                         errKeys += ", ";
                     errKeys += "Profile " + (i + 1);
+                    if (_hotKeys[i] != null)
+                        registers[_hotKeys[i].Id] = i;
                 }
             }
 
