@@ -280,6 +280,10 @@ namespace Z490Lib.Hardware.CPU
                     }
                 }
                 domain = (byte)(domain + 1);
+                if (domain == 0)
+                {
+                    break;
+                }
             }
         }
 
@@ -583,8 +587,8 @@ namespace Z490Lib.Hardware.CPU
                     return true;
                 case ValueType.Profile:
                     // Holds a value only after Load has read a CoreRatios entry.
-                    ratios = new List<int>(_profileCoreRatios);
-                    return true;
+                    ratios = new List<int>(_profileCoreRatios ?? new List<int>());
+                    return _profileCoreRatios != null;
                 case ValueType.Current:
                 default:
                     ratios = new List<int>();
