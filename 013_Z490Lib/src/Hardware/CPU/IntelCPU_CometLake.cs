@@ -358,7 +358,7 @@ namespace Z490Lib.Hardware.CPU
             // maximum, and all must be at least the minimum. Example:
             // 53,53,52,52,49,49,49,49,49,49 gives values 53,52,49 and indexs 2,4,10. These are the
             // group ends that updateCoreRatios reads back.
-            for (int i = 1; i < coreCount; i++)
+            for (int i = 1; i < coreCount && i < ratios.Count; i++)
             {
                 if (ratios[i] > lastRatio || ratios[i] < CoreRatioRange[0])
                     return false;
