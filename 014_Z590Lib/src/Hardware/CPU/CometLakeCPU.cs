@@ -237,8 +237,8 @@ namespace Z590Lib.Hardware.CPU
                 return false;
             int value = ratios[0];
             values.Add(value);
-            // ratios must hold at least CoreCount entries; only the first CoreCount are checked.
-            for (int i = 1; i < _coreCount; ++i)
+            // Only the first CoreCount entries are checked.
+            for (int i = 1; i < _coreCount && i < ratios.Count; ++i)
             {
                 if (ratios[i] > value || ratios[i] < CoreRatioRange[0])
                     return false;
