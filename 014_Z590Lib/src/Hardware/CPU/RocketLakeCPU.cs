@@ -364,8 +364,7 @@ namespace Z590Lib.Hardware.CPU
         /// Builds the segment form of a per-core list. Ratios must never rise from one core to the
         /// next, the first must lie within the range minimum and maximum, and the others must be at
         /// least the minimum. Each run start index is also the 1-based end of the run before it.
-        /// For example, 50,50,48,48,46,46,46,46 gives values 50,48,46 and indexs 2,4,8. The list
-        /// must hold at least one entry per core.
+        /// For example, 50,50,48,48,46,46,46,46 gives values 50,48,46 and indexs 2,4,8.
         /// </summary>
         private bool isCorrectCoreRatios(List<int> ratios, out List<int> values, out List<int> indexs)
         {
@@ -377,7 +376,7 @@ namespace Z590Lib.Hardware.CPU
             }
             int tempValue = ratios[0];
             values.Add(tempValue);
-            for (int i = 1; i < _coreCount; i++)
+            for (int i = 1; i < _coreCount && i < ratios.Count; i++)
             {
                 if (ratios[i] > tempValue || ratios[i] < CoreRatioRange[0])  // check range
                 {
