@@ -386,9 +386,8 @@ namespace W999Lib.Hardware.CPU
         }
 
         /// <summary>
-        /// ratios must hold at least coreCount entries. The first entry must lie in [range0,
-        /// range1], and the rest may not rise or drop below range0. It fails when there are more
-        /// than 8 distinct groups, one register byte each.
+        /// The first entry must lie in [range0, range1], and the rest may not rise or drop below
+        /// range0. It fails when there are more than 8 distinct groups, one register byte each.
         /// </summary>
         private bool isCorrectCoreRatios(List<int> ratios, out List<int> values, out List<int> indexs)
         {
@@ -401,7 +400,7 @@ namespace W999Lib.Hardware.CPU
             int t = ratios[0];
             values.Add(t);
 
-            for (int i = 1; i < coreCount; i++)
+            for (int i = 1; i < coreCount && i < ratios.Count; i++)
             {
                 if (ratios[i] > t || ratios[i] < CoreRatioRange[0])
                     return false;
