@@ -208,7 +208,7 @@ namespace Z590Lib.ViewModels.Mains
 			switch (VolType)
 			{
 				case VoltageType.Target:
-					isIncorrect = VolCtrl.IsVoltageIncorrect(ControlMode.AdaptiveTarget, VoltageItems[index]);
+					isIncorrect = VolCtrl.IsVoltageIncorrect(IsChecked ? ControlMode.AdaptiveTarget : ControlMode.OverrideTarget, VoltageItems[index]);
 					break;
 				case VoltageType.Offset:
 					isIncorrect = VolCtrl.IsVoltageIncorrect(ControlMode.AdaptiveOffset, VoltageItems[index]);
