@@ -133,16 +133,16 @@ namespace X570Lib.Models
             {
                 return false;
             }
-            Dictionary<string, bool> find = new Dictionary<string, bool>();
+            Dictionary<int, bool> find = new Dictionary<int, bool>();
             for (int i = 0; i < type1.Conditions.Count; i++)
             {
                 bool found = false;
                 for (int j = 0; j < type2.Conditions.Count; j++)
                 {
-                    if (find.ContainsKey(type2.Conditions[j]) == false && type1.Conditions[i] == type2.Conditions[j])
+                    if (find.ContainsKey(j) == false && type1.Conditions[i] == type2.Conditions[j])
                     {
                         found = true;
-                        find.Add(type2.Conditions[j], true);
+                        find.Add(j, true);
                         break;
                     }
                 }
