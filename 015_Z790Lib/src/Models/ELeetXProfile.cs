@@ -166,16 +166,16 @@ namespace Z790Lib.Models
         {
             if (type1.Type != type2.Type) return false;
             if (type1.Conditions.Count != type2.Conditions.Count) return false;
-            Dictionary<string, bool> dict = new Dictionary<string, bool>();
+            Dictionary<int, bool> dict = new Dictionary<int, bool>();
             for (int i = 0; i < type1.Conditions.Count; i++)
             {
                 bool isMatch = false;
                 for (int j = 0; j < type2.Conditions.Count; j++)
                 {
-                    if (!dict.ContainsKey(type2.Conditions[j]) && type1.Conditions[i] == type2.Conditions[j])
+                    if (!dict.ContainsKey(j) && type1.Conditions[i] == type2.Conditions[j])
                     {
                         isMatch = true;
-                        dict.Add(type2.Conditions[j], true);
+                        dict.Add(j, true);
                         break;
                     }
                 }
