@@ -454,6 +454,9 @@ namespace W999Lib.ViewModels.Mains {
                     }
                     param.Add(p);
                 }
+                else {
+                    break;
+                }
                 subleaf++;
             }
             return param;
