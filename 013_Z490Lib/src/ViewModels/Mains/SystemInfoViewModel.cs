@@ -448,6 +448,7 @@ namespace Z490Lib.ViewModels.Mains
 
                     cacheParameters.Add(cp);
                 }
+                else break;
 
                 ecx++;
             }
