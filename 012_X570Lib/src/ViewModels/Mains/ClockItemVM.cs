@@ -43,7 +43,7 @@ namespace X570Lib.ViewModels.Mains
                 temp = Math.Min(temp, ValueMax);
                 _value = temp;
                 float mod = _value / 100f;
-                _valueStr = mod.ToString("0.00");
+                _valueStr = mod.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
                 RaisePropertyChanged("ValueStr");
             }
         }
@@ -62,7 +62,7 @@ namespace X570Lib.ViewModels.Mains
                     // Parsed with invariant culture and truncated to hundredths, e.g. "100.25"
                     // gives 10025. _value is left as it was, and range checks are left to the
                     // listener.
-                    int temp = (int)(num * 100);
+                    int temp = (int)Math.Round(num * 100, 9);
                     ClockChanged?.Invoke(this, temp);
                 }
             }
