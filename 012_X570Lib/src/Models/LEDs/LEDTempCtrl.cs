@@ -363,6 +363,7 @@ namespace X570Lib.Models.LEDs
             // Sets the field directly because the IsActived setter calls OnApply and would
             // recurse.
             _isActived = true;
+            registerMonitor(false);
             registerMonitor(true);
             UpdateLight();
         }
