@@ -193,6 +193,17 @@ namespace X570Lib.Models.LEDs
                             zoneConfig = item;break;
                         }
                     }
+                    // Else the selected zone's controller takes it: linked zones show its effect.
+                    if (zoneConfig == null)
+                    {
+                        var selected = ((X570LEDCtrl)_ledCtrl).SelectedZone;
+                        if (!_zoneTemps.TryGetValue(selected, out zoneConfig))
+                        {
+                            zoneConfig = new ZoneTempCtrl(_ledCtrl, selected, _monitors);
+                            _zoneTemps.Add(selected, zoneConfig);
+                        }
+                        zoneConfig.Model = model as Temperature;
+                    }
                 }
                 else
                 {
