@@ -192,6 +192,17 @@ namespace Z590Lib.Models.LEDs
                             zoneConfig = item;break;
                         }
                     }
+                    // Else the selected zone's controller takes it: linked zones show its effect.
+                    if (zoneConfig == null)
+                    {
+                        var selected = ((Z590LEDCtrl)_ledCtrl).SelectedZone;
+                        if (!_zoneTemps.TryGetValue(selected, out zoneConfig))
+                        {
+                            zoneConfig = new ZoneTempCtrl(_ledCtrl, selected, _monitors);
+                            _zoneTemps.Add(selected, zoneConfig);
+                        }
+                        zoneConfig.Model = model as Temperature;
+                    }
                 }
                 else
                 {
