@@ -221,6 +221,10 @@ namespace X570Lib.ViewModels.LEDs
 
         private void onProfileLoaded(int index = 0)
         {
+            if (_ledCtrl == null)
+            {
+                return;
+            }
             Dictionary<LEDZone, ILightEffect> models = _ledCtrl.ZoneModels;
             foreach (LEDZone zone in models.Keys)
             {
@@ -244,6 +248,10 @@ namespace X570Lib.ViewModels.LEDs
 
         private void updateView()
         {
+            if (_ledCtrl == null)
+            {
+                return;
+            }
             // The flag stops NavigateApply from overwriting ActiveZone, so the value restored by
             // the profile can still be read on the next line.
             _isProfileLoaded = true;
@@ -390,7 +398,7 @@ namespace X570Lib.ViewModels.LEDs
             _mainRegionViews?.Register(this);
 
             // The flag is consumed before reloading, so the reload happens once per update.
-            if (_ledCtrl.IsUpdateData)
+            if (_ledCtrl != null && _ledCtrl.IsUpdateData)
             {
                 _ledCtrl.IsUpdateData = false;
                 onProfileLoaded();
