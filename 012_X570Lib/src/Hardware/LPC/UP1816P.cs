@@ -305,6 +305,7 @@ namespace X570Lib.Hardware.LPC
         }
       }
 
+      if (i > 127) i = 127;
       byte reg = (byte)((type << 7) + i);
 
       return reg;
