@@ -242,6 +242,7 @@ namespace Z790Lib.Hardware.LPC
                 }
             }
 
+            if (vol > 127) vol = 127;
             return (byte)((operLogic << 7) + vol);
         }
 
