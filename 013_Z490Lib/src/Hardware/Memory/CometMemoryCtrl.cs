@@ -214,6 +214,7 @@ namespace Z490Lib.Hardware.Memory
             string item;
             foreach(var key in _timings.Keys)
             {
+                if (!_timingsValue.ContainsKey(key)) continue;
                 item = key.ToString() + "=" + _timingsValue[key].ToString();
                 profile.Add(item);
             }
@@ -234,7 +235,7 @@ namespace Z490Lib.Hardware.Memory
             switch(valueType)
             {
                 case ValueType.Default:
-                    if(_timingsDefault.ContainsKey(type))
+                    if(_timingsDefault != null && _timingsDefault.ContainsKey(type))
                     {
                         value = _timingsDefault[type];
                         return true;
@@ -248,7 +249,7 @@ namespace Z490Lib.Hardware.Memory
                     }
                     break;
                 case ValueType.Current:
-                    if(_timingsValue.ContainsKey(type))
+                    if(_timingsValue != null && _timingsValue.ContainsKey(type))
                     {
                         value = _timingsValue[type];
                         return true;
