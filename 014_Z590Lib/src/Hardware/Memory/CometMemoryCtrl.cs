@@ -153,8 +153,8 @@ namespace Z590Lib.Hardware.Memory {
       profile = new List<string>();
       string value;
       foreach (var timingType in _timings.Keys) {
-        // Every timing must have a current value; if one failed to read, this throws
-        // KeyNotFoundException.
+        // Timings without a current value are left out.
+        if (!_timingsValue.ContainsKey(timingType)) continue;
         value = timingType.ToString() + "=" + _timingsValue[timingType].ToString();
         profile.Add(value);
       }
@@ -171,13 +171,13 @@ namespace Z590Lib.Hardware.Memory {
       // Only Current and Default are kept; any other type returns false with a value of 0.
       switch (valueType) {
         case ValueType.Current:
-          if (_timingsValue.ContainsKey(type)) {
+          if (_timingsValue != null && _timingsValue.ContainsKey(type)) {
             value = _timingsValue[type];
             return true;
           }
           break;
         case ValueType.Default:
-          if (_timingsDefault.ContainsKey(type)) {
+          if (_timingsDefault != null && _timingsDefault.ContainsKey(type)) {
             value = _timingsDefault[type];
             return true;
           }
