@@ -143,7 +143,10 @@ namespace Z490Lib.Hardware.Memory
             // Must run before getMemoryFrequency, which multiplies by (_gearType + 1).
             _gearType = getGearType();
 
-            _properties.Add(PropertyName.MemoryFrequency, getMemoryFrequency());
+            if (_properties.ContainsKey(PropertyName.MemoryMultiplier))
+            {
+                _properties.Add(PropertyName.MemoryFrequency, getMemoryFrequency());
+            }
 
             int firstChannelNumber = -1;
             ushort memoryChannelsMask = _smbios.MemoryChannelsMask;
@@ -183,18 +186,21 @@ namespace Z490Lib.Hardware.Memory
                 }
 
                 // Needs a successful CommandRate read. Raw 0 or 3 maps to 1T, 1 to 2T and 2 to 3T.
-                switch (channel[PropertyName.CommandRate])
+                if (channel.ContainsKey(PropertyName.CommandRate))
                 {
-                    case 0:
-                    case 3:
-                        channel[PropertyName.CommandRate] = 1;
-                        break;
-                    case 1:
-                        channel[PropertyName.CommandRate] = 2;
-                        break;
-                    case 2:
-                        channel[PropertyName.CommandRate] = 3;
-                        break;
+                    switch (channel[PropertyName.CommandRate])
+                    {
+                        case 0:
+                        case 3:
+                            channel[PropertyName.CommandRate] = 1;
+                            break;
+                        case 1:
+                            channel[PropertyName.CommandRate] = 2;
+                            break;
+                        case 2:
+                            channel[PropertyName.CommandRate] = 3;
+                            break;
+                    }
                 }
 
                 _channels.Add(channel);
@@ -320,6 +326,8 @@ namespace Z490Lib.Hardware.Memory
 
             // Only _firstChannel is refreshed; other channels keep their construction-time values.
             updateMemory(propertyName);
+
+            if (!_channels[ch].ContainsKey(propertyName)) return false;
 
             if (propertyName == PropertyName.CommandRate)
             {
