@@ -268,9 +268,11 @@ namespace Z490Lib.Hardware.Memory
             profile = new List<string>();
 
             string str;
-            // One line per timing, such as "tRFC=280", in the format Load reads back.
+            // One line per timing that has a current value, such as "tRFC=280", in the format
+            // Load reads back.
             foreach (TimingType item in _timings.Keys)
             {
+                if (!_timingsValue.ContainsKey(item)) continue;
                 str = item.ToString() + "=" + _timingsValue[item].ToString();
                 profile.Add(str);
             }
@@ -298,7 +300,7 @@ namespace Z490Lib.Hardware.Memory
             switch (valueType)
             {
                 case ValueType.Current:
-                    if (_timingsValue.ContainsKey(type))
+                    if (_timingsValue != null && _timingsValue.ContainsKey(type))
                     {
                         value = _timingsValue[type];
                         return true;
@@ -306,7 +308,7 @@ namespace Z490Lib.Hardware.Memory
                     // Any other ValueType falls through to return false with value 0.
                     break;
                 case ValueType.Default:
-                    if (_timingsDefault.ContainsKey(type))
+                    if (_timingsDefault != null && _timingsDefault.ContainsKey(type))
                     {
                         value = _timingsDefault[type];
                         return true;
