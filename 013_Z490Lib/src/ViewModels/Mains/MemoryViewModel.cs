@@ -95,6 +95,7 @@ namespace Z490Lib.ViewModels.Mains
         /// </summary>
         private void onDefault()
         {
+            if (SliderItems == null) return;
             for (int i = 0; i < SliderItems.Count; i++)
             {
                 uint    val;
@@ -116,6 +117,7 @@ namespace Z490Lib.ViewModels.Mains
         /// </summary>
         private void onProfileLoaded()
         {
+            if (SliderItems == null) return;
             revertByHardware(ValueType.Profile);
             onApply();
 
