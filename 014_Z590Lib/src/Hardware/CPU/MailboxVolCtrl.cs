@@ -72,7 +72,7 @@ namespace Z590Lib.Hardware.CPU
         /// </summary>
         public ushort CalcOutputReg(int value)
         {
-            return (ushort)(System.Math.Round(value * 1024 / 1000.0f));
+            return unchecked((ushort)(int)System.Math.Round(value * 1024 / 1000.0f));
         }
     }
 }
