@@ -492,7 +492,7 @@ namespace Z590Lib.Hardware.PerCore {
         return 0;
       }
       // vid (volt) = (1024/1000) x volt
-      return (ushort)Math.Round(vol * 1024 / 1000f);
+      return unchecked((ushort)(int)Math.Round(vol * 1024 / 1000f));
     }
 
     /// <summary>
