@@ -234,6 +234,7 @@ namespace Z590Lib.ViewModels.LEDs.LightingEffects
             }
 
             // The local command is registered on every navigation to this view.
+            _applicationCommands.ApplyCommand.UnregisterCommand(ApplyCommand);
             _applicationCommands.ApplyCommand.RegisterCommand(ApplyCommand);
 
             _ledRegionViews ??= navigationContext.Parameters["LEDRegion"] as RegionView;
