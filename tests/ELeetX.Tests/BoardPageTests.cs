@@ -1,11 +1,16 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using ELeetX.Core;
+using ELeetX.Core.Enums;
+using ELeetX.Core.Models.LightingEffects;
 using ELeetX.Tests.W999Module;
 using ELeetX.Tests.X570Module;
 using ELeetX.Tests.Z490Module;
 using ELeetX.Tests.Z590Module;
 using ELeetX.Tests.Z790Module;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 using Z490Lib.Hardware.MCU;
 using Z490Lib.Models.LEDs;
@@ -28,6 +33,35 @@ namespace ELeetX.Tests
             // CAS, RAS, RP, RCDRD; tRC is not in the memory's monitor table.
             Assert.Equal(new[] { "40 clocks", "77 clocks", "40 clocks", "40 clocks", "0 clocks" },
                 info.MemoryItems.Skip(2).Select(i => i.Info));
+        }
+
+        [Fact]
+        public void Z790VoltageDefaultIsWrittenAfterAnUnappliedSelection()
+        {
+            Z790Board.Start();
+            var sa = Z790Lib.Models.ELeetXCtrl.Instance.MainboardControl.GetItems().Single(v => v.Name == PropertyNameEnum.SA);
+            Assert.True(sa.SetVoltage(1100));
+            var vm = new Z790Lib.ViewModels.Mains.VoltageItemVM(sa);
+            vm.SelectedIndex = vm.VoltageItems.IndexOf(1.05f.ToString("0.000"));
+            vm.RestoreDefault();
+            Assert.Equal(1050, sa.GetVoltage());
+        }
+
+        [Fact]
+        public void Z790TemperaturePageComesBackAfterTheLedPageWasLeft()
+        {
+            var commands = new ApplicationCommands();
+            var vm = new Z790Lib.ViewModels.LEDs.LightingEffects.TemperatureViewModel(commands);
+            var ledRegion = new Z790Lib.ViewModels.RegionView();
+            var parameters = new NavigationParameters();
+            parameters.Add("DeviceID", "ARGB_1");
+            parameters.Add("Model", new Temperature { Monitors = new List<string> { "CPU" }, TempL = 20, TempM = 50, TempH = 80 });
+            parameters.Add("LEDRegion", ledRegion);
+            var context = new NavigationContext("Z790Temperature", parameters);
+            vm.OnNavigatedTo(context);
+            ledRegion.Notify(context);
+            vm.OnNavigatedTo(context);
+            Assert.Single(commands.ApplyCommand.RegisteredCommands);
         }
 
         [Fact]

@@ -83,6 +83,22 @@ namespace ELeetX.Tests.SmartFan
         }
 
         [Fact]
+        public void ApplyToFlashComparesWithTheStoredBlock()
+        {
+            var machine = open();
+            var flash = new byte[0x20000];
+            // Fan 1 was stored in mode 1; the live mode is 0 again.
+            flash[0x1E000] = 0xAA;
+            flash[0x1E000 + 1] = 0x52;
+            flash[0x1E000 + 2] = 0b_0100;
+            machine.SetEcFlash(0xC41C, 0xC419, 0xD100, flash);
+            var fan = new MySmartFan(new EC());
+
+            Assert.True(fan.ApplyToFlash());
+            Assert.Equal(0, flash[0x1E000 + 2]);
+        }
+
+        [Fact]
         public void ApplyToFlashFailsWhenTheEcNeverAnswers()
         {
             var machine = open();

@@ -94,6 +94,15 @@ namespace ELeetX.Tests.W999Module
         }
 
         [Fact]
+        public void HasNoProfileRatiosBeforeAProfileIsLoaded()
+        {
+            W999Board.Start();
+            var fresh = new IntelCPU_Skylake_W(0, cpu.CPUIDs, null);
+            Assert.False(fresh.GetCoreRatios(out var ratios, ValueType.Profile));
+            Assert.Empty(ratios);
+        }
+
+        [Fact]
         public void MonitorsTheBoardsSensors()
         {
             W999Board.Start();

@@ -92,6 +92,22 @@ namespace ELeetX.Tests.Wifi
         }
 
         [Fact]
+        public void ScanningGoesOnAfterAScanFailsToStart()
+        {
+            var adapter = new WlanClient.WlanInterface("Wi-Fi");
+            adapter.AddNetwork("Home", "0a:1b:2c:3d:4e:5f", -40, 5180000, Wlan.Dot11PhyType.VHT, true);
+            int scans = 0;
+            // Each scan fails to start: the stand-in raises its notification within Scan(), so a
+            // handler that throws makes Scan() throw, as wlanapi's refusal does.
+            adapter.WlanNotification += n => { Interlocked.Increment(ref scans); throw new System.InvalidOperationException(); };
+            var (wifiCtrl, main, _) = start(new EventAggregator(), adapter);
+            waitForList(wifiCtrl);
+
+            show(main);
+            Assert.True(SpinWait.SpinUntil(() => scans >= 2, 5000));
+        }
+
+        [Fact]
         public void EndOfScanningIsPublished()
         {
             var ea = new EventAggregator();

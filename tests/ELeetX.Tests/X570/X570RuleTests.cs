@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using ELeetX.Tests.Z590Module;
+using MyNetLibrary;
 using Xunit;
+using X570Lib.Hardware.CPU;
 using X570Lib.Models;
 using IProfile = Z590Lib.Models.IProfile;
 using ValueType = Z590Lib.Hardware.CPU.ValueType;
@@ -23,6 +26,24 @@ namespace ELeetX.Tests.X570Module
             Assert.False(eLeetX.CPU.SetPerRatios(new List<List<int>> { new List<int> { 4200 } }));
             Assert.False(eLeetX.CPU.SetPerRatios(new List<List<int>> { new List<int> { 4200, 4000 }, new List<int> { 4200, 4000 } }));
             Assert.Empty(board.SmuRequests);
+        }
+
+        [Fact]
+        public void WithoutACcxCountTheCpuRunsInAllCoreMode()
+        {
+            var board = X570Board.Start();
+            SMBIOS.Use(Z590Board.SmbiosTable("X570 DARK",
+                (SMBIOS.SystemInfoMode.CCDCount, 1, 1, 1), (SMBIOS.SystemInfoMode.AllCoreRatio, 2000, 5000, 3600)));
+            try
+            {
+                var cpu = new RyzenCPU(0, eLeetX.CPU.CPUIDs, eLeetX.CPU.SupportMicroArchitecture);
+                Assert.False(cpu.IsPerMode);
+                Assert.True(cpu.GetAllCoreRatio(out int ratio) && ratio == 3600);
+            }
+            finally
+            {
+                SMBIOS.Use(board.Smbios);
+            }
         }
 
         [Fact]

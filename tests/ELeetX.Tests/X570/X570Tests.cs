@@ -112,6 +112,17 @@ namespace ELeetX.Tests.X570Module
         }
 
         [Fact]
+        public void SetsBclkBackToItsFormerValue()
+        {
+            X570Board.Start();
+            var bclk = eLeetX.BclkCtrl;
+            int former = bclk.GetBclk();
+            bclk.SetBclk(former + 250);
+            bclk.SetBclk(former);
+            Assert.Equal(former, bclk.GetBclk());
+        }
+
+        [Fact]
         public void MonitorsVoltagesTemperaturesAndFans()
         {
             X570Board.Start();

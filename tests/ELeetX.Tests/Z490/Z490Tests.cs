@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using ELeetX.Core;
 using MyNetLibrary;
+using MyNetLibrary.WinRing0;
 using Prism.Events;
 using Xunit;
 using Z490Lib;
@@ -47,6 +49,41 @@ namespace ELeetX.Tests.Z490Module
             AppProperties.SupportLibs = new Dictionary<string, bool>();
             new Z490LibModule(new EventAggregator(), null).OnInitialized(null);
             Assert.False(AppProperties.SupportLibs["Z490"]);
+        }
+
+        [Fact]
+        public void StartsTheCpuWhenTheMailboxRefusesItsDefaultRatios()
+        {
+            Z490Board.Start();
+            var cpuids = eLeetX.CPU.CPUIDs;
+            try
+            {
+                plug(new RefusingMailbox(0x02));
+                var start = new Thread(() => new IntelCPU_CometLake(0, cpuids, null)) { IsBackground = true };
+                start.Start();
+                Assert.True(start.Join(10000));
+            }
+            finally
+            {
+                Z490Board.Start();
+            }
+        }
+
+        [Fact]
+        public void ReadsTheMemoryWhenTheMailboxRefusesItsMultiplier()
+        {
+            Z490Board.Start();
+            try
+            {
+                plug(new RefusingMailbox(0x03));
+                var memory = new CometMemory();
+                Assert.False(memory.GetProperty(PropertyName.MemoryFrequency, out _));
+                Assert.True(memory.GetTimingProperty(0, PropertyName.CycleTime, out _, out string info) && info == "46 clocks");
+            }
+            finally
+            {
+                Z490Board.Start();
+            }
         }
 
         [Fact]
@@ -157,6 +194,24 @@ namespace ELeetX.Tests.Z490Module
 
             profiles.DeleteProfile(3);
             Assert.False(profiles.IsProfileData(3));
+        }
+
+        private static void plug(Z490Board board)
+        {
+            Ring0.Use(board);
+            Ring0.Open();
+        }
+
+        /// <summary>
+        /// The Z490 DARK whose overclocking mailbox refuses one command.
+        /// </summary>
+        private class RefusingMailbox : Z490Board
+        {
+            private readonly byte _command;
+
+            public RefusingMailbox(byte command) { _command = command; }
+
+            public override bool Wrmsr(uint index, uint eax, uint edx) => (index != 0x150 || (byte)edx != _command) && base.Wrmsr(index, eax, edx);
         }
     }
 }

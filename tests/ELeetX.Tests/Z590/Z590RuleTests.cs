@@ -94,5 +94,19 @@ namespace ELeetX.Tests.Z590Module
             var offset = smbios.SystemInfos[SystemInfoMode.VcoreAdaptiveOffset];
             Assert.Equal((-500, 300), (-(offset.Min & 0x7FFF), offset.Max));
         }
+
+        [Fact]
+        public void BlockTransfersFailWithoutADevice()
+        {
+            Z590Board.Start();
+            var smbus = Z590Lib.Hardware.SMBUS.SMBUS.Instance;
+            var data = new byte[1];
+            Assert.True(smbus.WriteBlock(0xD2, 0x20, new byte[] { 1, 2, 3 }));
+            Assert.True(smbus.ReadBlock(0xD2, 0x20, ref data));
+            Assert.Equal(new byte[] { 1, 2, 3 }, data);
+            // Nothing answers at 0x70.
+            Assert.False(smbus.WriteBlock(0x70, 0x20, new byte[] { 1, 2, 3 }));
+            Assert.False(smbus.ReadBlock(0x70, 0x20, ref data));
+        }
     }
 }

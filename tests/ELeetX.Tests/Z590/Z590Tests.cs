@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ELeetX.Core;
 using MyNetLibrary;
+using MyNetLibrary.WinRing0;
 using Prism.Events;
 using Stubs;
 using Xunit;
@@ -67,6 +69,42 @@ namespace ELeetX.Tests.Z590Module
             Assert.Equal(("tCL", "16 clocks"), (name, info));
             Assert.True(memory.GetTimingProperty(0, PropertyName.CommandRate, out _, out info));
             Assert.Equal("1T", info);
+        }
+
+        /// <summary>
+        /// The board with a processor whose overclocking mailbox does not answer.
+        /// </summary>
+        private class BoardWithoutMailbox : Z590Board
+        {
+            public override bool Rdmsr(uint index, out uint eax, out uint edx)
+            {
+                eax = edx = 0;
+                return index != 0x150 && base.Rdmsr(index, out eax, out edx);
+            }
+        }
+
+        [Fact]
+        public async Task ReadsTheCpuAndMemoryWithoutTheMailbox()
+        {
+            Z590Board.Start();
+            var cpuids = eLeetX.CPU.CPUIDs;
+            Ring0.Use(new BoardWithoutMailbox());
+            Ring0.Open();
+            try
+            {
+                var cpu = Task.Run(() => new RocketLakeCPU(0, cpuids));
+                Assert.Same(cpu, await Task.WhenAny(cpu, Task.Delay(10000)));
+                Assert.False((await cpu).IsSupportOC);
+
+                var memory = new RocketMemory();
+                Assert.False(memory.GetProperty(PropertyName.MemoryFrequency, out _));
+                Assert.True(memory.GetTimingProperty(0, PropertyName.CasLatency, out _, out string info));
+                Assert.Equal("16 clocks", info);
+            }
+            finally
+            {
+                Z590Board.Start();
+            }
         }
 
         [Fact]

@@ -149,6 +149,15 @@ namespace ELeetX.Tests.Z790Module
         }
 
         [Fact]
+        public void AProfileWithAnUnreadTimingLeavesTheMemoryRegister()
+        {
+            var board = Z790Board.Start();
+            // A saved profile holds -1 for a timing that did not read.
+            eLeetX.MemoryControl.Load(new List<string> { "DramRasToCasDelay=-1" });
+            Assert.Equal((uint)(40 << 15 | 40 << 9 | 77), board.GetMailbox(0x1E, 8, 0));
+        }
+
+        [Fact]
         public void SetsThePagesZonesOnTheZ790AndZ690Controllers()
         {
             Z790Board.Start();
