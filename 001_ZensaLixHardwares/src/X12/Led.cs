@@ -329,7 +329,8 @@ namespace ZensaLix.Hardwares.X12
             if (saveToHardware)
                 bRet = _hidDevice.SetFeature<StaticOnFeatureReport>(_staticOnFeatureReport);
 
-            bRet = SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
 
             return bRet;
         }
@@ -448,7 +449,8 @@ namespace ZensaLix.Hardwares.X12
                     bRet = _hidDevice.SetFeature<LightEffectExtFeatureReport>(_breathingExtFeatureReport);
                 }
             }
-            bRet = SetLightEffectMode(zones, LedMode.Breathing, restart, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.Breathing, restart, saveToHardware);
 
             return bRet;
         }
@@ -563,7 +565,8 @@ namespace ZensaLix.Hardwares.X12
             if (saveToHardware)
                 bRet = _hidDevice.SetFeature<RainbowFeatureReport>(_rainbowFeatureReport);
 
-            bRet = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
 
             return bRet;
         }
@@ -1107,7 +1110,8 @@ namespace ZensaLix.Hardwares.X12
                 }
             }
 
-            bRet = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
 
             return bRet;
         }
