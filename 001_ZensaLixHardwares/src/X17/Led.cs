@@ -312,8 +312,7 @@ namespace ZensaLix.Hardwares.X17
         public bool SetStaticOn(LedZone zones, ARGB zoneColor, LedStartMode start, LedStopMode stop, bool saveToHardware = true)
         {
             // Writes colour and start/stop per selected zone, then switches those zones to
-            // StaticOn. The mode switch runs even if the parameter write failed, and its result
-            // overwrites that failure, so the return value reflects only the mode write.
+            // StaticOn. The mode switch runs only if the parameter write succeeded.
             bool ret = false;
             if (!_hidDevice.IsInitialized)
                 return ret;
@@ -336,7 +335,8 @@ namespace ZensaLix.Hardwares.X17
                 ret = _hidDevice.SetFeature(_staticOnFeatureReport);
             // Mode is set after the parameters so the zones switch to the colours just written.
             // Restart is always false for static colour.
-            ret = SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
+            if (ret)
+                ret = SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
 
             return ret;
         }
@@ -473,7 +473,8 @@ namespace ZensaLix.Hardwares.X17
                 }
             }
 
-            ret = SetLightEffectMode(zones, LedMode.Breathing, restart, saveToHardware);
+            if (ret)
+                ret = SetLightEffectMode(zones, LedMode.Breathing, restart, saveToHardware);
             return ret;
         }
 
@@ -611,7 +612,8 @@ namespace ZensaLix.Hardwares.X17
             ret = true;
             if (saveToHardware == true)
                 ret = _hidDevice.SetFeature(_rainbowFeatureReport);
-            ret = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
+            if (ret)
+                ret = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
             return ret;
         }
 
@@ -755,8 +757,8 @@ namespace ZensaLix.Hardwares.X17
                     _pulseFeatureReports[j].GroupColors = (ARGB[])groupColors.Clone();
                     _pulseExtFeatureReport.StartStopModes[j] = GetLedStartStopMode(start, stop);
                     _pulseExtFeatureReport.ColorModes[j] = colorMode;
-                    // With saveToHardware false nothing is sent per zone, but the extension and
-                    // lens reports below are still written.
+                    // With saveToHardware false nothing is sent per zone, and the extension and
+                    // lens reports below are not written either.
                     if (saveToHardware)
                         ret = _hidDevice.SetFeature(_pulseFeatureReports[j]);
                     else
@@ -770,14 +772,14 @@ namespace ZensaLix.Hardwares.X17
                 }
             }
 
-            if (ret)
+            if (ret && saveToHardware)
             {
                 _pulseExtFeatureReport.CommandDirection = (byte)KeyConstant.REPORT_PAYLOAD_SET_VALUE_CMD_GROUP; // command direction
                 _pulseExtFeatureReport.LedCommand = LedLightEffectCommand.PulseExt;
                 ret = _hidDevice.SetFeature(_pulseExtFeatureReport);
             }
 
-            if (ret)
+            if (ret && saveToHardware)
             {
                 _pulseLensFeatureReport.CommandDirection = (byte)KeyConstant.REPORT_PAYLOAD_SET_VALUE_CMD_GROUP; // command direction
                 _pulseLensFeatureReport.LedCommand = LedLightEffectCommand.PulseLens;
@@ -1035,7 +1037,7 @@ namespace ZensaLix.Hardwares.X17
                 }
             }
 
-            if (ret)
+            if (ret && saveToHardware)
             {
                 _triggerExtFeatureReport.CommandDirection = (byte)KeyConstant.REPORT_PAYLOAD_SET_VALUE_CMD_GROUP; // command direction
                 _triggerExtFeatureReport.LedCommand = LedLightEffectCommand.TriggerExt;
@@ -1213,7 +1215,8 @@ namespace ZensaLix.Hardwares.X17
                     ret = _hidDevice.SetFeature(_heartbeatExtFeatureReport);
                 }
             }
-            ret = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
+            if (ret)
+                ret = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
 
             return ret;
         }
