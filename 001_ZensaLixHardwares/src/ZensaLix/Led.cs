@@ -1128,7 +1128,7 @@ namespace ZensaLix
                         return result;
                     }
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < 4; i++)
                     {
                         LedZone temp = (LedZone)(byte)(1 << i);
                         if ((zone & temp) == temp)
