@@ -438,8 +438,8 @@ namespace ZensaLix.Hardwares.Z690
             return false;
         }
         /// <summary>
-        /// Only zone bits 0 and 1 are filled into the payload. Every other entry is sent as 0, but
-        /// the cache below is still updated for every bit in zone.
+        /// Every bit in zone is filled into the payload, and the cache below is updated for the
+        /// same bits.
         /// </summary>
         public bool SetLEDNumber(LEDZone zone, byte number)
         {
@@ -447,7 +447,7 @@ namespace ZensaLix.Hardwares.Z690
             int zonesCount = LEDZones.Count;
             LEDUsbCommand ledCommand = new LEDUsbCommand(LEDMainCommand.LED_Number, LEDSubCommand.Set, LEDSubCommand.None);
             byte[] mode_64bytes = new byte[zonesCount];
-            for (int i = 0; i < 2; ++i)
+            for (int i = 0; i < zonesCount; ++i)
             {
                 LEDZone checkZone = (LEDZone)(0x01 << i);
                 if ((zone & checkZone) == checkZone)
