@@ -1376,6 +1376,7 @@ namespace ZensaLix.Hardwares.Z20RGBTKL
             }
 
             var rq = ProfileUsbFeatureReports[_profileIndex];
+            if (rq.Tof == null) return false;
             rq.Command.Command = ProfileFunction.Write;
 
             rq.Tof.TOFLEDMainMode = LedMainLightingEffectMode.FadeInOut;
@@ -1434,6 +1435,7 @@ namespace ZensaLix.Hardwares.Z20RGBTKL
             }
 
             var rq = ProfileUsbFeatureReports[_profileIndex];
+            if (rq.Tof == null) return false;
             rq.Command.Command = ProfileFunction.Write;
 
             rq.Tof.TOFLEDMainMode = LedMainLightingEffectMode.ByRow;
