@@ -220,7 +220,7 @@ namespace ZensaLix.Hardwares.X17
                 {
                     // The capacity check happens before the delay record. The per-event checks
                     // below only guard the event bytes that follow it.
-                    if (dataSize >= maximumMacorDataLength)
+                    if (dataSize + 3 > maximumMacorDataLength)
                     {
                         break;
                     }
@@ -455,10 +455,16 @@ namespace ZensaLix.Hardwares.X17
                                 if (VirtualKeyCodeToHidUsageMapping1.ContainsKey(key))
                                 {
                                     // Key-up sets the high bit on the usage, so A's release is
-                                    // 0x04 | 0x80 = 0x84. Unlike the other branches, this one
-                                    // writes without checking the capacity first.
-                                    macroData[dataSize] = (byte)((ushort)(VirtualKeyCodeToHidUsageMapping1[key]) | 0x80);
-                                    dataSize++;
+                                    // 0x04 | 0x80 = 0x84.
+                                    if ((dataSize + 1) < maximumMacorDataLength)
+                                    {
+                                        macroData[dataSize] = (byte)((ushort)(VirtualKeyCodeToHidUsageMapping1[key]) | 0x80);
+                                        dataSize++;
+                                    }
+                                    else
+                                    {
+                                        throw new MacroFullException();
+                                    }
                                 }
                                 else if (VirtualKeyCodeToHidUsageMapping2.ContainsKey(key))
                                 {
