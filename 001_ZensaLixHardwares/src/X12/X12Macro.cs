@@ -640,8 +640,15 @@ namespace ZensaLix.Hardwares.X12
                                 {
                                     // A key release is the press usage with bit 7 set. For
                                     // example, A (usage 0x04) is released as 0x84.
-                                    macroData[dataIndex] = (Byte)(VirtualKeyCodeToHidUsageMapping1[visualkey] | 0x80);
-                                    dataIndex++;
+                                    if ((dataIndex + 1) < maximumMacorDataLength)
+                                    {
+                                        macroData[dataIndex] = (Byte)(VirtualKeyCodeToHidUsageMapping1[visualkey] | 0x80);
+                                        dataIndex++;
+                                    }
+                                    else
+                                    {
+                                        throw new MacroFullException();
+                                    }
                                 }
                                 else if (VirtualKeyCodeToHidUsageMapping2.ContainsKey(visualkey))
                                 {
