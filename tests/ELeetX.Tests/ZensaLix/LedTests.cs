@@ -78,6 +78,43 @@ namespace ELeetX.Tests.ZensaLix
         }
 
         /// <summary>
+        /// The LED count set for a zone at bit 2 is what the controller keeps.
+        /// </summary>
+        [Fact]
+        public void TheLedCountOfALaterZoneReachesTheMcu()
+        {
+            var mcu = new LedMcu(6, 4);
+            Assert.True(new Z590.Led(mcu).SetLEDNumber(Z590.LEDZone.ARGB1, 12));
+            Assert.True(new Z590.Led(mcu).GetLEDNumber(Z590.LEDZone.ARGB1, out byte number) && number == 12);
+
+            var z690 = new LedMcu(7, 5);
+            Assert.True(new Z690.Led(z690).SetLEDNumber(Z690.LEDZone.D_LED2, 12));
+            Assert.True(new Z690.Led(z690).GetLEDNumber(Z690.LEDZone.D_LED2, out number) && number == 12);
+        }
+
+        /// <summary>
+        /// The onboard zones' rainbow wave runs on their own curve; the speed set reads back.
+        /// </summary>
+        [Fact]
+        public void TheRainbowWaveSpeedOfAnOnboardZoneReadsBack()
+        {
+            var z590 = new Z590.Led(new LedMcu(6, 4));
+            Assert.True(z590.SetRainbowWave(Z590.LEDZone.ARGB1, 200, 75));
+            Assert.True(z590.GetRainbowWave(Z590.LEDZone.ARGB1, out byte brightness, out int speed));
+            Assert.Equal((200, 75), (brightness, speed));
+
+            var z690 = new Z690.Led(new LedMcu(7, 5));
+            Assert.True(z690.SetRainbowWave(Z690.LEDZone.D_LED2, 200, 75));
+            Assert.True(z690.GetRainbowWave(Z690.LEDZone.D_LED2, out brightness, out speed));
+            Assert.Equal((200, 75), (brightness, speed));
+
+            var z790 = new Z790.Led(new LedMcu(5, 5));
+            Assert.True(z790.SetRainbowWave(Z790.LEDZone.ARGB5, 200, 75));
+            Assert.True(z790.GetRainbowWave(Z790.LEDZone.ARGB5, out brightness, out speed));
+            Assert.Equal((200, 75), (brightness, speed));
+        }
+
+        /// <summary>
         /// Bit i is LEDZones[i], each printed under its own name; with an rgbMode the ARGB zones
         /// take the mode and the RGB zones rgbMode.
         /// </summary>
