@@ -329,7 +329,8 @@ namespace ZensaLix.Hardwares.X12
             if (saveToHardware)
                 bRet = _hidDevice.SetFeature<StaticOnFeatureReport>(_staticOnFeatureReport);
 
-            bRet = SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.StaticOn, false, saveToHardware);
 
             return bRet;
         }
@@ -448,7 +449,8 @@ namespace ZensaLix.Hardwares.X12
                     bRet = _hidDevice.SetFeature<LightEffectExtFeatureReport>(_breathingExtFeatureReport);
                 }
             }
-            bRet = SetLightEffectMode(zones, LedMode.Breathing, restart, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.Breathing, restart, saveToHardware);
 
             return bRet;
         }
@@ -563,7 +565,8 @@ namespace ZensaLix.Hardwares.X12
             if (saveToHardware)
                 bRet = _hidDevice.SetFeature<RainbowFeatureReport>(_rainbowFeatureReport);
 
-            bRet = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.Rainbow, restart, saveToHardware);
 
             return bRet;
         }
@@ -709,7 +712,7 @@ namespace ZensaLix.Hardwares.X12
                 }
             }
 
-            if (bRet)
+            if (bRet && saveToHardware)
             {
                 _pulseExtFeatureReport.CommandDirection = 2;
                 _pulseExtFeatureReport.LedCommand = LedLightEffectCommand.PulseExt;
@@ -724,7 +727,8 @@ namespace ZensaLix.Hardwares.X12
                 // Truncated to a byte: a colorNumber of 300 is stored as 44.
                 _pulseLensFeatureReport.Reserved = (byte)colorNumber;
 
-                bRet = _hidDevice.SetFeature<PulseFeatureReport>(_pulseLensFeatureReport);
+                if (saveToHardware)
+                    bRet = _hidDevice.SetFeature<PulseFeatureReport>(_pulseLensFeatureReport);
             }
 
             if (bRet)
@@ -786,7 +790,7 @@ namespace ZensaLix.Hardwares.X12
             if (!getPulseReport())
                 return bRet;
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 4; i++)
             {
                 LedZone tempZone = (LedZone)(byte)(1 << i);
                 if ((zone & tempZone) == tempZone)
@@ -949,7 +953,7 @@ namespace ZensaLix.Hardwares.X12
                 }
             }
 
-            if (bRet)
+            if (bRet && saveToHardware)
             {
                 _triggerExtFeatureReport.CommandDirection = 2;
                 _triggerExtFeatureReport.LedCommand = LedLightEffectCommand.TriggerExt;
@@ -1106,7 +1110,8 @@ namespace ZensaLix.Hardwares.X12
                 }
             }
 
-            bRet = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
+            if (bRet)
+                bRet = SetLightEffectMode(zones, LedMode.Heartbeat, restart, saveToHardware);
 
             return bRet;
         }

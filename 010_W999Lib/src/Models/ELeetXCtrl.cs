@@ -42,12 +42,12 @@ namespace W999Lib.Models
             #region Load WinRing0 library
             //For high speed RAM detect.
             Ring0.Open();
-            // If the driver is not open, regWing0.exe from the current working directory is run
+            // If the driver is not open, regWing0.exe from the application directory is run
             // and awaited, then opening is retried once.
             if (!Ring0.IsOpen)
             {
-                string currentPath = Directory.GetCurrentDirectory();
-                string filePath = currentPath + "\\regWing0.exe";
+                string currentPath = AppDomain.CurrentDomain.BaseDirectory;
+                string filePath = Path.Combine(currentPath, "regWing0.exe");
                 try
                 {
                     // A missing file or refused elevation throws here. The error is ignored and
@@ -77,7 +77,7 @@ namespace W999Lib.Models
             _computer.Open();
 
             // Polls up to 100 times at 100 ms, about 10 s, sleeping on a worker thread. On timeout
-            // it returns false without publishing Initialized.
+            // it closes the computer, publishes Initialized with null and returns false.
             for (int i = 0; i < 100; i++)
             {
                 await Task.Run(() =>
@@ -106,6 +106,8 @@ namespace W999Lib.Models
                     return true;
                 }
             }
+            _computer.Close();
+            _ea?.GetEvent<Initialized>()?.Publish(null);
             return false;
         }
         #endregion

@@ -225,6 +225,8 @@ namespace Z490Lib.Hardware.CPU
                 // A failed read leaves index unchanged, so the next domain's bytes fill the same
                 // slots.
                 domainID++;
+                if (domainID == 0)
+                    break;
             }
         }
 
@@ -356,7 +358,7 @@ namespace Z490Lib.Hardware.CPU
             // maximum, and all must be at least the minimum. Example:
             // 53,53,52,52,49,49,49,49,49,49 gives values 53,52,49 and indexs 2,4,10. These are the
             // group ends that updateCoreRatios reads back.
-            for (int i = 1; i < coreCount; i++)
+            for (int i = 1; i < coreCount && i < ratios.Count; i++)
             {
                 if (ratios[i] > lastRatio || ratios[i] < CoreRatioRange[0])
                     return false;
@@ -510,8 +512,8 @@ namespace Z490Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
-                    ratios = new List<int>(_profileCoreRatios);
-                    return true;
+                    ratios = new List<int>(_profileCoreRatios ?? new List<int>());
+                    return _profileCoreRatios != null;
                 case ValueType.Current:
                     // Current always re-reads the registers first.
                     updateCoreRatios();

@@ -130,6 +130,8 @@ namespace Z590Lib.Hardware.CPU
                             break;
                     }
                 }
+                else
+                    break;
                 ++NumExtParam;
             }
         }
@@ -235,8 +237,8 @@ namespace Z590Lib.Hardware.CPU
                 return false;
             int value = ratios[0];
             values.Add(value);
-            // ratios must hold at least CoreCount entries; only the first CoreCount are checked.
-            for (int i = 1; i < _coreCount; ++i)
+            // Only the first CoreCount entries are checked.
+            for (int i = 1; i < _coreCount && i < ratios.Count; ++i)
             {
                 if (ratios[i] > value || ratios[i] < CoreRatioRange[0])
                     return false;
@@ -759,8 +761,8 @@ namespace Z590Lib.Hardware.CPU
                     ratios = new List<int>(_defaultCoreRatios);
                     return true;
                 case ValueType.Profile:
-                    ratios = new List<int>(_profileCoreRatios);
-                    return true;
+                    ratios = _profileCoreRatios == null ? new List<int>() : new List<int>(_profileCoreRatios);
+                    return _profileCoreRatios != null;
                 case ValueType.Current:
                     updateCoreRatios();
                     ratios = new List<int>(_coreRatios);

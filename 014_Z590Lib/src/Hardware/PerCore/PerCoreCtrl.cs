@@ -364,6 +364,7 @@ namespace Z590Lib.Hardware.PerCore {
       if (!ret) {
         return ret;
       }
+      ret = false;
       for (int i = 0; i < TIMES; i++) {
         if (enablePerCoreVoltage(true)) {
           ret = true;
@@ -491,7 +492,7 @@ namespace Z590Lib.Hardware.PerCore {
         return 0;
       }
       // vid (volt) = (1024/1000) x volt
-      return (ushort)Math.Round(vol * 1024 / 1000f);
+      return unchecked((ushort)(int)Math.Round(vol * 1024 / 1000f));
     }
 
     /// <summary>
