@@ -18,7 +18,7 @@ namespace Z490Lib.Hardware.CPU
     /// <summary>
     /// Commands of the overclocking mailbox (MSR 0x150), by the numbers the other CPU classes use.
     /// </summary>
-    public enum Mailox : byte
+    public enum Mailbox : byte
     {
         CMD80 = 0x01,
         DefaultRatio = 0x02,

@@ -125,7 +125,7 @@ namespace Z490Lib.Hardware.CPU
 
             _supportCoreCount = coreCount;
             uint ctlLow;
-            if (Ring0.getOverclockingMailbox((byte)Mailox.CMD80, (byte)0, 0, out ctlLow))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.CMD80, (byte)0, 0, out ctlLow))
             {
                 _isSupportOC = (ctlLow & 0x100) > 0;
             }
@@ -150,7 +150,7 @@ namespace Z490Lib.Hardware.CPU
         {
             uint ctlLow;
 
-            if (Ring0.getOverclockingMailbox((byte)Mailox.RATIO_RW, domainID, 0, out ctlLow))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.RATIO_RW, domainID, 0, out ctlLow))
             {
                 uint originalRatio = ctlLow;
                 // The ratio replaces only the low byte. Example: 0x12345630 with ratio 50 gives
@@ -162,7 +162,7 @@ namespace Z490Lib.Hardware.CPU
                 if (ctlLow == originalRatio)
                     return true;
 
-                if (Ring0.setOverclockingMailbox((byte)Mailox.RATIO_WRITE_RAW, domainID, 0, ctlLow))
+                if (Ring0.setOverclockingMailbox((byte)Mailbox.RATIO_WRITE_RAW, domainID, 0, ctlLow))
                 {
                     return true;
                 }
@@ -210,7 +210,7 @@ namespace Z490Lib.Hardware.CPU
             while (index < coreCount)
             {
                 uint lowOutput;
-                if (Ring0.getOverclockingMailbox((byte)Mailox.DefaultRatio, domainID, 0, out lowOutput))
+                if (Ring0.getOverclockingMailbox((byte)Mailbox.DefaultRatio, domainID, 0, out lowOutput))
                 {
                     // Each mailbox domain returns four 8-bit ratios, lowest byte first. Ten cores
                     // take domains 0, 1 and 2, with 4 + 4 + 2 ratios.
@@ -704,7 +704,7 @@ namespace Z490Lib.Hardware.CPU
         private bool disableRingToCoreOffset()
         {
             uint ctlLow;
-            if (Ring0.getOverclockingMailbox((byte)Mailox.OFFSET_DISABLE, 0, 0, out ctlLow))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.OFFSET_DISABLE, 0, 0, out ctlLow))
             {
                 uint offsetDisableCtrl = ctlLow;
                 // Sets bit 1 only when it is clear. Returns false when it is already set or the
@@ -712,7 +712,7 @@ namespace Z490Lib.Hardware.CPU
                 if ((ctlLow & 2) == 0)
                 {
                     offsetDisableCtrl |= 2;
-                    if (Ring0.setOverclockingMailbox((byte)Mailox.OFFSET_DISABLE_RAW, (byte)0, 0, offsetDisableCtrl))
+                    if (Ring0.setOverclockingMailbox((byte)Mailbox.OFFSET_DISABLE_RAW, (byte)0, 0, offsetDisableCtrl))
                         return true;
                 }
             }
@@ -908,7 +908,7 @@ namespace Z490Lib.Hardware.CPU
         private void updateClock()
         {
             uint ctlLow;
-            if (Ring0.getOverclockingMailbox((byte)Mailox.EBLCK_F_OUT, 0, 0, out ctlLow))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.EBLCK_F_OUT, 0, 0, out ctlLow))
             {
                 // The mailbox value is scaled down by 1000. Example: 100000 gives 100.
                 BusClock = ctlLow / 1000f;
