@@ -92,7 +92,7 @@ namespace Z490Lib.Hardware.CPU
         private void initialRatios()
         {
             uint temp;
-            if (Ring0.getOverclockingMailbox(0x01, 0x00, 0, out temp))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.CMD80, 0x00, 0, out temp))
             {
                 // Bit 8 of mailbox command 0x01 marks overclocking support. If the read fails, the
                 // flag stays false and every Set call returns false.
@@ -114,7 +114,7 @@ namespace Z490Lib.Hardware.CPU
         private bool setMailbox(byte domainID, int ratio)
         {
             uint mailboxData;
-            if (Ring0.getOverclockingMailbox(0x10, domainID, 0, out mailboxData))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.RATIO_RW, domainID, 0, out mailboxData))
             {
                 uint tempData = mailboxData;
                 mailboxData = mailboxData & 0xffffff00;
@@ -126,7 +126,7 @@ namespace Z490Lib.Hardware.CPU
                     // value is not changed, no need to commit to hardware.
                     return true;
                 }
-                if (Ring0.setOverclockingMailbox(0x11, domainID, 0, mailboxData))
+                if (Ring0.setOverclockingMailbox((byte)Mailbox.RATIO_WRITE_RAW, domainID, 0, mailboxData))
                 {
                     return true;
                 }
@@ -139,7 +139,7 @@ namespace Z490Lib.Hardware.CPU
         {
             value = 0;
             uint lowRegister, highRegister;
-            if (Ring0.Rdmsr(0x1AD, out lowRegister, out highRegister))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT, out lowRegister, out highRegister))
             {
                 value = ((ulong)highRegister << 32) | lowRegister;
                 return true;
@@ -217,16 +217,16 @@ namespace Z490Lib.Hardware.CPU
             int[] result = new int[3];
             result[0] = 0x08; // cpu min ratio
             uint lowRegister, highRegister;
-            if (Ring0.Rdmsr(0x0ce, out lowRegister, out highRegister))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_PLATFORM_INFO, out lowRegister, out highRegister))
             {
                 result[0] = (int)(highRegister >> 8) & 0xff;
             }
             result[1] = 0x53; // cpu default max ratio
-            if (Ring0.getOverclockingMailbox(0x01, 0x00, 0, out lowRegister))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.CMD80, 0x00, 0, out lowRegister))
             {
                 result[1] = (int)lowRegister & 0xff;
             }
-            if (!Ring0.Rdmsr(0x1AD, out lowRegister, out highRegister))
+            if (!Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT, out lowRegister, out highRegister))
             {
                 return null;
             }
@@ -267,7 +267,7 @@ namespace Z490Lib.Hardware.CPU
             while (index < coreCount)
             {
                 uint mailboxData;
-                if (Ring0.getOverclockingMailbox(0x02, domain, 0, out mailboxData))
+                if (Ring0.getOverclockingMailbox((byte)Mailbox.DefaultRatio, domain, 0, out mailboxData))
                 {
                     for (int i = 0; i < 4; i++) // 0,1,2,3
                     {
@@ -296,12 +296,12 @@ namespace Z490Lib.Hardware.CPU
             int[] result = new int[3];
             result[0] = 0x08; // cpu min ratio
             uint lowRegister, highRegister;
-            if (Ring0.Rdmsr(0x620, out lowRegister, out highRegister))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_RING_RATIO_LIMIT, out lowRegister, out highRegister))
             {
                 result[0] = (int)(lowRegister >> 8) & 0xff;
             }
             result[1] = 0x53; // cpu default max ratio
-            if (Ring0.getOverclockingMailbox(0x01, 0x02, 0, out lowRegister))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.CMD80, 0x02, 0, out lowRegister))
             {
                 result[1] = (int)lowRegister & 0xff;
             }
@@ -386,7 +386,7 @@ namespace Z490Lib.Hardware.CPU
             // CPU maximum temperature from MSR 1A2.
             TjMax = 100;
             uint valueLow, valueHigh;
-            if (Ring0.Rdmsr(0x1a2, out valueLow, out valueHigh))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.IA32_TEMPERATURE_TARGET, out valueLow, out valueHigh))
             {
                 // Bits 16..23 of MSR 0x1A2 hold TjMax. If the read fails, TjMax stays at 100.
                 TjMax = (int)(valueLow >> 16) & 0xff;
@@ -430,7 +430,7 @@ namespace Z490Lib.Hardware.CPU
             uint divider;
             float multiplier;
             uint mailboxData;
-            if (Ring0.getOverclockingMailbox(0x05, 0x00, 0, out mailboxData))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.EBLCK_F_OUT, 0x00, 0, out mailboxData))
             {
                 // The mailbox value is divided by 1000, so 100000 gives a bus clock of 100.
                 BusClock = (float)mailboxData / 1000f;
@@ -440,7 +440,7 @@ namespace Z490Lib.Hardware.CPU
             for (int i = 0; i < coreCount; i++)
             {
                 System.Threading.Thread.Sleep(1);
-                if (Ring0.RdmsrTx(0x198, out valueLow, out valueHigh, (ulong)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_PERF_STATUS, out valueLow, out valueHigh, (ulong)1 << cpuid[i][0].Thread))
                 {
                     // Platform-specific method #1
                     divider = (valueLow >> 8) & 0xff;
@@ -470,7 +470,7 @@ namespace Z490Lib.Hardware.CPU
             for (int i = 0; i < coreCount; i++)
             {
                 uint lowRegister, highRegister;
-                if (Ring0.RdmsrTx(0x198, out lowRegister, out highRegister, (ulong)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_PERF_STATUS, out lowRegister, out highRegister, (ulong)1 << cpuid[i][0].Thread))
                 {
                     // Bits 32..47 of MSR 0x198 count 1/8192 V. For example, 0x2000 gives 1000 mV,
                     // or 1.0 V. The integer division truncates to whole millivolts, and a failed
@@ -488,7 +488,7 @@ namespace Z490Lib.Hardware.CPU
         {
             int voltage = 0;
             uint lowRegister, highRegister;
-            if (Ring0.Rdmsr(0x198, out lowRegister, out highRegister))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.IA32_PERF_STATUS, out lowRegister, out highRegister))
             {
                 voltage = (int)(((highRegister & 0xffff) * 1000) / 8192);
             }
@@ -502,7 +502,7 @@ namespace Z490Lib.Hardware.CPU
             {
                 uint lowRegister, highRegister;
 
-                if (Ring0.RdmsrTx(0x19C, out lowRegister, out highRegister, (ulong)1 << (cpuid[i][0].Thread)))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_THERM_STATUS, out lowRegister, out highRegister, (ulong)1 << (cpuid[i][0].Thread)))
                 {
                     // Bit 31 marks a valid reading. Bits 16..22 give the degrees below TjMax, so
                     // with TjMax 100 and a readout of 35 the result is 65. Invalid or failed reads
@@ -536,7 +536,7 @@ namespace Z490Lib.Hardware.CPU
             float[] result = new float[coreCount];
             for (int i = 0; i < coreCount; i++)
             {
-                if (Ring0.RdmsrTx(0x1a2, out lowRegister, out highRegister, (UInt64)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_TEMPERATURE_TARGET, out lowRegister, out highRegister, (UInt64)1 << cpuid[i][0].Thread))
                 {
                     result[i] = ((lowRegister >> 16) & 0xff);
                 }
@@ -616,7 +616,7 @@ namespace Z490Lib.Hardware.CPU
             }
             // Bit 28 of MSR 0xCE must be set before the turbo ratio limits are written; otherwise
             // nothing is changed.
-            if (!Ring0.Rdmsr(0x0ce, out lowRegister, out highRegister))
+            if (!Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_PLATFORM_INFO, out lowRegister, out highRegister))
             {
                 return false;
             }
@@ -640,7 +640,7 @@ namespace Z490Lib.Hardware.CPU
             // Packs byte i of the turbo ratio limit from values[i], so [50, 49, 48] becomes
             // 0x303132. Only the first coreCount entries are used, because values holds no more
             // than that.
-            if (!Ring0.Wrmsr(0x1AD, lowRegister, highRegister)) // MSR_TURBO_RATIO_LIMIT(0x1AD)
+            if (!Ring0.Wrmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT, lowRegister, highRegister)) // MSR_TURBO_RATIO_LIMIT(0x1AD)
             {
                 return false;
             }
@@ -682,7 +682,7 @@ namespace Z490Lib.Hardware.CPU
                 case ValueType.Current:
                 default:
                     uint lowRegister, highRegister;
-                    if (Ring0.Rdmsr(0x620, out lowRegister, out highRegister))
+                    if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_RING_RATIO_LIMIT, out lowRegister, out highRegister))
                     {
                         ratio = (int)lowRegister & 0xff;
                         return true;
@@ -703,7 +703,7 @@ namespace Z490Lib.Hardware.CPU
                 return false;
             }
             uint lowRegister, highRegister;
-            if (!Ring0.Rdmsr(0x620, out lowRegister, out highRegister))
+            if (!Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_RING_RATIO_LIMIT, out lowRegister, out highRegister))
             {
                 return false;
             }
@@ -711,7 +711,7 @@ namespace Z490Lib.Hardware.CPU
             // mailbox for domain 2 is written after the MSR.
             lowRegister &= 0xffffff00;
             lowRegister |= (uint)(ratio & 0xff);
-            if (!Ring0.Wrmsr(0x620, lowRegister, highRegister))
+            if (!Ring0.Wrmsr((uint)MSR_PROCESSOR.MSR_RING_RATIO_LIMIT, lowRegister, highRegister))
             {
                 return false;
             }

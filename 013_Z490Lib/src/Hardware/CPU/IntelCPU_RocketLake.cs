@@ -86,7 +86,7 @@ namespace Z490Lib.Hardware.CPU
             _supportCoreCount = coreCount;
             // Bit 8 of the command 1 reply marks overclocking support. A failed read leaves it
             // false.
-            if (Ring0.getOverclockingMailbox(1, 0, 0, out var value))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.CMD80, 0, 0, out var value))
             {
                 _isSupportOC = (value & (1 << 8)) > 0;
             }
@@ -103,7 +103,7 @@ namespace Z490Lib.Hardware.CPU
         /// </summary>
         private bool isCoreRangeEnable()
         {
-            if (Ring0.Rdmsr(0x1AE, out uint value, out uint pValue))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT1, out uint value, out uint pValue))
             {
                 return true;
             }
@@ -146,7 +146,7 @@ namespace Z490Lib.Hardware.CPU
             _defaultCoreRatios = new int[coreCount];
             while (i < coreCount)
             {
-                if (Ring0.getOverclockingMailbox(2, domainIndex, 0, out var value))
+                if (Ring0.getOverclockingMailbox((byte)Mailbox.DefaultRatio, domainIndex, 0, out var value))
                 {
                     for (int j = 0; j < 4; j++)
                     {
@@ -255,10 +255,10 @@ namespace Z490Lib.Hardware.CPU
         private bool readCoreRatio(out ulong value, out ulong index)
         {
             index = value = 0;
-            if (Ring0.Rdmsr(0x1AD, out uint low, out uint high))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT, out uint low, out uint high))
             {
                 value = ((ulong)high << 32) | low;
-                if (Ring0.Rdmsr(0x1AE, out low, out high))
+                if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT1, out low, out high))
                 {
                     index = ((ulong)high << 32) | low;
                     return true;
@@ -366,7 +366,7 @@ namespace Z490Lib.Hardware.CPU
             }
             uint low = (uint)value;
             uint high = (uint)(value >> 32);
-            if (!Ring0.Wrmsr(0x1AD, low, high))
+            if (!Ring0.Wrmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT, low, high))
             {
                 return false;
             }
@@ -405,13 +405,13 @@ namespace Z490Lib.Hardware.CPU
             high = (uint)(value >> 32);
             // Ratios are written before indexes, and a failure on the second write returns false
             // with the first already applied.
-            if (!Ring0.Wrmsr(0x1AD, low, high))        //core boost ratio
+            if (!Ring0.Wrmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT, low, high))        //core boost ratio
             {
                 return false;
             }
             low = (uint)index;
             high = (uint)(index >> 32);
-            if (!Ring0.Wrmsr(0x1AE, low, high))    //core boost index
+            if (!Ring0.Wrmsr((uint)MSR_PROCESSOR.MSR_TURBO_RATIO_LIMIT1, low, high))    //core boost index
             {
                 return false;
             }
@@ -454,7 +454,7 @@ namespace Z490Lib.Hardware.CPU
         /// </summary>
         private void updateClock()
         {
-            if (Ring0.getOverclockingMailbox(5, 0, 0, out var value))
+            if (Ring0.getOverclockingMailbox((byte)Mailbox.EBLCK_F_OUT, 0, 0, out var value))
             {
                 // A reply of 100000 gives 100.0, the same as the start value set in
                 // initialInformation.
@@ -466,7 +466,7 @@ namespace Z490Lib.Hardware.CPU
             for (int i = 0; i < coreCount; i++)
             {
                 Thread.Sleep(1);
-                if (Ring0.RdmsrTx(0x198, out uint low, out uint high, (ulong)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_PERF_STATUS, out uint low, out uint high, (ulong)1 << cpuid[i][0].Thread))
                 {
                     // Bits 8–15 hold the ratio, so 0x33 (51) at 100.0 gives 5100.
                     ratio = (low >> 8) & 0xff;
@@ -499,7 +499,7 @@ namespace Z490Lib.Hardware.CPU
             int vcoreVoltage = 0;
             for (int i = 0; i < coreCount; i++)
             {
-                if (Ring0.RdmsrTx(0x198, out uint low, out uint high, (ulong)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_PERF_STATUS, out uint low, out uint high, (ulong)1 << cpuid[i][0].Thread))
                 {
                     vcoreVoltage = (int)(((high & 0xFFFF) * 1000) / 8192);
                     CoreVoltages[i] = vcoreVoltage / 1000.0f;
@@ -516,7 +516,7 @@ namespace Z490Lib.Hardware.CPU
             float temperature = 0;
             for (int i = 0; i < CoreTemperatures.Length; i++)
             {
-                if (Ring0.RdmsrTx(0x19C, out uint low, out uint high, (ulong)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_THERM_STATUS, out uint low, out uint high, (ulong)1 << cpuid[i][0].Thread))
                 {
                     if ((low & 0x80000000) != 0)
                     {
@@ -546,7 +546,7 @@ namespace Z490Lib.Hardware.CPU
             float[] tjMax = new float[coreCount];
             for (int i = 0; i < coreCount; i++)
             {
-                if (Ring0.RdmsrTx(0x1A2, out eax, out edx, (ulong)1 << cpuid[i][0].Thread))
+                if (Ring0.RdmsrTx((uint)MSR_PROCESSOR.IA32_TEMPERATURE_TARGET, out eax, out edx, (ulong)1 << cpuid[i][0].Thread))
                 {
                     tjMax[i] = (float)((eax >> 16) & 0xff);
                 }
@@ -671,7 +671,7 @@ namespace Z490Lib.Hardware.CPU
             // The package TjMax comes from whichever thread runs this read, separate from the
             // per-core _tjMax.
             TjMax = 100;
-            if (Ring0.Rdmsr(0x1A2, out uint low, out uint high))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.IA32_TEMPERATURE_TARGET, out uint low, out uint high))
             {
                 TjMax = (int)(low >> 16) & 0xff;
             }
@@ -754,7 +754,7 @@ namespace Z490Lib.Hardware.CPU
             {
                 return false;
             }
-            if(!Ring0.Rdmsr(0xCE, out uint low, out uint high))
+            if(!Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_PLATFORM_INFO, out uint low, out uint high))
             {
                 return false;
             }
@@ -845,11 +845,11 @@ namespace Z490Lib.Hardware.CPU
             {
                 return false;
             }
-            if (Ring0.Rdmsr(0x620, out var low, out var high))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.MSR_RING_RATIO_LIMIT, out var low, out var high))
             {
                 low &= 0xFFFFFF00;
                 low |= (uint)(ratio & 0xff);
-                if (Ring0.Wrmsr(0x620, low, high))
+                if (Ring0.Wrmsr((uint)MSR_PROCESSOR.MSR_RING_RATIO_LIMIT, low, high))
                 {
                     // If the read-back differs from the request, it sets the mailbox bit and reads
                     // again once. True is returned whenever the write succeeded, whatever the
@@ -877,13 +877,13 @@ namespace Z490Lib.Hardware.CPU
         /// </summary>
         private bool disableRingToCoreOffset()
         {
-            if(Ring0.getOverclockingMailbox(0x18, 0, 0, out var value))
+            if(Ring0.getOverclockingMailbox((byte)Mailbox.OFFSET_DISABLE, 0, 0, out var value))
             {
                 uint newValue = value;
                 if ((value & (1 << 1)) == 0)
                 {
                     newValue |= (1u << 1);
-                    if(Ring0.setOverclockingMailbox(0x19, 0,0, newValue))
+                    if(Ring0.setOverclockingMailbox((byte)Mailbox.OFFSET_DISABLE_RAW, 0,0, newValue))
                     {
                         return true;
                     }
@@ -917,7 +917,7 @@ namespace Z490Lib.Hardware.CPU
         public int ReadVcoreVoltage()
         {
             int vcoreVoltage = 0;
-            if (Ring0.Rdmsr(0x198, out uint low, out uint high))
+            if (Ring0.Rdmsr((uint)MSR_PROCESSOR.IA32_PERF_STATUS, out uint low, out uint high))
             {
                 vcoreVoltage = (int)(((high & 0xFFFF) * 1000) / 8192);
             }
