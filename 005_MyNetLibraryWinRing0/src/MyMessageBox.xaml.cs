@@ -40,7 +40,7 @@ namespace MyNetLibrary
         {
             get
             {
-                return this.tbkMessage as System.Windows.Controls.TextBlock;
+                return this.tbkMessage;
             }
         }
         #endregion Properties

@@ -305,7 +305,7 @@ namespace MyNetLibrary.WinRing0 {
                tmpPortNumber,
                ref result);
 
-            return (uint)result;
+            return result;
         }
 
         public override void WriteIoPortDWORD(uint port, uint value) {

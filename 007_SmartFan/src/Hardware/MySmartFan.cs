@@ -136,7 +136,7 @@ namespace SmartFan.Hardware
             // Register numbers come from the struct layout, so the protocol structs must match the
             // controller's map byte for byte.
             Byte reg = (Byte)(Int32)Marshal.OffsetOf<AcpiRamProtocol>(nameof(AcpiRamProtocol.FanMode));
-            FanMode result = (FanMode)((UInt16)this._ec.ReadWord(page, reg) >> (fanIndex * 2) & 0b_0000_0011);
+            FanMode result = (FanMode)(this._ec.ReadWord(page, reg) >> (fanIndex * 2) & 0b_0000_0011);
 
             fanModeIndex = (UInt16)result;
 
@@ -163,7 +163,7 @@ namespace SmartFan.Hardware
             UInt16 mask = (UInt16)(0b_0000_0011 << (fanIndex * 2));
             UInt16 setValue = (UInt16)(fanModeIndex << (fanIndex * 2));
 
-            data = (UInt16)(((UInt16)data & ~mask) | setValue);
+            data = (UInt16)((data & ~mask) | setValue);
 
             this._ec.WriteWord(page, reg, data);
 
@@ -296,7 +296,7 @@ namespace SmartFan.Hardware
 
             if (isAdvanced)
             {
-                data |= (Byte)curValue;
+                data |= curValue;
             }
 
             this._ec.Write<SmartFanProtocol>(page, nameof(SmartFanProtocol.AdvancedMode), data);

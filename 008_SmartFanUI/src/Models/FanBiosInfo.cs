@@ -37,13 +37,13 @@ namespace SmartFan.UI.Models
                 fs.Temperatures = new byte[8];
                 for (int j = 0; j < 8; j++)
                 {
-                    fs.Temperatures[j] = (byte)GetByte(offset++);
+                    fs.Temperatures[j] = GetByte(offset++);
                 }
 
                 fs.Speeds = new byte[8];
                 for (int j = 0; j < 8; j++)
                 {
-                    fs.Speeds[j] = (byte)GetByte(offset++);
+                    fs.Speeds[j] = GetByte(offset++);
                 }
 
                 FanInfos.Add(fs);

@@ -188,7 +188,6 @@ namespace Z590Lib.Hardware.SMBUS
         {
             get
             {
-                uint smb_base = _smbBase;
                 // Makes up to 100 checks, each preceded by 500 reads of port 0x80 that serve only
                 // as a delay. Returns true as soon as HOST_BUSY in HST_STS is clear.
                 for (int i = 0; i < 100; i++)
@@ -197,7 +196,7 @@ namespace Z590Lib.Hardware.SMBUS
                     {
                         Ring0.ReadIoPortByte(0x80);
                     }
-                    if ((Ring0.ReadIoPortByte(smb_base) & 0x01) != 0x01)
+                    if ((Ring0.ReadIoPortByte(_smbBase) & (byte)HST_STS_FLAGS.HOST_BUSY) != (byte)HST_STS_FLAGS.HOST_BUSY)
                         return true;
                 }
                 return false;
@@ -222,7 +221,7 @@ namespace Z590Lib.Hardware.SMBUS
             ushort tmp = 0;
             if (ReadData(address, command, ref tmp, false))
             {
-                data = (ushort)tmp;
+                data = tmp;
                 return true;
             }
             return false;
@@ -276,9 +275,7 @@ namespace Z590Lib.Hardware.SMBUS
         /// </summary>
         private void ClearAllStatus()
         {
-            var res = (ushort)_smbBase;
-            var res2 = byte.MaxValue;
-            Ring0.WriteIoPortByte(res, res2);
+            Ring0.WriteIoPortByte(_smbBase, byte.MaxValue);
         }
         #endregion;
 
@@ -306,7 +303,7 @@ namespace Z590Lib.Hardware.SMBUS
             }
 
             tmp = (int)HST_CNT_FLAGS.START;
-            tmp |= (isByte) ? 0x08 : 0x0C;//0x08 ? 0x0C
+            tmp |= (byte)(isByte ? SMB_CMD.SC_BYTE_DATA : SMB_CMD.SC_WORD_DATA);//0x08 ? 0x0C
             Ring0.WriteIoPortByte(_smbBase + (uint)SMB_OFFSET.HST_CNT, (byte)tmp);
 
             uint temp = _smbBase + (uint)SMB_OFFSET.HST_STS;

@@ -54,7 +54,7 @@ namespace Z790Lib.Models
         /// </summary>
         public bool CheckFirmware()
         {
-            var iappDevs = HidDevice.FindAll((ushort)_vid, _iappid, UsagePage.VendorDefined, false);
+            var iappDevs = HidDevice.FindAll(_vid, _iappid, UsagePage.VendorDefined, false);
             if (iappDevs.Count > 0)
             {
                 doFirmwareUpdate();

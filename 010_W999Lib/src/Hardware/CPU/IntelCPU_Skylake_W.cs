@@ -664,7 +664,7 @@ namespace W999Lib.Hardware.CPU
                 {
                     // Units of 1/8192 V. A raw value of 0x2000 gives 1000 mV, or 1.0 V. A failed
                     // read keeps the previous value.
-                    voltage = (int)(((uint)(edx & 0xffff) * 1000) >> 13);
+                    voltage = (int)(((edx & 0xffff) * 1000) >> 13);
 
                     CoreVoltages[i] = voltage / 1000.0f;
                 }
@@ -679,7 +679,7 @@ namespace W999Lib.Hardware.CPU
             // No thread mask, unlike ReadCoreVoltage.
             if (Ring0.Rdmsr(0x198, out _, out uint edx))      // IA32_PERF_STATUS
             {
-                voltage = (int)(((uint)(edx & 0xffff) * 1000) >> 13);
+                voltage = (int)(((edx & 0xffff) * 1000) >> 13);
             }
 
             return voltage;
@@ -692,7 +692,7 @@ namespace W999Lib.Hardware.CPU
 
             if (Ring0.RdmsrTx(0x198, out _, out uint edx, (UInt64)1 << cpuid[index][0].Thread))      // IA32_PERF_STATUS
             {
-                voltage = (int)(((uint)(edx & 0xffff) * 1000) >> 13);
+                voltage = (int)(((edx & 0xffff) * 1000) >> 13);
             }
 
             return voltage;

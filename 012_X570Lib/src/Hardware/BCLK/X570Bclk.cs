@@ -134,8 +134,8 @@ namespace X570Lib.Hardware.BCLK
             // carry set because 105 < 108, and remainder 105 − (108 − 4) = 1.
             uint intBclk = ((uint)valBclk) / 100;
             uint fracBclk = ((((uint)valBclk) % 100) / 6);
-            uint _Cmd = (((uint)(0b10000 + fracBclk)) << 25);
-            uint deltaBclk = (((uint)((intBclk - 96) / 8)) << 7);
+            uint _Cmd = (0b10000 + fracBclk) << 25;
+            uint deltaBclk = ((intBclk - 96) / 8) << 7;
             _Cmd = _Cmd | deltaBclk;
             byte overCarrier = (byte)(intBclk < 100 + (deltaBclk >> 7) * 8 ? 0b00000001 : 0b0);
             _Cmd = (_Cmd | (((UInt32)overCarrier) << 6));

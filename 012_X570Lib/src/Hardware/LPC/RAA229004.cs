@@ -161,7 +161,7 @@ namespace X570Lib.Hardware.LPC
           {
             if (_smbus.ReadWord(_address, (byte)ISL_Base.REG.Offset, ref adp))
             {
-              voltage = (ushort)adp;
+              voltage = adp;
               _voltage = voltage;
               return true;
             }

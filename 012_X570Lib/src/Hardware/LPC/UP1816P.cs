@@ -306,9 +306,7 @@ namespace X570Lib.Hardware.LPC
       }
 
       if (i > 127) i = 127;
-      byte reg = (byte)((type << 7) + i);
-
-      return reg;
+      return (byte)((type << 7) + i);
     }
 
     public bool Apply()

@@ -38,8 +38,7 @@ namespace X570Lib.Hardware.Mainboard
         {
             get
             {
-                IHardware[] values = mainboards;
-                return values;
+                return mainboards;
             }
         }
 

@@ -301,7 +301,7 @@ namespace X570Lib.Hardware.Mainboard
             // Vtt is half the DIMM voltage, read after the DIMM range was set; for example, 1200
             // gives 600. If the DIMM control did not initialize, 600 is used. These three rails
             // step by 5 instead of 25.
-            _voltage = new UP1816P("MEM_VTT", 0x20, 2, (int)Vtt, 500, false, _superIO, 14);  // VDD_06_MEM_VTT
+            _voltage = new UP1816P("MEM_VTT", 0x20, 2, Vtt, 500, false, _superIO, 14);  // VDD_06_MEM_VTT
             if (_voltage.IsInitialized)
             {
                 var infoMode = SMBIOS.SystemInfoMode.DIMM_VTT;
@@ -321,7 +321,7 @@ namespace X570Lib.Hardware.Mainboard
                 _dimmVoltage.VoltageChanged += _voltage.OnVoltageChanged;
             }
 
-            _voltage = new UP1816P("MEM_VREF_A", 0x22, 1, (int)Vtt, 500, false, _superIO, 20);  // VDD_11_A
+            _voltage = new UP1816P("MEM_VREF_A", 0x22, 1, Vtt, 500, false, _superIO, 20);  // VDD_11_A
             if (_voltage.IsInitialized)
             {
                 var infoMode = SMBIOS.SystemInfoMode.DIMM_VREF_A;
@@ -339,7 +339,7 @@ namespace X570Lib.Hardware.Mainboard
                 _dimmVoltage.VoltageChanged += _voltage.OnVoltageChanged;
             }
 
-            _voltage = new UP1816P("MEM_VREF_B", 0x22, 2, (int)Vtt, 500, false, _superIO, 21);  // VDD_11_B
+            _voltage = new UP1816P("MEM_VREF_B", 0x22, 2, Vtt, 500, false, _superIO, 21);  // VDD_11_B
             if (_voltage.IsInitialized)
             {
                 var infoMode = SMBIOS.SystemInfoMode.DIMM_VREF_B;

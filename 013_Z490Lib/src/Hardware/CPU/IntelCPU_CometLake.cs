@@ -428,7 +428,7 @@ namespace Z490Lib.Hardware.CPU
                 // Core i goes into byte i, so only the first eight entries have a place in the
                 // 64-bit value.
                 ratio2 = (ulong)ratios[i] << i * 8;
-                ratio = (ulong)(ratio | ratio2);
+                ratio = ratio | ratio2;
             }
 
             uint ctlLow, ctlHigh;
@@ -464,10 +464,10 @@ namespace Z490Lib.Hardware.CPU
                     break;
 
                 num = (ulong)values[i] << i * 8;
-                ratio = (ulong)(ratio | num);
+                ratio = ratio | num;
 
                 num = (ulong)indexs[i] << i * 8;
-                ratio2 = (ulong)(ratio2 | num);
+                ratio2 = ratio2 | num;
 
                 count--;
             }

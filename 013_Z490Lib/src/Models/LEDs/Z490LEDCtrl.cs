@@ -154,9 +154,7 @@ namespace Z490Lib.Models.LEDs
                 // so edits to it are never applied.
                 case LightEffect.StaticOff:
                     {
-                        StaticOn model = new StaticOn(true);
-
-                        return model;
+                        return new StaticOn(true);
                     }
                 case LightEffect.StaticOn:
                     {

@@ -37,8 +37,7 @@ namespace Z590Lib.Hardware.Mainboard
         {
             get
             {
-                IHardware[] values = mainboards;
-                return values;
+                return mainboards;
             }
         }
 

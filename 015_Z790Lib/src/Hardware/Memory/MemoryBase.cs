@@ -269,7 +269,7 @@ namespace Z790Lib.Hardware.Memory
                     //获取调节属性名的取值
                     var ts1 = _smbios.SystemInfos[(SystemInfoEnum)Enum.Parse(typeof(SystemInfoEnum), name.ToString())];
                     //创建最大值、最小值、默认值和步长结构体
-                    var range = new Range() { DefaultValue = (int)ts1.Default, Max = (int)ts1.Max, Min = ts1.Min, Step = 1 };
+                    var range = new Range() { DefaultValue = ts1.Default, Max = ts1.Max, Min = ts1.Min, Step = 1 };
                     //添加属性名类型与最大值、最小值、默认值和步长结构体到字典（调节属性）
                     _controlRangePairs.Add(name, range);
                     //添加属性名类型与时序结构体到字典（调节属性）

@@ -386,7 +386,7 @@ namespace Z790Lib.Models.Fans
         public int GetTolerance(PropertyNameEnum propertyName)
         {
             if (_tolerancePairs.ContainsKey(propertyName))
-                return (int)_tolerancePairs[propertyName];
+                return _tolerancePairs[propertyName];
             if (_smartFan.GetFanTolerance(_fanIndexPairs[propertyName], out byte value))
             {
                 _tolerancePairs.Add(propertyName, value);

@@ -445,8 +445,7 @@ namespace Z790Lib.Models.LEDs
             List<ProfileSetting.ProfileData> ds = new List<ProfileSetting.ProfileData>();
 
             ds.Add(pd);
-            ProfileSetting.ProfileInfo pi = new ProfileSetting.ProfileInfo { Index = 0, Datas = ds };
-            return pi;
+            return new ProfileSetting.ProfileInfo { Index = 0, Datas = ds };
         }
 
         #endregion

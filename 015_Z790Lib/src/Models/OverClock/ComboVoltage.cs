@@ -335,7 +335,7 @@ namespace Z790Lib.Models.OverClock
                 if (sysInfos.ContainsKey(SystemInfoEnum.VcoreOverrideTarget))
                 {
                     var range = sysInfos[SystemInfoEnum.VcoreOverrideTarget];
-                    raa.SetControlRange(range.Min, (int)range.Max, 1, (int)range.Default);
+                    raa.SetControlRange(range.Min, range.Max, 1, range.Default);
                     vcore = new ComboVoltage2(vCore, raa, name, 0);
                     vcore.SetRange(PropertyNameEnum.TargetVol, raa.VoltageRange);
                 }
@@ -346,9 +346,9 @@ namespace Z790Lib.Models.OverClock
                 if (sysInfos.ContainsKey(SystemInfoEnum.VcoreAdaptiveTarget))
                 {
                     var range = sysInfos[SystemInfoEnum.VcoreAdaptiveTarget];
-                    Range tmp = new Range((int)range.Min, (int)range.Max, 1, (int)range.Default);
+                    Range tmp = new Range(range.Min, range.Max, 1, range.Default);
                     vcore.SetRange(PropertyNameEnum.Adaptive, tmp);
-                    vcore.AdaptiveLimit = (int)range.Max;
+                    vcore.AdaptiveLimit = range.Max;
                 }
 
                 if (sysInfos.ContainsKey(SystemInfoEnum.VcoreAdaptiveOffset))
@@ -357,7 +357,7 @@ namespace Z790Lib.Models.OverClock
                     // Only the low 15 bits of Min are used, and they are always negated. For
                     // example, both 0x8064 and 0x0064 give a minimum of -100.
                     int min = -(range.Min & 0x7FFF);
-                    Range tmp = new Range(min, (int)range.Max, 1, (int)range.Default);
+                    Range tmp = new Range(min, range.Max, 1, range.Default);
                     vcore.SetRange(PropertyNameEnum.Offset, tmp);
                 }
                 vcore.RestoreData();
@@ -375,13 +375,12 @@ namespace Z790Lib.Models.OverClock
                 CoreVoltage vCore = new CoreVoltage(1, false);
                 if (vCore.GetVoltage())
                 {
-                    PropertyNameEnum name = PropertyNameEnum.VGT;
-                    vgt = new ComboVoltage(vCore, name, 0);
+                    vgt = new ComboVoltage(vCore, PropertyNameEnum.VGT, 0);
                     
                     if (sysInfos.ContainsKey(SystemInfoEnum.VGTOverrideTarget))
                     {
                         var range = sysInfos[SystemInfoEnum.VGTOverrideTarget];
-                        Range tmp = new Range((int)range.Min, (int)range.Max, 1, (int)range.Default);
+                        Range tmp = new Range(range.Min, range.Max, 1, range.Default);
                         vgt.SetRange(PropertyNameEnum.TargetVol, tmp);
 
                     }
@@ -389,16 +388,16 @@ namespace Z790Lib.Models.OverClock
                     if (sysInfos.ContainsKey(SystemInfoEnum.VGTAdaptiveTarget))
                     {
                         var range = sysInfos[SystemInfoEnum.VGTAdaptiveTarget];
-                        Range tmp = new Range((int)range.Min, (int)range.Max, 1, (int)range.Default);
+                        Range tmp = new Range(range.Min, range.Max, 1, range.Default);
                         vgt.SetRange(PropertyNameEnum.Adaptive, tmp);
-                        vgt.AdaptiveLimit = (int)range.Max;
+                        vgt.AdaptiveLimit = range.Max;
                     }
 
                     if (sysInfos.ContainsKey(SystemInfoEnum.VGTAdaptiveOffset))
                     {
                         var range = sysInfos[SystemInfoEnum.VGTAdaptiveOffset];
                         int min = -(range.Min & 0x7FFF);
-                        Range tmp = new Range(min, (int)range.Max, 1, (int)range.Default);
+                        Range tmp = new Range(min, range.Max, 1, range.Default);
                         vgt.SetRange(PropertyNameEnum.Offset, tmp);
                     }
                     vgt.RestoreData();
@@ -417,26 +416,25 @@ namespace Z790Lib.Models.OverClock
                 CoreVoltage vCore = new CoreVoltage(5, false);
                 if (vCore.GetVoltage())
                 {
-                    PropertyNameEnum name = PropertyNameEnum.AtomL2Cache;
-                    atomL2 = new ComboVoltage(vCore, name, 0);
+                    atomL2 = new ComboVoltage(vCore, PropertyNameEnum.AtomL2Cache, 0);
                     
                     var range = sysInfos[SystemInfoEnum.AtomL2CacheOverrideTarget];
-                    Range tmp = new Range((int)range.Min, (int)range.Max, 1, (int)range.Default);
+                    Range tmp = new Range(range.Min, range.Max, 1, range.Default);
                     atomL2.SetRange(PropertyNameEnum.TargetVol, tmp);
 
                     if (sysInfos.ContainsKey(SystemInfoEnum.AtomL2CacheAdaptiveTarget))
                     {
                         range = sysInfos[SystemInfoEnum.AtomL2CacheAdaptiveTarget];
-                        tmp = new Range((int)range.Min, (int)range.Max, 1, (int)range.Default);
+                        tmp = new Range(range.Min, range.Max, 1, range.Default);
                         atomL2.SetRange(PropertyNameEnum.Adaptive, tmp);
-                        atomL2.AdaptiveLimit = (int)range.Max;
+                        atomL2.AdaptiveLimit = range.Max;
                     }
 
                     if (sysInfos.ContainsKey(SystemInfoEnum.AtomL2CacheAdaptiveOffset))
                     {
                         range = sysInfos[SystemInfoEnum.AtomL2CacheAdaptiveOffset];
                         int min = -(range.Min & 0x7FFF);
-                        tmp = new Range(min, (int)range.Max, 1, (int)range.Default);
+                        tmp = new Range(min, range.Max, 1, range.Default);
                         atomL2.SetRange(PropertyNameEnum.Offset, tmp);
                     }
                     atomL2.RestoreData();

@@ -65,10 +65,10 @@ namespace Z790Lib.Models.OverClock
                 {
                     var info = infos[infoEnum];
                     // MP2940A rails move in steps of 10; UP1816P rails default to 25.
-                    chip.SetControlRange(info.Min, (int)info.Max, 10, (int)info.Default);
+                    chip.SetControlRange(info.Min, info.Max, 10, info.Default);
                     // Registering the same property name twice makes Dictionary.Add throw.
                     _nameVoltagePairs.Add(propertyName, chip);
-                    _voltageRanges.Add(propertyName, new KeyValuePair<int, int>((int)info.Min, (int)info.Max));
+                    _voltageRanges.Add(propertyName, new KeyValuePair<int, int>(info.Min, info.Max));
                 }
             }
         }
@@ -83,9 +83,9 @@ namespace Z790Lib.Models.OverClock
                 if (infos.ContainsKey(infoEnum))
                 {
                     var info = infos[infoEnum];
-                    chip.SetControlRange(info.Min, (int)info.Max, step, (int)info.Default);
+                    chip.SetControlRange(info.Min, info.Max, step, info.Default);
                     _nameVoltagePairs.Add(propertyName, chip);
-                    _voltageRanges.Add(propertyName, new KeyValuePair<int, int>((int)info.Min, (int)info.Max));
+                    _voltageRanges.Add(propertyName, new KeyValuePair<int, int>(info.Min, info.Max));
                 }
             }
         }

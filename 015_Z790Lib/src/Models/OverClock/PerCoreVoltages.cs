@@ -30,8 +30,7 @@ namespace Z790Lib.Models.OverClock
         {
             get
             {
-                IComboVoltage[] comboVoltages = _coreVoltages;
-                return comboVoltages;
+                return _coreVoltages;
             }
         }
 
@@ -39,8 +38,7 @@ namespace Z790Lib.Models.OverClock
         {
             get
             {
-                IComboVoltage[] comboVoltages = _atomVoltages;
-                return comboVoltages;
+                return _atomVoltages;
             }
         }
 
