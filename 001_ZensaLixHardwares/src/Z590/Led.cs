@@ -861,18 +861,18 @@ namespace ZensaLix.Hardwares.Z590
 
             if (_zoneBreathing.ContainsKey(zone))
             {
-                Color2Speed c7s = _zoneBreathing[zone];
-                brightness = c7s.Brightness;
+                Color2Speed breathing = _zoneBreathing[zone];
+                brightness = breathing.Brightness;
 
-                RGB rgb = c7s.Color1;
+                RGB rgb = breathing.Color1;
                 color1 = Color.FromRgb(rgb.Red, rgb.Green, rgb.Blue);
 
-                rgb = c7s.Color2;
+                rgb = breathing.Color2;
                 color2 = Color.FromRgb(rgb.Red, rgb.Green, rgb.Blue);
 
                 // The device sends the cycle as two bytes, low byte first. For example, SpeedL =
                 // 0x88 and SpeedH = 0x13 give 0x1388 = 5000.
-                int cycle = c7s.SpeedL + (c7s.SpeedH * 256);
+                int cycle = breathing.SpeedL + (breathing.SpeedH * 256);
                 speed = getSpeed(cycle, BreathingMin, BreathingMax, BreathingDef);
                 return true;
             }
@@ -895,7 +895,7 @@ namespace ZensaLix.Hardwares.Z590
             Color2Speed[] datas = new Color2Speed[dataReportCount];
             // One payload is built and copied into every selected zone's slot. Slots for zones
             // that were not selected stay default (all zeros).
-            Color2Speed c7s = new Color2Speed(brightness, new RGB(color1.R, color1.G, color1.B), new RGB(color2.R, color2.G, color2.B), (ushort)cycle);
+            Color2Speed breathing = new Color2Speed(brightness, new RGB(color1.R, color1.G, color1.B), new RGB(color2.R, color2.G, color2.B), (ushort)cycle);
 
             for (int index = 0; index < dataReportCount; index++)
             {
@@ -903,7 +903,7 @@ namespace ZensaLix.Hardwares.Z590
 
                 if ((zone & index_zone) == index_zone)
                 {
-                    datas[index] = c7s;
+                    datas[index] = breathing;
                 }
             }
 
@@ -920,7 +920,7 @@ namespace ZensaLix.Hardwares.Z590
                 if (isSuccess)
                 {
                     // The cache is patched only after the device has confirmed Success.
-                    updateZonesBreathing(zone, c7s);
+                    updateZonesBreathing(zone, breathing);
                 }
             }
 
@@ -993,11 +993,11 @@ namespace ZensaLix.Hardwares.Z590
 
             if (_zoneRainbow.ContainsKey(zone))
             {
-                ASpeed a7s = _zoneRainbow[zone];
+                ASpeed rainbow = _zoneRainbow[zone];
 
-                brightness = a7s.Brightness;
+                brightness = rainbow.Brightness;
 
-                int cycle = a7s.SpeedL + (a7s.SpeedH * 256);
+                int cycle = rainbow.SpeedL + (rainbow.SpeedH * 256);
                 speed = getSpeed(cycle, RainbowMin, RainbowMax, RainbowDef);
                 return true;
             }
@@ -1127,24 +1127,24 @@ namespace ZensaLix.Hardwares.Z590
 
             if (_zonePulse.ContainsKey(zone))
             {
-                Color7Speed c7s = _zonePulse[zone];
+                Color7Speed pulse = _zonePulse[zone];
                 // colorNumber comes from the device. The returned list always holds every slot in
                 // the colour array, whatever colorNumber says.
-                colorNumber = c7s.ColorNumber;
+                colorNumber = pulse.ColorNumber;
 
                 // As with ColorStack, the first colour's brightness stands for all of them.
-                ARGB argb = c7s.Colors[0];
+                ARGB argb = pulse.Colors[0];
                 brightness = argb.Brightness;
 
-                for (int index = 0; index < c7s.Colors.Length; index++)
+                for (int index = 0; index < pulse.Colors.Length; index++)
                 {
-                    argb = c7s.Colors[index];
+                    argb = pulse.Colors[index];
 
                     Color color = Color.FromRgb(argb.Red, argb.Green, argb.Blue);
                     colors.Add(color);
                 }
 
-                int cycle = c7s.SpeedL + (c7s.SpeedH * 256);
+                int cycle = pulse.SpeedL + (pulse.SpeedH * 256);
                 speed = getSpeed(cycle, PulseMin, PulseMax, PulseDef);
                 return true;
             }
@@ -1183,7 +1183,7 @@ namespace ZensaLix.Hardwares.Z590
                 argbs[index].Blue = color.B;
             }
 
-            Color7Speed c7s = new Color7Speed(colorNumber, argbs, (ushort)cycle);
+            Color7Speed pulse = new Color7Speed(colorNumber, argbs, (ushort)cycle);
 
             for (int index = 0; index < dataReportCount; index++)
             {
@@ -1191,7 +1191,7 @@ namespace ZensaLix.Hardwares.Z590
 
                 if ((zone & index_zone) == index_zone)
                 {
-                    datas[index] = c7s;
+                    datas[index] = pulse;
                 }
             }
 
@@ -1206,7 +1206,7 @@ namespace ZensaLix.Hardwares.Z590
 
                 if (isSuccess)
                 {
-                    updateZonesPulse(zone, c7s);
+                    updateZonesPulse(zone, pulse);
                 }
             }
 
@@ -1279,11 +1279,11 @@ namespace ZensaLix.Hardwares.Z590
 
             if (_zoneRainbowWave.ContainsKey(zone))
             {
-                ASpeed a7s = _zoneRainbowWave[zone];
+                ASpeed rainbowWave = _zoneRainbowWave[zone];
 
-                brightness = a7s.Brightness;
+                brightness = rainbowWave.Brightness;
 
-                int cycle = a7s.SpeedL + (a7s.SpeedH * 256);
+                int cycle = rainbowWave.SpeedL + (rainbowWave.SpeedH * 256);
 
                 // Zones whose flag falls in bits 2 and 3 (mask 0x0C) use a lower minimum cycle.
                 // Their speed is therefore mapped on a different curve from the other zones.
@@ -1419,13 +1419,13 @@ namespace ZensaLix.Hardwares.Z590
 
             if (_zoneWave.ContainsKey(zone))
             {
-                ArgbSpeed c7s = _zoneWave[zone];
+                ArgbSpeed wave = _zoneWave[zone];
 
-                ARGB argb = c7s.Color;
+                ARGB argb = wave.Color;
                 brightness = argb.Brightness;
                 color = Color.FromRgb(argb.Red, argb.Green, argb.Blue);
 
-                int cycle = c7s.SpeedL + (c7s.SpeedH * 256);
+                int cycle = wave.SpeedL + (wave.SpeedH * 256);
                 speed = getSpeed(cycle, WaveMin, WaveMax, WaveDef);
                 return true;
             }
@@ -1447,7 +1447,7 @@ namespace ZensaLix.Hardwares.Z590
 
             ArgbSpeed[] datas = new ArgbSpeed[dataReportCount];
             // The brightness argument replaces the alpha channel of color.
-            ArgbSpeed c7s = new ArgbSpeed(new ARGB(brightness, color.R, color.G, color.B), (ushort)cycle);
+            ArgbSpeed wave = new ArgbSpeed(new ARGB(brightness, color.R, color.G, color.B), (ushort)cycle);
 
             for (int index = 0; index < dataReportCount; index++)
             {
@@ -1455,7 +1455,7 @@ namespace ZensaLix.Hardwares.Z590
 
                 if ((zone & index_zone) == index_zone)
                 {
-                    datas[index] = c7s;
+                    datas[index] = wave;
                 }
             }
 
@@ -1470,7 +1470,7 @@ namespace ZensaLix.Hardwares.Z590
 
                 if (isSuccess)
                 {
-                    updateZonesWave(zone, c7s);
+                    updateZonesWave(zone, wave);
                 }
             }
 
@@ -1543,11 +1543,11 @@ namespace ZensaLix.Hardwares.Z590
 
             if (_zoneStar.ContainsKey(zone))
             {
-                ASpeed a7s = _zoneStar[zone];
+                ASpeed star = _zoneStar[zone];
 
-                brightness = a7s.Brightness;
+                brightness = star.Brightness;
 
-                int cycle = a7s.SpeedL + (a7s.SpeedH * 256);
+                int cycle = star.SpeedL + (star.SpeedH * 256);
                 speed = getSpeed(cycle, StarMin, StarMax, StarDef);
                 return true;
             }

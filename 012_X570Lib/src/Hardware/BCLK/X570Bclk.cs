@@ -58,8 +58,8 @@ namespace X570Lib.Hardware.BCLK
 
         /// <summary>
         /// Integer part = 100 + 8 * (field bits 3–4) − 4 * (field bit 2) + (field bits 0–1). The
-        /// fraction is cTD * 6.25, truncated. A field of 0b01001 with cTD 8 gives 109 * 100 + 50 =
-        /// 10950. A failed read returns 0 and keeps the old _bclk.
+        /// fraction part is fraction * 6.25, truncated. A field of 0b01001 with fraction 8 gives
+        /// 109 * 100 + 50 = 10950. A failed read returns 0 and keeps the old _bclk.
         /// </summary>
         public int GetBclk()
         {
@@ -67,12 +67,12 @@ namespace X570Lib.Hardware.BCLK
 
             if (Ring0.ReadPhysicalMemory<uint>(0xFED80E10, ref value, 1, 4) > 0)
             {
-                uint BclkFak = (value & (0b111110000)) >> 4;
-                uint cTD = (value & (0b11110000000000000000000000000)) >> 25;
-                uint mBCLK = 100 + ((BclkFak >> 3) & 0b11) * 8 - ((BclkFak >> 2) & 0b1) * 4 + (BclkFak & 0b11);
-                mBCLK = mBCLK * 100 + (cTD * 625 / 100);
+                uint field = (value & (0b111110000)) >> 4;
+                uint fraction = (value & (0b11110000000000000000000000000)) >> 25;
+                uint bclk = 100 + ((field >> 3) & 0b11) * 8 - ((field >> 2) & 0b1) * 4 + (field & 0b11);
+                bclk = bclk * 100 + (fraction * 625 / 100);
 
-                _bclk = (int)mBCLK;
+                _bclk = (int)bclk;
                 return _bclk;
             }
 
