@@ -532,8 +532,8 @@ namespace Z790Lib.ViewModels.Mains
         }
 
         /// <summary>
-        /// Only stores the row values into their voltage objects; this method itself makes no
-        /// PerCoreVoltages.Apply call.
+        /// Each row applies its values through its own voltage object; this method itself makes
+        /// no PerCoreVoltages.Apply call.
         /// </summary>
         protected void applyComboVoltages()
         {
