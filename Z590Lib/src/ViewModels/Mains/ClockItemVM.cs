@@ -56,9 +56,7 @@ namespace Z590Lib.ViewModels.Mains
                     SetProperty(ref _valueStr, value);
                     // Truncates to hundredths, so "100.257" gives 10025. Nothing is clamped here;
                     // the range check is left to whoever handles ClockChanged.
-                    int val = decimal.TryParse(value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out decimal exact) && Math.Abs(exact) <= decimal.MaxValue / 100
-                        ? (int)(double)(exact * 100m)
-                        : (int)(temp * 100.0);
+                    int val = (int)Math.Round(temp * 100.0, 9);
                     ClockChanged?.Invoke(this, val);
                 }
             }
