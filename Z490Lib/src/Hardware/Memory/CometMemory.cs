@@ -178,8 +178,6 @@ namespace Z490Lib.Hardware.Memory
             if (!_channels[c].ContainsKey(propertyName))
                 return false;
             name = _propertyNames[propertyName];
-            if (!_channels[c].ContainsKey(propertyName))
-                return false;
             if(propertyName== PropertyName.CommandRate)
             {
                 info = _channels[c][propertyName].ToString() + "T";
