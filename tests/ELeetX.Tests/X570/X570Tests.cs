@@ -136,7 +136,9 @@ namespace ELeetX.Tests.X570Module
         [Fact]
         public void ShowsSystemInformation()
         {
-            X570Board.Start();
+            var board = X570Board.Start();
+            // A bridge not set up names bus 0 behind it; the search for the graphics card goes on.
+            board.SetPciConfigDword(0, 1, 0, 0x08, 0x06040000);
             var info = new SystemInfoViewModel(null);
             Assert.Equal("AMD Ryzen SOC (Rev. 00)", info.MainboardItems.Single(i => i.Name == "Chipset").Info);
             var cpu = info.CpuItems.ToDictionary(i => i.Name, i => i.Info);

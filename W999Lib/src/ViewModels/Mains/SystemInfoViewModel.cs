@@ -238,11 +238,12 @@ namespace W999Lib.ViewModels.Mains {
                             return true;
                         }
                         // 0x060400 and 0x060401 are PCI-to-PCI bridges. Offset 0x19 is the
-                        // secondary bus number, which is searched next.
+                        // secondary bus number, which is searched next when it lies beyond this
+                        // bus (0 is a bridge not set up).
                         if (data == 0x060400 || data == 0x060401) {
                             byte bus2;
                             if (MyNetLibrary.WinRing0.Ring0.ReadPciConfigByte(pciAddress, 0x19, out bus2)) {
-                                if (findDisplay(bus2, out talk, out max)) {
+                                if (bus2 > bus && findDisplay(bus2, out talk, out max)) {
                                     return true;
                                 }
                             }

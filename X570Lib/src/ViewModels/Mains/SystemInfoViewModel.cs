@@ -277,8 +277,9 @@ namespace X570Lib.ViewModels.Mains
                         else if (value == 0x60400 || value == 0x60401)
                         {
                             // Class 0x0604 with interface 00 or 01 is a PCI-to-PCI bridge. The bus
-                            // behind it, read from offset 0x19, is searched recursively.
-                            if (Ring0.ReadPciConfigByte(address, 0x19, out byte pciTo) && findDisplay(pciTo, out talk, out max))
+                            // behind it, read from offset 0x19, is searched recursively when it
+                            // lies beyond this bus; 0 or a lower number is a bridge not set up.
+                            if (Ring0.ReadPciConfigByte(address, 0x19, out byte pciTo) && pciTo > bus && findDisplay(pciTo, out talk, out max))
                                 return true;
                         }
                     }

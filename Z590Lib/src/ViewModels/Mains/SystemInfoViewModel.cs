@@ -277,10 +277,11 @@ namespace Z590Lib.ViewModels.Mains
                         else if (classCode == 0x060400 || classCode == 0x060401)
                         {
                             byte secondaryBusNumber;
-                            // Register 0x19 of a bridge header holds its secondary bus number.
+                            // Register 0x19 of a bridge header holds its secondary bus number,
+                            // searched when it lies beyond this bus (0 is a bridge not set up).
                             if (Ring0.ReadPciConfigByte(address, 0x19, out secondaryBusNumber))
                             {
-                                if (findDisplay(secondaryBusNumber, out talk, out max)) return true;
+                                if (secondaryBusNumber > bus && findDisplay(secondaryBusNumber, out talk, out max)) return true;
                             }
                         }
                     }

@@ -285,8 +285,8 @@ namespace Z790Lib.ViewModels.Mains
                             //Get PCI-PCI bridge Second's Bus number.
                             if (Ring0.ReadPciConfigByte(address, 0x19, out secondaryBus))
                             {
-                                //If Find Display.
-                                if (findDisplay(secondaryBus, out talk, out max, out linkSpeed))
+                                //If Find Display, on a bus beyond this one (0 is a bridge not set up).
+                                if (secondaryBus > bus && findDisplay(secondaryBus, out talk, out max, out linkSpeed))
                                 {
                                     return true;
                                 }
