@@ -34,6 +34,8 @@ namespace ELeetX.Tests.X570Module
         public readonly SmbusDevice Dimm;    // UP1816P, output register 1
         /// <summary>The SMU messages received, with their first argument.</summary>
         public readonly List<(uint message, uint argument)> SmuRequests = new List<(uint, uint)>();
+        /// <summary>The SMU takes messages but never answers them.</summary>
+        public bool SmuSilent;
         public byte[] Smbios = Z590Board.SmbiosTable("X570 DARK",
             (SystemInfoMode.CCDCount, 1, 1, 1), (SystemInfoMode.CCXCount, 2, 2, 2), (SystemInfoMode.FuseCoreCount, 4, 4, 4),
             (SystemInfoMode.AllCoreRatio, 2000, 5000, 3600),
@@ -104,7 +106,8 @@ namespace ELeetX.Tests.X570Module
             SmuRequests.Add((value, GetSmn(SmuArgument)));
             if (value == 0x23)
                 SetSmn(SmuArgument, 105 << 16 | 95);
-            SetSmn(SmuResponse, 1);
+            if (!SmuSilent)
+                SetSmn(SmuResponse, 1);
         }
 
         private static readonly Lazy<X570Board> _started = new Lazy<X570Board>(start);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using ELeetX.Core;
 using ELeetX.Core.Events;
 using ELeetX.Tests.Z590Module;
@@ -84,6 +85,17 @@ namespace ELeetX.Tests.X570Module
             Assert.True(cpu.SetAllCoreRatio(3800));
             Assert.Equal((0x26u, 3800u), board.SmuRequests.Last());
             Assert.True(cpu.GetAllCoreRatio(out int ratio) && ratio == 3800 && !cpu.IsPerMode);
+
+            // An SMU that never answers holds each message for a second, not for ever.
+            board.SmuSilent = true;
+            try
+            {
+                Assert.True(Task.Run(() => cpu.SetAllCoreRatio(3800)).Wait(10000));
+            }
+            finally
+            {
+                board.SmuSilent = false;
+            }
         }
 
         [Fact]

@@ -404,12 +404,13 @@ namespace X570Lib.Hardware.CPU
             EC.SMN_Write(MessageAdr, request);
 
 
-            // This busy-wait has no timeout or delay. The caller blocks until firmware writes a
-            // non-zero response.
+            // This busy-wait has no delay. The caller blocks until firmware writes a non-zero
+            // response, or for one second when none comes or the response cannot be read.
+            var timeout = Stopwatch.StartNew();
             do
             {
                 returnValue = EC.SMN_Read(ResponseAdr);
-            } while (returnValue == 0);
+            } while (returnValue == 0 && timeout.ElapsedMilliseconds < 1000);
         }
 
         #endregion
