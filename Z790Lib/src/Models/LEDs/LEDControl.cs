@@ -714,8 +714,8 @@ namespace Z790Lib.Models.LEDs
             for (int i = 0; i < LEDZones.Count; i++)
             {
                 ILightEffect model;
-                // loadZone always returns true, so every zone gets an entry. That entry is null
-                // when the profile has no line for the zone.
+                // loadZone always returns true, so every zone gets an entry. A zone the profile
+                // has no line for gets a NONE model.
                 if (loadZone(LEDZones[i], out model, pairs))
                     ZoneModels.Add(LEDZones[i], model);
             }
@@ -777,6 +777,10 @@ namespace Z790Lib.Models.LEDs
                         _mcu.SetLEDNumber(zone, n);
                     }
                 }
+            }
+            else
+            {
+                model = CreateModel(ledZone, LightEffectEnum.NONE);
             }
 
             return true;

@@ -730,6 +730,11 @@ namespace Z790Lib.Models.LEDs
                     }
                 }
             }
+            else
+            {
+                // A zone the profile has no line for is off.
+                model = CreateModel(ledZone, LightEffectEnum.Off);
+            }
             return true;
         }
 
