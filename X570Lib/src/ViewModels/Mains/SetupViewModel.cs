@@ -239,10 +239,17 @@ namespace X570Lib.ViewModels.Mains
                     if (errorProfiles.Length > 0)
                         errorProfiles += ", ";
                     // A rejected profile keeps its old value in _hotKeys while its editor still
-                    // shows the new one. Example message: "Profile 2, Profile 5 Hotkey cannot
-                    // used."
+                    // shows the new one; when a profile accepted before it took that old
+                    // hotkey, it is left with none. Example message: "Profile 2, Profile 5
+                    // Hotkey cannot used."
                     errorProfiles += "Profile " + (index + 1);
-                    if (_hotKeys[index] != null)
+                    if (_hotKeys[index] != null && sameHotkeyIds.ContainsKey(_hotKeys[index].Id))
+                    {
+                        _hotKeys[index] = null;
+                        _hotkeysCtrl.SetProfileHotKey(index + 1, null);
+                        isNeedSave = true;
+                    }
+                    else if (_hotKeys[index] != null)
                         sameHotkeyIds[_hotKeys[index].Id] = index;
                     continue;
                 }

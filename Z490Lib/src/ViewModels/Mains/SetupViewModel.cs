@@ -276,7 +276,14 @@ namespace Z490Lib.ViewModels.Mains
                     }
                     int index = key + 1;
                     ng += "Profile " + index;
-                    if (_hotKeys[key] != null)
+                    // It keeps its old hotkey, unless a profile accepted before it took that one.
+                    if (_hotKeys[key] != null && map.ContainsKey(_hotKeys[key].Id))
+                    {
+                        _hotKeys[key] = null;
+                        _hotkeysCtrl.SetProfileHotKey(index, null);
+                        isSave = true;
+                    }
+                    else if (_hotKeys[key] != null)
                         map[_hotKeys[key].Id] = key;
                 }
             }

@@ -263,7 +263,14 @@ namespace Z590Lib.ViewModels.Mains
 						keyUsed += ", ";
 					}					
 					keyUsed += $"Profile {index + 1}";
-					if (_hotKeys[index] is not null)
+					// It keeps its old hotkey, unless a profile accepted before it took that one.
+					if (_hotKeys[index] is not null && hotkeyidIndexs.ContainsKey(_hotKeys[index].Id))
+					{
+						_hotKeys[index] = null;
+						_hotkeysCtrl.SetProfileHotKey(index + 1, null);
+						isChanged = true;
+					}
+					else if (_hotKeys[index] is not null)
 						hotkeyidIndexs[_hotKeys[index].Id] = index;
 				}
 			}

@@ -310,7 +310,14 @@ namespace Z790Lib.ViewModels.Mains
                     if (errKeys.Length > 0)
                         errKeys += ", ";
                     errKeys += "Profile " + (i + 1);
-                    if (_hotKeys[i] != null)
+                    // It keeps its old hotkey, unless a profile accepted before it took that one.
+                    if (_hotKeys[i] != null && registers.ContainsKey(_hotKeys[i].Id))
+                    {
+                        _hotKeys[i] = null;
+                        _hotkeysCtrl.SetProfileHotKey(i + 1, null);
+                        isChanged = true;
+                    }
+                    else if (_hotKeys[i] != null)
                         registers[_hotKeys[i].Id] = i;
                 }
             }
