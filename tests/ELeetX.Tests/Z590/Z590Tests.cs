@@ -135,6 +135,12 @@ namespace ELeetX.Tests.Z590Module
             board.Vr.Set(0x00, 0);
             Assert.Equal(new byte[] { 0x79, 0x04 }, board.Vr.Get(0x21)); // 1100 + offset 45
 
+            // The page's row: its list box, cleared when its items change, gives -1.
+            var row = new VoltageItemVM(vsa, VoltageItemVM.VoltageType.Normal, false) { SelectedIndex = 3 };
+            row.SelectedIndex = -1;
+            row.UiToCtrl();
+            Assert.Equal((3, row.VoltageItems[3]), (row.SelectedIndex, vsa.VoltageUI));
+
             var vcore = eLeetX.CPU.VoltageControls.Single(v => v.Name == "Vcore");
             vcore.IsOverrideUI = false;
             vcore.VoltageUI = "1.300";

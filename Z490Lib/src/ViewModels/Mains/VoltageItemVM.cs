@@ -219,11 +219,11 @@ namespace Z490Lib.ViewModels.Mains
             get => _selectedIndex;
             set
             {
+                // A negative index is neither stored, pushed to the control nor announced.
+                if (value < 0) { return; }
                 // The previous index is captured before the store so RestoreIndex can return to
                 // it. This happens even when the value is unchanged.
                 _oriIndex = _selectedIndex; SetProperty(ref _selectedIndex, value);
-                // A negative index is stored but is neither pushed to the control nor announced.
-                if (value < 0) { return; }
                 updateVoltageUI();
                 // -1 tells listeners the chosen value is rejected, instead of giving its index.
                 if (isVoltageIncorrect(value)) { VoltageChanged?.Invoke(this, -1); }

@@ -246,21 +246,21 @@ namespace Z590Lib.ViewModels.Mains
 		#region Control UI
 		public ObservableCollection<string> VoltageItems { get; private set; }
 		/// <summary>
-		/// _oriIndex keeps the previous index for RestoreIndex. A negative index writes nothing and
-		/// raises no event. A value that fails the check is reported as -1 so listeners can reject
-		/// it.
+		/// _oriIndex keeps the previous index for RestoreIndex. A negative index is not stored,
+		/// writes nothing and raises no event. A value that fails the check is reported as -1 so
+		/// listeners can reject it.
 		/// </summary>
 		public int SelectedIndex
 		{
 			get { return _selectedIndex; }
 			set
 			{
-				_oriIndex = _selectedIndex;
-				SetProperty(ref _selectedIndex, value);
 				if (value < 0)
 				{
 					return;
 				}
+				_oriIndex = _selectedIndex;
+				SetProperty(ref _selectedIndex, value);
 				updateVoltageUI();
 				if (isVoltageIncorrect(value))
 				{
