@@ -75,6 +75,7 @@ namespace WifiLib.ViewModels
                 {
                     networkItemVM = _networkVMs[item.MacAddress];
                     networkItemVM.IsNoSignal = false;
+                    networkItemVM.Quality = item.SignalQuality;
                     networkItemVM.RssiValue = item.Rssi;
                     networkItemVM.IsConnected = item.IsConnected;
                 }

@@ -76,6 +76,33 @@ namespace ELeetX.Tests.Wifi
         }
 
         [Fact]
+        public void ANetworkHeardAgainShowsItsNewSignal()
+        {
+            var adapter = new WlanClient.WlanInterface("Wi-Fi");
+            adapter.AddNetwork("Cafe", "00:11:22:33:44:55", -70, 2437000, Wlan.Dot11PhyType.HT, false);
+            var ea = new EventAggregator();
+            var gone = new ManualResetEventSlim();
+            ea.GetEvent<WifiScanChanged>().Subscribe(isScan => gone.Set());
+            var (wifiCtrl, _, info) = start(ea, adapter);
+            waitForList(wifiCtrl);
+            var list = new NavigationContext("WifiConnected", new NavigationParameters { { "Hardware ID", "Wi-Fi" } });
+            info.OnNavigatedTo(list);
+            Assert.Equal("60%", info.NetworkItems.Single().SignalQuality);
+
+            // The adapter goes away and comes back, hearing the cafe nearer.
+            var back = new WlanClient.WlanInterface("Wi-Fi");
+            back.AddNetwork("Cafe", "00:11:22:33:44:55", -60, 2437000, Wlan.Dot11PhyType.HT, false);
+            var updated = new ManualResetEventSlim();
+            wifiCtrl.InterfaceInfoUpdated += (s, guid) => { if (guid == back.InterfaceGuid) updated.Set(); };
+            WlanClient.Adapters.Clear();
+            Assert.True(gone.Wait(5000));
+            WlanClient.Adapters.Add(back);
+            Assert.True(updated.Wait(5000));
+            info.OnNavigatedTo(list);
+            Assert.Equal("80%", info.NetworkItems.Single().SignalQuality);
+        }
+
+        [Fact]
         public void ShownPageTurnsScanningOn()
         {
             var adapter = new WlanClient.WlanInterface("Wi-Fi");
