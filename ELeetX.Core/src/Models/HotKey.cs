@@ -63,6 +63,8 @@ namespace ELeetX.Core.Models
             {
                 KeyModifiers |= ModifierKeys.Windows;
             }
+            // The same Id as the other constructor gives.
+            Id = (int)Key + (int)KeyModifiers * 0x10000;
         }
 
         /// <summary>

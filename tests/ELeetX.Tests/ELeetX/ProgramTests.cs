@@ -53,6 +53,11 @@ namespace ELeetX.Tests.Program
             Assert.Equal(",," + (0x10000 + (int)Key.F3) + ",,,,,,", Settings.Default.ProfilesHotKey);
             Assert.Same(hotKey, hotkeys.GetProfileHotKey(3));
 
+            // One made from a device's modifier byte (right Alt) and HID key code.
+            hotkeys.SetProfileHotKey(3, new HotKey(Key.F3, 0x40, 0x3C));
+            hotkeys.SaveSetting();
+            Assert.Equal(",," + (0x10000 + (int)Key.F3) + ",,,,,,", Settings.Default.ProfilesHotKey);
+
             hotkeys.SetProfileHotKey(3, null);
             hotkeys.SaveSetting();
             Assert.Equal(",,,,,,,,", Settings.Default.ProfilesHotKey);
