@@ -297,8 +297,9 @@ namespace ZensaLix.Hardwares.X20
                     }
                     else if (result && createMacroFeatureReport.Command.CommandStatus == CommandStatus.CommandBusy)
                     {
-                        // Polling stops at the first successful status. If all 10 polls fail,
-                        // result stays false and the outer loop sends the create request again.
+                        // Polling stops at the first successful status, which also ends the
+                        // create attempts. If all 10 polls fail, result stays false and the outer
+                        // loop sends the create request again.
                         for (int j = 0; j < 10; j++)
                         {
                             Thread.Sleep(50);
@@ -311,6 +312,10 @@ namespace ZensaLix.Hardwares.X20
                                 break;
                             }
                             result = false;
+                        }
+                        if (result)
+                        {
+                            break;
                         }
                     }
                     else
@@ -404,7 +409,8 @@ namespace ZensaLix.Hardwares.X20
                 offest += (uint)macroPackage.Length;
             }
 
-            if (macroDataFeatureReport.Command.CommandStatus == CommandStatus.CommandSuccessful)
+            // An empty action list has no package to write; the created macro is all there is.
+            if (macroDataFeatureReport == null || macroDataFeatureReport.Command.CommandStatus == CommandStatus.CommandSuccessful)
                 return true;
             return false;
 
@@ -412,28 +418,35 @@ namespace ZensaLix.Hardwares.X20
 
         /// <summary>
         /// This picks the storage index for a macro name. If a name in slots 1 to 254 of the ini
-        /// file matches, that slot is reused; otherwise slot 1 is used. iniManager exists only
-        /// after DataPath has been set, so DataPath must be assigned before saving.
+        /// file matches, that slot is reused; otherwise the first slot without a name is used, or
+        /// slot 1 when every slot has one. iniManager exists only after DataPath has been set, so
+        /// DataPath must be assigned before saving.
         /// </summary>
         private byte CreateNewMacroDataSize(string name)
         {
             byte nIndex = 1;
+            byte freeIndex = 0;
             bool bSameNameMacroExist = false;
             //尋找有沒有同名的Macro;
             for (nIndex = 1; nIndex < 255; nIndex++)
             {
-                if (this.iniManager.ReadIniFile("MacroName", nIndex.ToString(), "") == name)
+                string storedName = this.iniManager.ReadIniFile("MacroName", nIndex.ToString(), "");
+                if (storedName == name)
                 {
                     bSameNameMacroExist = true;
                     break;
                 }
+                if (freeIndex == 0 && storedName.Length == 0)
+                {
+                    freeIndex = nIndex;
+                }
 
             }
-            // When the loop finds no match it ends at 255, so the index is reset to the default
-            // slot here.
+            // When the loop finds no match it ends at 255, so the index is reset to the first
+            // free slot, or the default slot, here.
             if (!bSameNameMacroExist)
             {
-                nIndex = 1;
+                nIndex = freeIndex > 0 ? freeIndex : (byte)1;
             }
 
             //刪除前一個Macro資料
