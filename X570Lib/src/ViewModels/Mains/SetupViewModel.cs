@@ -243,14 +243,17 @@ namespace X570Lib.ViewModels.Mains
                     // hotkey, it is left with none. Example message: "Profile 2, Profile 5
                     // Hotkey cannot used."
                     errorProfiles += "Profile " + (index + 1);
-                    if (_hotKeys[index] != null && sameHotkeyIds.ContainsKey(_hotKeys[index].Id))
+                    if (_hotKeys[index] != null)
                     {
-                        _hotKeys[index] = null;
-                        _hotkeysCtrl.SetProfileHotKey(index + 1, null);
-                        isNeedSave = true;
+                        if (sameHotkeyIds.ContainsKey(_hotKeys[index].Id))
+                        {
+                            _hotKeys[index] = null;
+                            _hotkeysCtrl.SetProfileHotKey(index + 1, null);
+                            isNeedSave = true;
+                        }
+                        else
+                            sameHotkeyIds[_hotKeys[index].Id] = index;
                     }
-                    else if (_hotKeys[index] != null)
-                        sameHotkeyIds[_hotKeys[index].Id] = index;
                     continue;
                 }
                 _hotkeysCtrl.SetProfileHotKey(index + 1, hotkey);

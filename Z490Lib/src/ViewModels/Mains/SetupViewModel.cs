@@ -277,14 +277,17 @@ namespace Z490Lib.ViewModels.Mains
                     int index = key + 1;
                     ng += "Profile " + index;
                     // It keeps its old hotkey, unless a profile accepted before it took that one.
-                    if (_hotKeys[key] != null && map.ContainsKey(_hotKeys[key].Id))
+                    if (_hotKeys[key] != null)
                     {
-                        _hotKeys[key] = null;
-                        _hotkeysCtrl.SetProfileHotKey(index, null);
-                        isSave = true;
+                        if (map.ContainsKey(_hotKeys[key].Id))
+                        {
+                            _hotKeys[key] = null;
+                            _hotkeysCtrl.SetProfileHotKey(index, null);
+                            isSave = true;
+                        }
+                        else
+                            map[_hotKeys[key].Id] = key;
                     }
-                    else if (_hotKeys[key] != null)
-                        map[_hotKeys[key].Id] = key;
                 }
             }
 

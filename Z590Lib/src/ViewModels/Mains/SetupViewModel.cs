@@ -264,14 +264,17 @@ namespace Z590Lib.ViewModels.Mains
 					}					
 					keyUsed += $"Profile {index + 1}";
 					// It keeps its old hotkey, unless a profile accepted before it took that one.
-					if (_hotKeys[index] is not null && hotkeyidIndexs.ContainsKey(_hotKeys[index].Id))
+					if (_hotKeys[index] is not null)
 					{
-						_hotKeys[index] = null;
-						_hotkeysCtrl.SetProfileHotKey(index + 1, null);
-						isChanged = true;
+						if (hotkeyidIndexs.ContainsKey(_hotKeys[index].Id))
+						{
+							_hotKeys[index] = null;
+							_hotkeysCtrl.SetProfileHotKey(index + 1, null);
+							isChanged = true;
+						}
+						else
+							hotkeyidIndexs[_hotKeys[index].Id] = index;
 					}
-					else if (_hotKeys[index] is not null)
-						hotkeyidIndexs[_hotKeys[index].Id] = index;
 				}
 			}
 

@@ -311,14 +311,17 @@ namespace Z790Lib.ViewModels.Mains
                         errKeys += ", ";
                     errKeys += "Profile " + (i + 1);
                     // It keeps its old hotkey, unless a profile accepted before it took that one.
-                    if (_hotKeys[i] != null && registers.ContainsKey(_hotKeys[i].Id))
+                    if (_hotKeys[i] != null)
                     {
-                        _hotKeys[i] = null;
-                        _hotkeysCtrl.SetProfileHotKey(i + 1, null);
-                        isChanged = true;
+                        if (registers.ContainsKey(_hotKeys[i].Id))
+                        {
+                            _hotKeys[i] = null;
+                            _hotkeysCtrl.SetProfileHotKey(i + 1, null);
+                            isChanged = true;
+                        }
+                        else
+                            registers[_hotKeys[i].Id] = i;
                     }
-                    else if (_hotKeys[i] != null)
-                        registers[_hotKeys[i].Id] = i;
                 }
             }
 
